@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
+using System.Runtime.CompilerServices;
+using System.Linq;
+
+namespace ObjectHandles
+{
+  internal partial class HandleIndex
+  {
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected HandleIndex()
+    {
+      this.itemsByGroup = new Dictionary<int, HashSet<long>>();
+      this.groupByItem = new Dictionary<long, int>();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal bool IsPrimaryKind(long handle)
+    {
+      int kind = (int)(handle >> 27 & 31L);
+      return kind == 4 || kind == 11;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal bool IsGroupKind(long handle)
+    {
+      return (int)(handle >> 27 & 31L) == 6;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal bool IsMeshKind(long handle)
+    {
+      return (int)(handle >> 27 & 31L) == 4;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal void RegisterItem(int group, long item)
+    {
+      HashSet<long> hashSet;
+      if (!this.itemsByGroup.TryGetValue(group, out hashSet))
+      {
+        hashSet = new HashSet<long>();
+        this.itemsByGroup.Add(group, hashSet);
+      }
+      hashSet.Add(item);
+      if (!this.groupByItem.ContainsKey(item))
+      {
+        this.groupByItem.Add(item, group);
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal HashSet<long> GetItemsInGroup(int group)
+    {
+      HashSet<long> result;
+      if (!this.itemsByGroup.TryGetValue(group, out result))
+      {
+        result = new HashSet<long>();
+      }
+      return result;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal int GetGroupOfItem(long item)
+    {
+      int result = 0;
+      if (this.groupByItem.TryGetValue(item, out result))
+      {
+        return result;
+      }
+      return 0;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal long BuildHandle(HandleIndex.ObjectKind kind, int id, int index)
+    {
+      return (((0L | (long)id & 4294967295L) << 5 | (long)kind & 31L) << 11 | (long)index & 2047L) << 16;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal static HandleIndex GetInstance()
+    {
+      if (HandleIndex.instance == null)
+      {
+        HandleIndex.instance = new HandleIndex();
+      }
+      return HandleIndex.instance;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static long ComputeNameHash(string name)
+    {
+      long hash = 0L;
+      if (!string.IsNullOrEmpty(name))
+      {
+        byte[] bytes = Encoding.Unicode.GetBytes(name);
+        byte[] digest = new SHA256CryptoServiceProvider().ComputeHash(bytes);
+        long part1 = BitConverter.ToInt64(digest, 0);
+        long part2 = BitConverter.ToInt64(digest, 8);
+        long part3 = BitConverter.ToInt64(digest, 24);
+        hash = (part1 ^ part2 ^ part3);
+      }
+      return hash;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal List<long> BuildMeshHandles(List<int> elementIds)
+    {
+      List<long> list = new List<long>(elementIds.Count);
+      foreach (int elementId in elementIds)
+      {
+        list.Add(this.BuildHandle(HandleIndex.ObjectKind.Mesh, elementId, 0));
+      }
+      return list;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal long BuildMeshHandle(int elementId)
+    {
+      return this.BuildHandle(HandleIndex.ObjectKind.Mesh, elementId, 0);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal long PackHandle(HandleIndex.ObjectKind kind, long source, long flags, int index)
+    {
+      return ((source >> 32 & 4294967295L) << 5 | (long)kind & 31L) << 27 | (flags & 134152192L | (long)index & 65535L);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    internal static object GetUnicodeEncoding()
+    {
+      return Encoding.Unicode;
+    }
+
+    private static HandleIndex instance;
+
+    private Dictionary<int, HashSet<long>> itemsByGroup;
+
+    private Dictionary<long, int> groupByItem;
+  }
+}

@@ -1,0 +1,446 @@
+using System.Collections.Generic;
+using DocumentModel;
+using GroupObjectExport;
+using DalnoRo.Framework.Mootools;
+using MeshExport;
+
+namespace ExportBase
+{
+    internal abstract class SceneNode
+    {
+        private long guid;
+
+        private string nodeName;
+
+        private SceneExporter exporter;
+
+        private DalnoRo.Framework.MathLib.Matrix localTransform;
+
+        private List<MeshExporter> sourceObjects;
+        private bool scaled;
+        private bool excluded;
+        private int index;
+        private bool loaded;
+        private SceneNode parent;
+        private List<SceneNode> children;
+        private long customValue;
+        private long sourceId;
+        private long layerId;
+        private long groupId;
+        private Dictionary<string, string[]> parameters;
+        private string jsonData;
+        private string substitutionKey;
+
+        protected abstract C3DBaseObject CreateBaseObject(C3DSceneNode node);
+
+        internal long GetGuid()
+        {
+            return guid;
+        }
+
+        internal void SetGuid(long a)
+        {
+            guid = a;
+        }
+
+        internal string GetNodeName()
+        {
+            return nodeName;
+        }
+
+        internal void SetNodeName(string str)
+        {
+            nodeName = str;
+        }
+
+        private SceneExporter GetExporter()
+        {
+            return exporter;
+        }
+
+        private void SetExporter(SceneExporter value)
+        {
+            exporter = value;
+        }
+
+        internal DalnoRo.Framework.MathLib.Matrix GetLocalTransform()
+        {
+            return localTransform;
+        }
+
+        internal void SetLocalTransform(DalnoRo.Framework.MathLib.Matrix m)
+        {
+            localTransform = m;
+        }
+
+        internal DalnoRo.Framework.MathLib.Matrix GetWorldTransform()
+        {
+            if (GetParent() != null)
+            {
+                return GetParent().GetWorldTransform() * GetLocalTransform();
+            }
+            return GetLocalTransform();
+        }
+
+        internal List<MeshExporter> GetSourceObjects()
+        {
+            return sourceObjects;
+        }
+
+        internal void SetSourceObjects(List<MeshExporter> objects)
+        {
+            sourceObjects = objects;
+        }
+
+        internal bool IsScaled()
+        {
+            return scaled;
+        }
+
+        internal void SetScaled(bool a)
+        {
+            scaled = a;
+        }
+
+        internal bool IsExcluded()
+        {
+            return excluded;
+        }
+
+        internal void SetExcluded(bool isExcluded)
+        {
+            excluded = isExcluded;
+        }
+
+        internal int GetIndex()
+        {
+            return index;
+        }
+
+        internal void SetIndex(int a)
+        {
+            index = a;
+        }
+
+        internal bool IsLoaded()
+        {
+            return loaded;
+        }
+
+        internal void SetLoaded(bool a)
+        {
+            loaded = a;
+        }
+
+        internal SceneNode GetParent()
+        {
+            return parent;
+        }
+
+        internal void SetParent(SceneNode value)
+        {
+            if (parent != null)
+            {
+                parent.GetChildren().Remove(this);
+            }
+
+            parent = value;
+            if (parent != null)
+            {
+                parent.GetChildren().Add(this);
+            }
+        }
+
+        private List<SceneNode> GetChildren()
+        {
+            return children;
+        }
+
+        private void SetChildren(List<SceneNode> a)
+        {
+            children = a;
+        }
+
+        internal long GetCustomValue()
+        {
+            return customValue;
+        }
+
+        internal void SetCustomValue(long value)
+        {
+            customValue = value;
+        }
+
+        internal long GetSourceId()
+        {
+            return sourceId;
+        }
+
+        internal void SetSourceId(long a)
+        {
+            sourceId = a;
+        }
+
+        internal long GetLayerId()
+        {
+            return layerId;
+        }
+
+        internal void SetLayerId(long i)
+        {
+            layerId = i;
+        }
+
+        internal long GetGroupId()
+        {
+            return groupId;
+        }
+
+        internal void SetGroupId(long i)
+        {
+            groupId = i;
+        }
+
+        internal Dictionary<string, string[]> GetParameters()
+        {
+            return parameters;
+        }
+
+        internal void SetParameters(Dictionary<string, string[]> value)
+        {
+            parameters = value;
+        }
+
+        internal string GetJsonData()
+        {
+            return jsonData;
+        }
+
+        internal void SetJsonData2(string a)
+        {
+            jsonData = a;
+        }
+
+        internal string GetSubstitutionKey()
+        {
+            return substitutionKey;
+        }
+
+        internal void SetSubstitutionKey2(string a)
+        {
+            substitutionKey = a;
+        }
+
+        internal int GetChildCount()
+        {
+            return GetChildren().Count;
+        }
+
+        internal SceneNode GetChild(int i)
+        {
+            return GetChildren()[i];
+        }
+
+        internal int BuildScene(SceneExporter exportParam, C3DScene scene, C3DSceneNode parentObject, bool useInstances)
+        {
+            var count = 0;
+
+            if (this is GroupObjectExporter && GetChildren().Count == 0 && GetSourceObjects().Count == 0)
+            {
+                return count;
+            }
+
+            if (IsScaled())
+            {
+                float scaleX = 1f, scaleY = 1f, scaleZ = 1f;
+                if (GetSourceObjects().Count <= 0)
+                {
+                    return count;
+                }
+
+                C3DSceneNode scaleNode = exportParam.GetDocument()
+                    .SE2gBBUXWP(scaleX, scaleY, scaleZ, (int)(GetLayerId() & 0xFFFFFFFFL), GetGuid(), GetJsonData());
+                scaleNode.MarkAsHidden(true);
+
+                if (GetChildren().Count == 0)
+                {
+                    scaleNode.SetNodeLocalTM(0, GetWorldTransform());
+                }
+                else
+                {
+                    scaleNode.SetNodeLocalTM(0, GetChildren()[0].GetWorldTransform());
+                }
+
+                count++;
+                return count;
+            }
+
+            C3DSceneNode rootNode = parentObject;
+            if (useInstances && parentObject != null)
+            {
+                rootNode = exportParam.GetDocument().Mg8glSAPqL(parentObject, GetGroupId(), GetSourceId());
+                count++;
+                useInstances = false;
+            }
+
+            if (rootNode == null)
+            {
+                rootNode = scene.GetRoot();
+            }
+
+            C3DSceneNode node = rootNode;
+            if (!GuidFactory.uZm6QBwrau().Qmp6Y5s5FK(rootNode.GetObjectGUID()))
+            {
+                node = scene.CreateChildNode(rootNode);
+                node.MarkAsSelected(true);
+                node.SetName(GetNodeName());
+                node.SetCollapseKey((string) rootNode.GetCollapseKeyName(), rootNode.GetCollapseKeyGuid());
+                count++;
+                C3DBaseObject lodObj = CreateBaseObject(node);
+                count++;
+                node.SetObjectGUID(rootNode.GetObjectGUID(), GetGuid(),
+                    GuidFactory.uZm6QBwrau().Qmp6Y5s5FK(GetGuid()));
+
+                if (GetJsonData() != string.Empty)
+                {
+                    node.SetJsonData(GetJsonData());
+                }
+
+                if (GetParameters() != null)
+                {
+                    node.SetParametersInfos(GetParameters());
+                }
+
+                if (!string.IsNullOrEmpty(GetSubstitutionKey()))
+                {
+                    node.SetSubstitutionKey(GetSubstitutionKey());
+                }
+
+                lodObj.SetIntCustomData(SceneExporter.CollapseFilterId, (int)(GetCustomValue() & 0xFFFFFFFFL));
+                if (GuidFactory.uZm6QBwrau().Rqb6MqkE30(GetGuid()))
+                {
+                    exportParam.GetDocument().L9vGeXoW9g.Add(this, node);
+                }
+            }
+
+            if (GetChildren().Count == 0 && GetSourceObjects().Count == 0)
+            {
+                node.SetNodeLocalTM(0, GetLocalTransform());
+            }
+            else
+            {
+                node.SetNodeLocalTM(0, DalnoRo.Framework.MathLib.Matrix.Identity);
+            }
+
+            foreach (MeshExporter variant in GetSourceObjects())
+            {
+                C3DSceneNode variantNode = scene.CreateChildNode(node);
+                count++;
+                variantNode.MarkAsSelected(true);
+                variantNode.SetNodeLocalTM(0, GetWorldTransform());
+                variantNode.SetCollapseKey(node.GetCollapseKeyName(), node.GetCollapseKeyGuid());
+                C3DGeomObject variantGeom = (C3DGeomObject) variant.GeomObject;
+
+                if (variantGeom == null)
+                {
+                    variantGeom = variantNode.Create3DGeomObject();
+                    if (variant.FillGeometry(exportParam, scene, variantGeom))
+                    {
+                        variant.GeomObject = variantGeom;
+                        variant.SceneNode = variantNode;
+                        variant.SortIndex = 1;
+                    }
+
+                    variantNode.SetName(variant.Name + "_" + (variant.NMiCcagsHa() & 65535L));
+                    variantNode.SetObjectGUID(node.GetObjectGUID(), variant.NMiCcagsHa(), false);
+                    ((C3DBaseObject) variantGeom).SetIntCustomData(SceneExporter.CollapseFilterId,
+                        (int)(GetCustomValue() & 0xFFFFFFFFL));
+                    variantNode.SetInstanceGUID(variant.NMiCcagsHa());
+                }
+                else
+                {
+                    C3DGeomObject instance = scene.CreateObjectInstance(variantGeom, variantNode);
+                    long instanceGuid = GuidFactory.uZm6QBwrau().aDh6DUrrBG(GuidFactory.GuidKind.MeshInstance,
+                        node.GetObjectGUID(), variant.NMiCcagsHa(), variant.SortIndex);
+                    variant.SortIndex = variant.SortIndex + 1;
+                    variantNode.SetName(variant.Name + "_" + (instanceGuid & 65535L));
+                    variantNode.SetObjectGUID(node.GetObjectGUID(), instanceGuid, false);
+                    variantNode.SetInstanceGUID(variant.NMiCcagsHa());
+                    ((C3DBaseObject) instance).SetIntCustomData(SceneExporter.CollapseFilterId,
+                        (int)(GetCustomValue() & 0xFFFFFFFFL));
+                }
+
+                if (GetJsonData() != string.Empty)
+                {
+                    node.SetJsonData(GetJsonData());
+                }
+
+                if (GetParameters() != null)
+                {
+                    node.SetParametersInfos(GetParameters());
+                }
+
+                if (!string.IsNullOrEmpty(GetSubstitutionKey()))
+                {
+                    node.SetSubstitutionKey(GetSubstitutionKey());
+                }
+            }
+
+            List<SceneNode> childsToRemove = new List<SceneNode>(GetChildren().Count);
+
+            foreach (SceneNode child in GetChildren())
+            {
+                int newComponents = child.BuildScene(exportParam, scene, node, useInstances);
+                if (newComponents == 0)
+                {
+                    childsToRemove.Add(child);
+                }
+                else
+                {
+                    count += newComponents;
+                }
+            }
+
+            foreach (SceneNode child in childsToRemove)
+            {
+                GetChildren().Remove(child);
+            }
+
+            return count;
+        }
+
+        internal bool HasValidChildren()
+        {
+            if (GetSourceObjects() != null && GetSourceObjects().Count > 0)
+            {
+                return false;
+            }
+
+            foreach (SceneNode child in GetChildren())
+            {
+                if (!child.HasValidChildren())
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        internal void ReleaseNode()
+        {
+            if (!HasValidChildren())
+            {
+                return;
+            }
+
+            GetChildren().Clear();
+            GetSourceObjects().Clear();
+
+            if (parent != null)
+            {
+                parent.GetChildren().Remove(this);
+            }
+        }
+    }
+}

@@ -1,0 +1,237 @@
+namespace MaterialImport {
+    using System;
+    using DalnoRo.Framework.Mootools;
+    using DalnoRo.Framework.MathLib;
+    using System.Runtime.CompilerServices;
+    
+    internal class MaterialRecord {
+        
+        private long objectGuid;
+        
+        private System.String name;
+        
+        private DocumentModel.SceneExporter exporter;
+        
+        private DalnoRo.Framework.MathLib.Color3 diffuseColor;
+        
+        private System.String lookupKey;
+        
+        private System.Single opacity;
+        
+        private DalnoRo.Framework.Mootools.C3DMaterial material;
+        
+        private System.Single glossiness;
+        
+        private System.Single specularity;
+        
+        private System.Single emissiveness;
+        
+        private System.Single reflectance;
+        
+        private System.String jsonData;
+        
+        private System.String substitutionKey;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal long GetObjectGuid ( ) {
+            return this.objectGuid;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal void SetObjectGuid (long value ) {
+            this.objectGuid = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal System.String GetName ( ) {
+            return this.name;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal void SetName2 (System.String value ) {
+            this.name = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        private DocumentModel.SceneExporter GetExporter ( ) {
+            return this.exporter;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        private void SetExporter (DocumentModel.SceneExporter value ) {
+            this.exporter = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal DalnoRo.Framework.MathLib.Color3 GetDiffuseColor ( ) {
+            return this.diffuseColor;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal void SetDiffuseColor2 (DalnoRo.Framework.MathLib.Color3 value ) {
+            this.diffuseColor = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal System.String GetLookupKey ( ) {
+            return this.lookupKey;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal void SetLookupKey (System.String value ) {
+            this.lookupKey = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal System.Single GetOpacity ( ) {
+            return this.opacity;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal void SetOpacity (System.Single value ) {
+            this.opacity = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal DalnoRo.Framework.Mootools.C3DMaterial GetMaterial ( ) {
+            return this.material;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal void SetMaterial (DalnoRo.Framework.Mootools.C3DMaterial value ) {
+            this.material = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal System.Single GetGlossiness ( ) {
+            return this.glossiness;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal void SetGlossiness (System.Single value ) {
+            this.glossiness = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal System.Single GetSpecularity ( ) {
+            return this.specularity;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal void SetSpecularity (System.Single value ) {
+            this.specularity = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal System.Single GetEmissiveness ( ) {
+            return this.emissiveness;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal void SetEmissiveness (System.Single value ) {
+            this.emissiveness = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal System.Single GetReflectance ( ) {
+            return this.reflectance;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal void SetReflectance (System.Single value ) {
+            this.reflectance = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal System.String GetJsonData ( ) {
+            return this.jsonData;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal void SetJsonData3 (System.String value ) {
+            this.jsonData = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal System.String GetSubstitutionKey ( ) {
+            return this.substitutionKey;
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        [System.Runtime.CompilerServices.SpecialName]
+        internal void SetSubstitutionKey3 (System.String value ) {
+            this.substitutionKey = value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal void ApplyMaterial (DocumentModel.SceneExporter exporter , DalnoRo.Framework.Mootools.C3DScene scene ) {
+            System.String diffuseMap = System.String.Empty;
+            if (this.GetLookupKey() == null || !exporter.GetCustomData().TryGetValue(this.GetLookupKey(), out diffuseMap))
+            {
+                diffuseMap = System.String.Empty;
+            }
+            this.SetMaterial(scene.CreateMaterial());
+            this.GetMaterial().SetName(this.GetName());
+            this.GetMaterial().SetDiffuseColor(0u, this.GetDiffuseColor().Red, this.GetDiffuseColor().Green, this.GetDiffuseColor().Blue);
+            ApplyTransparency(this.GetMaterial(), 0u, (1f - this.GetOpacity()));
+            ApplyObjectGuid(this.GetMaterial(), this.GetObjectGuid());
+            if (this.GetJsonData() != System.String.Empty)
+            {
+                this.GetMaterial().SetJsonData(this.GetJsonData());
+            }
+            if (this.GetSubstitutionKey() != System.String.Empty)
+            {
+                ApplySubstitutionKey(this.GetMaterial(), this.GetSubstitutionKey());
+            }
+            if (diffuseMap != System.String.Empty)
+            {
+                ApplyDiffuseMaps(this.GetMaterial(), diffuseMap, 0);
+            }
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void ApplyTransparency (System.Object material , System.UInt32 layer , System.Single factor ) {
+            ((DalnoRo.Framework.Mootools.C3DMaterial)(material)).SetTransparencyFactor(layer, factor);
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void ApplyObjectGuid (System.Object material , System.Int64 guid ) {
+            ((DalnoRo.Framework.Mootools.C3DMaterial)(material)).SetObjectGUID(guid);
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void ApplySubstitutionKey (System.Object material , System.Object key ) {
+            ((DalnoRo.Framework.Mootools.C3DMaterial)(material)).SetSubstitutionKey(((System.String)(key)));
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static System.Object ApplyDiffuseMaps (System.Object material , System.Object maps , System.Int32 layer ) {
+            return ((DalnoRo.Framework.Mootools.C3DMaterial)(material)).SetDiffuseMaps(((System.String)(maps)), layer);
+        }
+    }
+}

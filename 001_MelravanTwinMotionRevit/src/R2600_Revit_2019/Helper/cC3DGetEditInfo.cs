@@ -1,0 +1,186 @@
+using Autodesk.Revit.DB;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace RevitDocumentCache
+{
+	// Caches hidden and isolated element ids and bounds per document.
+	internal partial class DocumentElementCache
+	{
+		private static DocumentElementCache instance;
+		private HashSet<long> pendingHiddenIds;
+		private Dictionary<string, HashSet<long>> hiddenIds;
+		private Dictionary<string, HashSet<long>> isolatedIds;
+		private Dictionary<string, BoundingBoxXYZ> bounds;
+		
+		protected DocumentElementCache()
+		{
+			this.hiddenIds = new Dictionary<string, HashSet<long>>();
+			this.isolatedIds = new Dictionary<string, HashSet<long>>();
+			this.bounds = new Dictionary<string, BoundingBoxXYZ>();
+			InitializeInstance(this);
+		}
+
+		internal static DocumentElementCache GetInstance()
+		{
+			if (DocumentElementCache.instance == null)
+			{
+				DocumentElementCache.instance = new DocumentElementCache();
+			}
+
+			return DocumentElementCache.instance;
+		}
+
+		/// <summary>
+		/// Stores a pending set of hidden ids; a null set commits the pending ids
+		/// (or an empty set) to the document.
+		/// </summary>
+		internal void SetHiddenIds(Document document, HashSet<long> ids)
+		{
+			if (ids != null)
+			{
+				this.pendingHiddenIds = ids;
+			}
+			else
+			{
+				this.hiddenIds.Remove(document.PathName);
+				if (this.pendingHiddenIds != null)
+				{
+					this.hiddenIds.Add(document.PathName, this.pendingHiddenIds);
+					this.pendingHiddenIds = null;
+				}
+				else
+				{
+					this.hiddenIds.Add(document.PathName, new HashSet<long>());
+				}
+			}
+		}
+
+		/// <summary>
+		/// Checks whether the element is hidden in the document
+		/// </summary>
+		internal bool IsHidden(Document document, long elementId)
+		{
+			HashSet<long> ids;
+			if (DocumentElementCache.AlwaysFalse() || (!this.hiddenIds.TryGetValue((string)GetPathName(document), out ids) || ids == null || !ids.Contains(elementId)))
+			{
+				return false;
+			}
+
+			return true;
+		}
+
+		/// <summary>
+		/// gets the hidden element ids of the document
+		/// </summary>
+		internal HashSet<long> GetHiddenIds(Document document)
+		{
+			HashSet<long> ids;
+			if (!this.hiddenIds.TryGetValue(document.PathName, out ids))
+			{
+				return new HashSet<long>();
+			}
+
+			return ids;
+		}
+
+		/// <summary>
+		/// Replaces the isolated element ids of the document
+		/// </summary>
+		internal void SetIsolatedIds(Document document, HashSet<long> ids)
+		{
+			this.isolatedIds.Remove(document.PathName);
+			this.isolatedIds.Add(document.PathName, ids);
+		}
+
+		internal HashSet<long> GetIsolatedIds(Document document)
+		{
+			HashSet<long> ids;
+			if (!this.isolatedIds.TryGetValue(document.PathName, out ids))
+			{
+				return new HashSet<long>();
+			}
+
+			return ids;
+		}
+
+		internal bool IsIsolated(Document document, long elementId)
+		{
+			HashSet<long> ids;
+			if (!this.isolatedIds.TryGetValue(document.PathName, out ids) || ids == null || !ids.Contains(elementId))
+			{
+				return false;
+			}
+			return true;
+		}
+
+
+		/// <summary>
+		/// gets true, if positioning changed
+		/// </summary>
+		internal bool StoreBounds(Document document, BoundingBoxXYZ boundingBox)
+		{
+			BoundingBoxXYZ stored = null;
+			BoundingBoxXYZ copy;
+			if (this.bounds.TryGetValue((string)GetPathName(document), out stored))
+			{
+				if (boundingBox == null)
+				{
+					this.bounds.Remove((string)GetPathName(document));
+					return true;
+				}
+
+				if (stored != null)
+				{
+					if (stored.Max.IsAlmostEqualTo((XYZ)GetMax(boundingBox)))
+					{
+						if (((XYZ)GetMin(stored)).IsAlmostEqualTo(boundingBox.Min) && ((Transform)GetTransform(stored)).AlmostEqual(boundingBox.Transform))
+						{
+							return false;
+						}
+					}
+				}
+
+				copy = new BoundingBoxXYZ();
+				copy.Max = new XYZ(((XYZ)GetMax(boundingBox)).X, boundingBox.Max.Y, boundingBox.Max.Z);
+				copy.Min = new XYZ(boundingBox.Min.X, boundingBox.Min.Y, boundingBox.Min.Z);
+				copy.Transform = new Transform((Transform)GetTransform(boundingBox));
+				this.bounds.Remove((string)GetPathName(document));
+			}
+			else
+			{
+				if (boundingBox == null)
+				{
+					return false;
+				}
+
+				copy = new BoundingBoxXYZ();
+				SetMax(copy, new XYZ(boundingBox.Max.X, boundingBox.Max.Y, GetZ(boundingBox.Max)));
+				copy.Min = new XYZ(boundingBox.Min.X, boundingBox.Min.Y, ((XYZ)GetMin(boundingBox)).Z);
+				copy.Transform = new Transform((Transform)GetTransform(boundingBox));
+			}
+
+			this.bounds.Add(document.PathName, copy);
+			return true;
+		}
+
+		/// <summary>
+		/// if Revit file is closed, its hidden ids and bounds are removed
+		/// </summary>
+		internal void RemoveDocument(Document document)
+		{
+			this.hiddenIds.Remove(document.PathName);
+			this.bounds.Remove(document.PathName);
+		}
+
+		internal static bool AlwaysTrue() { return true; }
+		internal static bool AlwaysFalse() { return false; }
+		internal static object GetPathName(object document) { return ((Document)document).PathName; }
+		internal static double GetZ(object point) { return ((XYZ)point).Z; }
+		internal static void SetMax(object boundingBox, object point) { ((BoundingBoxXYZ)boundingBox).Max = (XYZ)point; }
+		internal static object GetMin(object boundingBox) { return ((BoundingBoxXYZ)boundingBox).Min; }
+		internal static object GetTransform(object boundingBox) { return ((BoundingBoxXYZ)boundingBox).Transform; }
+		internal static object GetMax(object boundingBox) { return ((BoundingBoxXYZ)boundingBox).Max; }
+	}
+}

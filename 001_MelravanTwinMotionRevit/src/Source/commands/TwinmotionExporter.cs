@@ -1,0 +1,206 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+using Melravan.TwinMotion.Revit;
+using Diagnostics2;
+using Localization;
+using RevitMaterialExport;
+
+namespace Melravan.TwinMotion.Revit
+{
+	[Transaction(TransactionMode.Manual)]
+	[Regeneration(RegenerationOption.Manual)]
+	public class TwinmotionExporter : IExternalCommand, ITwinMotionExporter
+	{
+		private Autodesk.Revit.ApplicationServices.Application uiApp;
+
+		private Autodesk.Revit.DB.Document doc;
+
+		private UIDocument UIDoc;
+
+		private ExportSettingsDialog progressDialog;
+
+		internal string TexturesPath = "";
+
+		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+		{
+			uiApp = commandData.Application.Application;
+			UIDoc = commandData.Application.ActiveUIDocument;
+			doc = commandData.Application.ActiveUIDocument.Document;
+			if (UIDoc.ActiveView == null || !(UIDoc.ActiveView is Autodesk.Revit.DB.View3D))
+			{
+				Autodesk.Revit.DB.View3D view3D = MaterialLibraryHelper.Find3DView(doc);
+				if (view3D != null)
+				{
+					UIDoc.ActiveView = view3D;
+				}
+			}
+			if (!MaterialLibraryHelper.IsThreeDViewActive(commandData.Application, null, true))
+			{
+				if (UIDoc == null)
+				{
+					MessageBox.Show(Strings.GetString("DLG_OPEN_DOCUMENT"), Strings.GetString("DLG_OPEN_DOCUMENT_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				}
+				else
+				{
+					MessageBox.Show(Strings.GetString("DLG_OPEN_3DVIEW"), Strings.GetString("DLG_OPEN_3DVIEW_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				}
+				return Result.Cancelled;
+			}
+			if (string.IsNullOrEmpty(GetSceneName()))
+			{
+				MessageBox.Show(Strings.GetString("DLG_SAVE_DOCUMENT"), Strings.GetString("DLG_SAVE_DOCUMENT_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			}
+			IWin32Window win = Control.FromHandle(Process.GetCurrentProcess().MainWindowHandle);
+			progressDialog = new ExportSettingsDialog(this, UIDoc);
+			progressDialog.ShowDialog(win);
+			return Result.Cancelled;
+		}
+
+		public string GetSceneName()
+		{
+			if (MaterialLibraryHelper.TryGetFileNameWithoutExtension(doc.PathName, out var key))
+			{
+				return key;
+			}
+			return "scene";
+		}
+
+		public ExportResult StartExport(string destPath, ExportSettings exportData)
+		{
+			if (string.Equals(destPath, string.Empty))
+			{
+				Logger.Log("ErrorReturned", "Invalid path");
+				return ExportResult.NothingDone;
+			}
+			Transaction obj = new Transaction(doc);
+			obj.Start("Export");
+			ExportResult exportResult = ExportResult.NothingDone;
+			try
+			{
+				progressDialog.UpdateProgress(10);
+				string directoryName = Path.GetDirectoryName(destPath);
+				string text = "textures";
+				if (exportData.ExportTextures == ExportSettings.TextureExportMode.SaveTexturesInTempFolderOnly)
+				{
+					text = "tmp";
+				}
+				TexturesPath = directoryName + "\\" + text;
+				try
+				{
+					if (exportData.ExportTextures != 0)
+					{
+						Directory.CreateDirectory(TexturesPath);
+						MaterialLibraryHelper.LoadLibraryPathsFromRegistry(directoryName);
+					}
+				}
+				catch (Exception ex)
+				{
+					Logger.LogException("Texture CreateDirectory", ex);
+				}
+				MaterialLibraryHelper.FillExcludedCategories(doc.ActiveView, exportData.GetFlipTextures());
+				progressDialog.UpdateProgress(20);
+				DocumentModel.SceneExporter sceneExporter = new DocumentModel.SceneExporter(destPath);
+				Autodesk.Revit.DB.View3D view3D = null;
+				view3D = (doc.ActiveView as Autodesk.Revit.DB.View3D);
+				bool flag = false;
+				if (view3D != null)
+				{
+					flag = ExportView3D(sceneExporter, sceneExporter.GetDocument(), doc, view3D, exportData);
+				}
+				else
+				{
+					Logger.Log("ErrorReturned", "No active 3D view found");
+				}
+				progressDialog.UpdateProgress(90);
+				if (flag)
+				{
+					flag = false;
+					int num6 = sceneExporter.SaveScene(exportData.ExportTextures == ExportSettings.TextureExportMode.SaveTexturesInTempFolderOnly, exportData.CollapseMode, exportData.GetExportMaterials(), exportData.ExportDetail == ExportSettings.DetailLevel.ExportMinimalData);
+					if (num6 == 1)
+					{
+						flag = true;
+					}
+					if (!flag)
+					{
+						if ((sceneExporter.GetDocument() != null && sceneExporter.GetDocument().ValidateItems()) || num6 == 0)
+						{
+							exportResult = ExportResult.NothingDone;
+						}
+						else
+						{
+							if (sceneExporter.GetDocument() == null)
+							{
+								Logger.Log("ErrorReturned", "Scene is null");
+							}
+							else
+							{
+								Logger.Log("ErrorReturned", "Save returned an error code " + num6);
+							}
+							exportResult = ExportResult.ErrorReturned;
+						}
+					}
+					else
+					{
+						exportResult = ExportResult.AllDone;
+					}
+				}
+				else
+				{
+					Logger.Log("ErrorReturned", "Export not completed");
+				}
+				progressDialog.UpdateProgress(95);
+				if (exportData.ExportTextures == ExportSettings.TextureExportMode.SaveTexturesInTempFolderOnly && Directory.Exists(TexturesPath))
+				{
+					string[] files = Directory.GetFiles(TexturesPath);
+					for (int i = 0; i < files.Length; i++)
+					{
+						FileInfo fileInfo = new FileInfo(files[i]);
+						fileInfo.Attributes = FileAttributes.Normal;
+					}
+					Directory.Delete(TexturesPath, recursive: true);
+				}
+				sceneExporter.CloseImporter();
+				sceneExporter = null;
+				progressDialog.UpdateProgress(100);
+			}
+			catch (Exception ex2)
+			{
+				Logger.LogException("StartExport", ex2);
+			}
+			obj.Commit();
+			return exportResult;
+		}
+
+		internal bool ExportView3D(DocumentModel.SceneExporter twiFile, SceneExport.SceneBuilder twiScene, Autodesk.Revit.DB.Document document, Autodesk.Revit.DB.View3D view3D, ExportSettings exportData)
+		{
+			RevitModelExport.ModelExportContext exportContext = new RevitModelExport.ModelExportContext(uiApp, twiFile, UIDoc, twiScene, document, exportData);
+			Autodesk.Revit.DB.CustomExporter customExporter = new Autodesk.Revit.DB.CustomExporter(document, exportContext);
+			exportContext.progressCallback += OnExportProgress;
+			try
+			{
+				exportContext.twinmotionExporter = this;
+				customExporter.ShouldStopOnError = false;
+				customExporter.IncludeGeometricObjects = false;
+				customExporter.Export(view3D);
+				exportContext.progressCallback -= OnExportProgress;
+				return true;
+			}
+			catch (Exception ex)
+			{
+				Logger.LogException("ExportView3D", ex);
+			}
+			exportContext.progressCallback -= OnExportProgress;
+			return false;
+		}
+
+		private void OnExportProgress(float percentage)
+		{
+			progressDialog.UpdateProgress(30 + (int)(50f * percentage));
+		}
+	}
+}

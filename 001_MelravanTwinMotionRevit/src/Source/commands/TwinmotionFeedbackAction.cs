@@ -1,0 +1,34 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using System;
+using System.Diagnostics;
+using Melravan.TwinMotion.Revit;
+using Diagnostics2;
+using Localization;
+
+namespace Melravan.TwinMotion.Revit
+{
+	[Transaction(TransactionMode.Manual)]
+	[Regeneration(RegenerationOption.Manual)]
+	public class TwinmotionFeedbackAction : IExternalCommand
+	{
+		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+		{
+			Result result = Result.Succeeded;
+			try
+			{
+				string text = Strings.GetString("HELPLINK");
+				if (!string.IsNullOrEmpty(text))
+				{
+					Process.Start(text);
+				}
+			}
+			catch (Exception o)
+			{
+				Logger.LogException("NotifyUpdateForm linkLabel", o);
+			}
+			return result;
+		}
+	}
+}

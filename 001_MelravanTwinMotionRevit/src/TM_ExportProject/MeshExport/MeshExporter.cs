@@ -1,0 +1,174 @@
+using System.Collections.Generic;
+using DocumentModel;
+using MaterialImport;
+
+namespace MeshExport
+{
+    internal class MeshExporter
+    {
+        long id;
+
+        int sortIndex;
+
+        DalnoRo.Framework.Mootools.C3DGeomObject geomObject;
+
+        DalnoRo.Framework.Mootools.C3DSceneNode sceneNode;
+
+        string name;
+
+        SceneExporter                   exporter;
+        int                             materialId;
+        LinkedList<MeshVertex>          vertices;
+        LinkedList<uint>                indices;
+
+        internal long        Id { get { return id; } private set { id = value; } }
+        internal int         SortIndex { get { return sortIndex; } set { sortIndex = value; } }
+        internal DalnoRo.Framework.Mootools.C3DGeomObject GeomObject { get { return geomObject; } set { geomObject = value; } }
+        internal DalnoRo.Framework.Mootools.C3DSceneNode SceneNode { get { return sceneNode; } set { sceneNode = value; } }
+        internal string      Name { get { return name; } set { name = value; } }
+                 SceneExporter                   Exporter { get { return exporter; } set { exporter = value; } }
+        internal int                             MaterialId { get { return materialId; } set { materialId = value; } }
+        internal LinkedList<MeshVertex>          Vertices { get { return vertices; } set { vertices = value; } }
+        internal LinkedList<uint>                Indices { get { return indices; } set { indices = value; } }
+
+        public MeshExporter(SceneExporter exporter, long id, string name)
+        {
+            MaterialId = -1;
+            Vertices = new LinkedList<MeshVertex>();
+
+            Indices = new LinkedList<uint>();
+            Exporter = exporter;
+            Id = id;
+            Name = name;
+        }
+
+        internal int ComputeBounds(ref Autodesk.Revit.DB.XYZ min, ref Autodesk.Revit.DB.XYZ max)
+        {
+            double 
+                minX = double.MaxValue, 
+                minY = double.MaxValue, 
+                minZ = double.MaxValue, 
+                maxX = double.MinValue, 
+                maxY = double.MinValue, 
+                maxZ = double.MinValue;
+
+            foreach (var vertex in Vertices)
+            {
+                var position = vertex.Position;
+
+                if (position.X > maxX) { maxX = position.X; }
+                if (position.Y > maxY) { maxY = GetY(position); }
+                if (position.Z > maxZ) { maxZ = position.Z; }
+
+                if (position.X < minX) { minX = position.X; }
+                if (GetY(position) < minY) { minY = position.Y; }
+                if (position.Z < minZ) { minZ = GetZ(position); }
+            }
+
+            min = new Autodesk.Revit.DB.XYZ(minX, minY, minZ);
+            max = new Autodesk.Revit.DB.XYZ(maxX, maxY, maxZ);
+            return 0;
+        }
+
+        internal bool FillGeometry(
+            SceneExporter exporter, 
+            DalnoRo.Framework.Mootools.C3DScene scene, 
+            DalnoRo.Framework.Mootools.C3DGeomObject geomObject)
+        {
+            if (Vertices.Count == 0) { return false; }
+
+            if (Indices.Count == 0)
+            {
+                return false;
+            }
+
+            var localPoints = geomObject.GetPointList();
+            localPoints.SetSize(CountVertices(Vertices));
+
+            var uvwChannel = (DalnoRo.Framework.Mootools.CUVWChannel)CreateUvwChannel(geomObject, 0);
+            var uvwPoints = uvwChannel.GetUVWPointList();
+            uvwPoints.SetSize(Vertices.Count);
+
+            var index = 0;
+            {
+                foreach (var vertex in Vertices)
+                {
+                    var localPoint = vertex.Position;
+
+                    localPoints.SetElementAt(
+                        index,
+                        (float)localPoint.X,
+                        (float)GetY(localPoint),
+                        (float)localPoint.Z
+                    );
+                    if ((object)vertex.TexCoord != null)
+                    {
+                        uvwPoints.SetElementAt(
+                            index,
+                            (float)GetU(vertex.TexCoord),
+                            -(float)vertex.TexCoord.V,
+                            0f
+                        );
+                    }
+
+
+                    index++;
+                }
+            }
+
+            var faces = geomObject.GetFaceList();
+
+            var uvwFaces = (DalnoRo.Framework.Mootools.CUVWFaceList)GetUvwFaceList(uvwChannel);
+            uvwFaces.SetSize(Indices.Count, 3);
+
+            index = 0;
+            var faceMaterialId = 0;
+
+            MaterialRecord material = null;
+            exporter.GetHandlers().TryGetValue(MaterialId, out material);
+            if (material != null)
+            {
+                faceMaterialId = material.GetMaterial().GetMaterialID();
+            }
+
+            faces.SetSize(Indices.Count, 3);
+
+            var triangle = new int[3];
+
+            foreach (var vertexIndex in Indices)
+            {
+                triangle[index % 3] = (int)vertexIndex;
+                index++;
+
+                if (index % 3 != 0) { continue; }
+
+                SetPolygon(faces, index / 3, 3, triangle, faceMaterialId);
+
+                uvwFaces.SetPolySize(index / 3, 3, triangle);
+            }
+
+            CleanGeometry(geomObject);
+
+            return true;
+        }
+
+        internal static int CountVertices(object vertices){ return ((LinkedList<MeshVertex>)vertices).Count; }
+        internal static double GetY(object point){ return ((Autodesk.Revit.DB.XYZ)point).Y; }
+        internal static double GetZ(object point){ return ((Autodesk.Revit.DB.XYZ)point).Z; }
+        internal static object CreateUvwChannel(object geomObject, int channel){ return ((DalnoRo.Framework.Mootools.C3DGeomObject)geomObject).CreateUVWChannel(channel); }
+        internal static double GetU(object uv){ return ((Autodesk.Revit.DB.UV)uv).U; }
+        internal static object GetUvwFaceList(object uvwChannel){ return ((DalnoRo.Framework.Mootools.CUVWChannel)uvwChannel).GetUVWFaceList(); }
+        internal static void SetPolygon(object faces, int face, int size, object polygon, int materialId){ ((DalnoRo.Framework.Mootools.C3DFaceList)faces).SetPolySize(face, size, (int[])polygon, materialId); }
+        internal static void CleanGeometry(object geomObject){ ((DalnoRo.Framework.Mootools.C3DGeomObject)geomObject).Clean(); }
+
+        internal class MeshVertex
+        {
+            internal Autodesk.Revit.DB.XYZ Normal;
+
+            internal Autodesk.Revit.DB.XYZ Position;
+
+            internal Autodesk.Revit.DB.UV TexCoord;
+        }
+    }
+
+}
