@@ -56,6 +56,11 @@ namespace DalnoRo.Framework.Mootools
 			Module1.CFaceList___native_SetChannel((CFaceList*) ( m_native), 1, true);
 		} // C3DFaceList::SetSize(int p_size, int defaultSize)
 
+		public unsafe void SetPolySize(int p_index, int p_size, int[] p_indices, int p_materialId)
+		{
+			Module1.CFaceList___native_SetPolySize((CFaceList*) ( m_native), p_index, p_size, p_indices, p_materialId);
+		} // C3DFaceList::SetPolySize(int p_index, int p_size, int[] p_indices, int p_materialId)
+
 		internal unsafe mootools.C3DFaceList* getNative()
 		{
 			return m_native;

@@ -36,6 +36,16 @@ namespace DalnoRo.Framework.Mootools
 			return (int) ( Module1.CElementArray___native_GetSize((CElementArray*) ( m_native)));
 		} // C3DPointList::GetSize()
 
+		public unsafe void SetSize(int p_size)
+		{
+			Module1.CElementArray___native_SetSize((CElementArray*) ( m_native), p_size);
+		} // C3DPointList::SetSize(int p_size)
+
+		public unsafe void SetElementAt(int p_index, float p_x, float p_y, float p_z)
+		{
+			Module1.C3DPointList___native_SetElementAt(m_native, p_index, p_x, p_y, p_z);
+		} // C3DPointList::SetElementAt(int p_index, float p_x, float p_y, float p_z)
+
 		// C3DPointList::GetFirst
 		public unsafe C3DPoint GetFirst()
 		{

@@ -21,6 +21,11 @@ namespace DalnoRo.Framework.Mootools
 		{
 		} // CNormalFace::__dispose()
 
+		// The class constructor
+		internal unsafe CNormalFace(mootools.CNormalFace* p_face, [MarshalAs(UnmanagedType.I1)] bool p_ownsNativeObject): base((mootools.CFace*) ( p_face), p_ownsNativeObject)
+		{
+		} // CNormalFace::CNormalFace(CNormalFace* p_face, System.Boolean p_ownsNativeObject)
+
 		internal unsafe mootools.CNormalFace* getNativeCNormalFace()
 		{
 			return (mootools.CNormalFace*) ( m_native);

@@ -36,6 +36,16 @@ namespace DalnoRo.Framework.Mootools
 			return (int) ( Module1.CElementArray___native_GetSize((CElementArray*) ( m_native)));
 		} // CUVWPointList::GetSize()
 
+		public unsafe void SetSize(int p_size)
+		{
+			Module1.CElementArray___native_SetSize((CElementArray*) ( m_native), p_size);
+		} // CUVWPointList::SetSize(int p_size)
+
+		public unsafe void SetElementAt(int p_index, float p_u, float p_v, float p_w)
+		{
+			Module1.CUVWPointList___native_SetElementAt(m_native, p_index, p_u, p_v, p_w);
+		} // CUVWPointList::SetElementAt(int p_index, float p_u, float p_v, float p_w)
+
 		// CUVWPointList::GetFirst
 		public unsafe CUVWPoint GetFirst()
 		{
