@@ -77,7 +77,7 @@ namespace Melravan.TwinMotion.Revit
             m_ExternalEvent = ExternalEvent.Create(eventManager);
             m_ExternalEvent.Raise();
 
-            ExportSettingsStore.Load();
+            ExportSettingsStore.LoadSettings();
             if (!RibbonBuilder.CreateRibbon(application))
             {
                 return Result.Failed;

@@ -7,10 +7,10 @@ using System.Linq;
 
 namespace ObjectHandles
 {
-  internal partial class HandleIndex
+  internal partial class GuidFactory
   {
     [MethodImpl(MethodImplOptions.NoInlining)]
-    protected HandleIndex()
+    protected GuidFactory()
     {
       this.itemsByGroup = new Dictionary<int, HashSet<long>>();
       this.groupByItem = new Dictionary<long, int>();
@@ -74,19 +74,19 @@ namespace ObjectHandles
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal long BuildHandle(HandleIndex.ObjectKind kind, int id, int index)
+    internal long BuildHandle(GuidFactory.GuidKind kind, int id, int index)
     {
       return (((0L | (long)id & 4294967295L) << 5 | (long)kind & 31L) << 11 | (long)index & 2047L) << 16;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static HandleIndex GetInstance()
+    internal static GuidFactory GetInstance()
     {
-      if (HandleIndex.instance == null)
+      if (GuidFactory.instance == null)
       {
-        HandleIndex.instance = new HandleIndex();
+        GuidFactory.instance = new GuidFactory();
       }
-      return HandleIndex.instance;
+      return GuidFactory.instance;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -111,7 +111,7 @@ namespace ObjectHandles
       List<long> list = new List<long>(elementIds.Count);
       foreach (int elementId in elementIds)
       {
-        list.Add(this.BuildHandle(HandleIndex.ObjectKind.Mesh, elementId, 0));
+        list.Add(this.BuildHandle(GuidFactory.GuidKind.Mesh, elementId, 0));
       }
       return list;
     }
@@ -119,11 +119,11 @@ namespace ObjectHandles
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal long BuildMeshHandle(int elementId)
     {
-      return this.BuildHandle(HandleIndex.ObjectKind.Mesh, elementId, 0);
+      return this.BuildHandle(GuidFactory.GuidKind.Mesh, elementId, 0);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal long PackHandle(HandleIndex.ObjectKind kind, long source, long flags, int index)
+    internal long PackHandle(GuidFactory.GuidKind kind, long source, long flags, int index)
     {
       return ((source >> 32 & 4294967295L) << 5 | (long)kind & 31L) << 27 | (flags & 134152192L | (long)index & 65535L);
     }
@@ -134,7 +134,31 @@ namespace ObjectHandles
       return Encoding.Unicode;
     }
 
-    private static HandleIndex instance;
+    // 5 bits of a handle: the kind of object it stands for.
+    internal enum GuidKind
+    {
+      Unknown = 0,
+      INTEXT_ID_GENERAL = 1,
+      INTEXT_ID_MATERIAL = 2,
+      INTEXT_ID_INSTANCE = 3,
+      Mesh = 4,
+      Element = 4,
+      INTEXT_ID_LINK = 5,
+      Link = 5,
+      revit_root_element = 6,
+      revit_display_element = 7,
+      INTEXT_ID_LIGHT = 8,
+      Light = 8,
+      INTEXT_ID_RPC = 9,
+      Rpc = 9,
+      INTEXT_ID_TIMELINE_ANIMATION = 10,
+      View = 10,
+      MeshInstance = 11,
+      collection_info = 12,
+      Geometry = 13,
+    }
+
+    private static GuidFactory instance;
 
     private Dictionary<int, HashSet<long>> itemsByGroup;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
-using juOeI2J0h2iDBTEJMc;
+using Diagnostics2;
 using Melravan.TwinMotion.Revit;
 using System.Linq;
 
@@ -30,7 +30,7 @@ namespace Localization
         {
           return result;
         }
-        Logger.kpmOVSeEgC("Missing GetLocString:" + key, null);
+        Logger.LogException("Missing GetLocString:" + key, null);
       }
       return key;
     }
@@ -59,7 +59,7 @@ namespace Localization
         try
         {
           Dictionary<string, string> dictionary = new Dictionary<string, string>();
-          StreamReader streamReader = new StreamReader(Path.Combine(ExporterApp.diDbnBTEJM, (string)Localizer.BuildLocFilePath("loc", language, ".txt")));
+          StreamReader streamReader = new StreamReader(Path.Combine(ExporterApp.AssemblyDirectory, (string)Localizer.BuildLocFilePath("loc", language, ".txt")));
           string line;
           string[] parts;
           string value;
@@ -140,7 +140,7 @@ namespace Localization
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal static void LogError(object message, object exception)
     {
-      Logger.kpmOVSeEgC((string)message, (Exception)exception);
+      Logger.LogException((string)message, (Exception)exception);
     }
   }
 }

@@ -29,22 +29,22 @@ namespace RibbonIntegration
         application.CreateRibbonTab("Twinmotion");
         Localization.Localizer.GetLocalizedString("RIBBON_CATEGORY");
         RibbonPanel ribbonPanel = application.CreateRibbonPanel("Twinmotion", "TwinmotionPanel");
-        PushButtonData pushButtonData = new PushButtonData("VisualizeButton", Localization.Localizer.GetLocalizedString("TOOLBAR_VISUALIZE"), ExporterApp.juOb4eI20h, "Melravan.TwinMotion.Revit.TwinmotionVisualize")
+        PushButtonData pushButtonData = new PushButtonData("VisualizeButton", Localization.Localizer.GetLocalizedString("TOOLBAR_VISUALIZE"), ExporterApp.AssemblyPath, "Melravan.TwinMotion.Revit.TwinmotionVisualize")
         {
-          LargeImage = new BitmapImage(new Uri(Path.Combine(ExporterApp.diDbnBTEJM, "ICONE_VISUALIZE.png"), UriKind.Absolute))
+          LargeImage = new BitmapImage(new Uri(Path.Combine(ExporterApp.AssemblyDirectory, "ICONE_VISUALIZE.png"), UriKind.Absolute))
         };
-        pushButtonData.Image = new BitmapImage(new Uri(Path.Combine(ExporterApp.diDbnBTEJM, "ICONE_VISUALIZE.png"), UriKind.Absolute));
+        pushButtonData.Image = new BitmapImage(new Uri(Path.Combine(ExporterApp.AssemblyDirectory, "ICONE_VISUALIZE.png"), UriKind.Absolute));
         RibbonItem ribbonItem = ribbonPanel.AddItem(pushButtonData);
         RibbonBuilder.VisualizeItem = ribbonItem;
         string url = Localization.Localizer.GetLocalizedString("HELPLINK");
         ribbonItem.SetContextualHelp(new ContextualHelp(ContextualHelpType.Url, url));
-        pushButtonData = new PushButtonData("SettingsButton", Localization.Localizer.GetLocalizedString("TOOLBAR_SETTINGS"), ExporterApp.juOb4eI20h, "Melravan.TwinMotion.Revit.TwinmotionSettings");
-        pushButtonData.LargeImage = new BitmapImage(new Uri(Path.Combine(ExporterApp.diDbnBTEJM, "ICONE_SETTINGS.png"), UriKind.Absolute));
-        pushButtonData.Image = new BitmapImage(new Uri(Path.Combine(ExporterApp.diDbnBTEJM, "ICONE_SETTINGS.png"), UriKind.Absolute));
+        pushButtonData = new PushButtonData("SettingsButton", Localization.Localizer.GetLocalizedString("TOOLBAR_SETTINGS"), ExporterApp.AssemblyPath, "Melravan.TwinMotion.Revit.TwinmotionSettings");
+        pushButtonData.LargeImage = new BitmapImage(new Uri(Path.Combine(ExporterApp.AssemblyDirectory, "ICONE_SETTINGS.png"), UriKind.Absolute));
+        pushButtonData.Image = new BitmapImage(new Uri(Path.Combine(ExporterApp.AssemblyDirectory, "ICONE_SETTINGS.png"), UriKind.Absolute));
         RibbonBuilder.SettingsItem = ribbonPanel.AddItem(pushButtonData);
-        pushButtonData = new PushButtonData("ExportButton", Localization.Localizer.GetLocalizedString("TOOLBAR_EXPORT"), ExporterApp.juOb4eI20h, "Melravan.TwinMotion.Revit.TwinmotionExporter");
-        pushButtonData.LargeImage = new BitmapImage(new Uri(Path.Combine(ExporterApp.diDbnBTEJM, "ICONE_EXPORT.png"), UriKind.Absolute));
-        pushButtonData.Image = new BitmapImage(new Uri(Path.Combine(ExporterApp.diDbnBTEJM, "ICONE_EXPORT.png"), UriKind.Absolute));
+        pushButtonData = new PushButtonData("ExportButton", Localization.Localizer.GetLocalizedString("TOOLBAR_EXPORT"), ExporterApp.AssemblyPath, "Melravan.TwinMotion.Revit.TwinmotionExporter");
+        pushButtonData.LargeImage = new BitmapImage(new Uri(Path.Combine(ExporterApp.AssemblyDirectory, "ICONE_EXPORT.png"), UriKind.Absolute));
+        pushButtonData.Image = new BitmapImage(new Uri(Path.Combine(ExporterApp.AssemblyDirectory, "ICONE_EXPORT.png"), UriKind.Absolute));
         ribbonPanel.AddItem(pushButtonData);
         Localization.Localizer.LanguageChanged = (Action)Delegate.Combine(Localization.Localizer.LanguageChanged, new Action(RibbonBuilder.OnLanguageChanged));
         return true;

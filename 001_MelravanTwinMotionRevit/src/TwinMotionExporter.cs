@@ -67,5 +67,7 @@ namespace Melravan.TwinMotion.Revit
         ExportResult StartExport(string path, ExportSettings exportData);
 
         string GetSceneName();
+
+        UIDocument UIDocument { get; }
     }
 }

@@ -29,9 +29,9 @@ namespace TwinmotionRibbon
             {
                 // select language
                 var locale = Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName.ToUpper();
-                if (!Strings.SetLanguage(locale))
+                if (!Localizer.SwitchLanguage(locale))
                 {
-                    Strings.SetLanguage("EN");
+                    Localizer.SwitchLanguage("EN");
                 }
 
                 a.CreateRibbonTab("Twinmotion");
@@ -61,7 +61,7 @@ namespace TwinmotionRibbon
 
                 ribbonPanel.AddItem(pushButtonData);
 
-                Strings.LanguageChanged += OnLanguageChanged;
+                Localizer.LanguageChanged += OnLanguageChanged;
 
                 return true;
             }
@@ -79,7 +79,7 @@ namespace TwinmotionRibbon
 
         internal static string GetString(string key)
         {
-            return Strings.GetString(key);
+            return Localizer.GetLocalizedString(key);
         }
     }
 }

@@ -60,8 +60,8 @@ namespace Melravan.TwinMotion.Revit
         public ExportSettingsDialog(ITwinMotionExporter exporter)
         {
             this.InitializeComponent();
-            this.GetExportSettings();
             this.ApplyResources(true);
+            this.GetExportSettings();
 
             this.m_exporter = exporter;
             this.m_uiDocument = this.m_exporter.UIDocument;
@@ -70,11 +70,11 @@ namespace Melravan.TwinMotion.Revit
         public ExportSettingsDialog(UIDocument uiDocument)
         {
             this.InitializeComponent();
-            this.GetExportSettings();
             this.ApplyResources(true);
+            this.GetExportSettings();
             
             m_uiDocument = uiDocument;
-            m_exporter = new TwinMotionExporterRevit(this, uiDocument);
+            m_exporter = new TwinmotionExporter(this, uiDocument);
         }
         internal string OutputPath
         {
@@ -129,7 +129,45 @@ namespace Melravan.TwinMotion.Revit
             }
             catch (Exception exception)
             {
-                Logger.Log("ExportSettingsDialog", exception);
+                Logger.LogException("ExportSettingsDialog", exception);
+            }
+        }
+
+        /// <summary>
+        /// Fills the lists with their localized entries (in the order of the settings' values)
+        /// and, when asked, translates the texts of the controls that carry a key in their tag.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ApplyResources(bool translate)
+        {
+            FillList(this.ExportContent, "DLG_EXPORT_CONTENT_ALL", "DLG_EXPORT_CONTENT_SELECTION");
+            FillList(this.ExportTextures, "DLG_EXPORT_TEXTURES_NONE", "DLG_EXPORT_TEXTURES_RELATIVE", "DLG_EXPORT_TEXTURES_ABSOLUTE", "DLG_EXPORT_TEXTURES_EMBEDDED");
+            FillList(this.CollapseMode, "DLG_COLLAPSE_BY_MATERIAL", "DLG_COLLAPSE_BY_OBJECT", "DLG_COLLAPSE_BY_ELEMENT", "DLG_COLLAPSE_NONE");
+            FillList(this.ExportDetail, "DLG_EXPORT_DETAIL_LOW", "DLG_EXPORT_DETAIL_MEDIUM", "DLG_EXPORT_DETAIL_HIGH", "DLG_EXPORT_DETAIL_MINIMAL");
+            if (translate)
+            {
+                TranslateControl(this);
+            }
+        }
+
+        internal static void FillList(ComboBox list, params string[] keys)
+        {
+            list.Items.Clear();
+            foreach (string key in keys)
+            {
+                list.Items.Add(Localizer.GetLocalizedString(key));
+            }
+        }
+
+        internal static void TranslateControl(Control control)
+        {
+            if (control.Tag != null && !string.IsNullOrEmpty(control.Tag.ToString()))
+            {
+                control.Text = Localizer.GetLocalizedString(control.Tag.ToString());
+            }
+            foreach (Control child in control.Controls)
+            {
+                TranslateControl(child);
             }
         }
 
@@ -150,11 +188,11 @@ namespace Melravan.TwinMotion.Revit
         {
             try
             {
-                Process.Start(Strings.GetString("HELPLINK"));
+                Process.Start(Localizer.GetLocalizedString("HELPLINK"));
             }
             catch (Exception ex)
             {
-                Logger.Log("onlineHelplinkLabel", ex);
+                Logger.LogException("onlineHelplinkLabel", ex);
             }
         }
 
@@ -167,7 +205,7 @@ namespace Melravan.TwinMotion.Revit
             }
             catch (Exception ex)
             {
-                Logger.Log("twinMotionlinkLabel", ex);
+                Logger.LogException("twinMotionlinkLabel", ex);
             }
         }
         
@@ -203,7 +241,7 @@ namespace Melravan.TwinMotion.Revit
             }
             catch (Exception exception)
             {
-                Logger.Log("ExportButton", exception);
+                Logger.LogException("ExportButton", exception);
             }
             ExportSettingsStore.SaveDefaultSettings();
             this.OutputPath = string.Empty;
@@ -213,8 +251,8 @@ namespace Melravan.TwinMotion.Revit
             try
             {
                 fileDlg.FileName = this.m_exporter.GetSceneName();             
-                fileDlg.Title = Strings.GetString("DLG_SAVEFILE_TITLE");
-                fileDlg.Filter = Strings.GetString("DLG_SAVEFILE_FILTER");
+                fileDlg.Title = Localizer.GetLocalizedString("DLG_SAVEFILE_TITLE");
+                fileDlg.Filter = Localizer.GetLocalizedString("DLG_SAVEFILE_FILTER");
             }
             catch (Exception)
             {
@@ -295,17 +333,17 @@ namespace Melravan.TwinMotion.Revit
 
             if (exportResult == ExportResult.NothingDone)
             {
-                System.Windows.Forms.MessageBox.Show(Strings.GetString("DLG_RESULTS_NOTHING"), Strings.GetString("DLG_RESULTS_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                System.Windows.Forms.MessageBox.Show(Localizer.GetLocalizedString("DLG_RESULTS_NOTHING"), Localizer.GetLocalizedString("DLG_RESULTS_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
             else if (exportResult != ExportResult.AllDone)
             {
-                System.Windows.Forms.MessageBox.Show(Strings.GetString("DLG_RESULTS_ERROR"), Strings.GetString("DLG_RESULTS_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                System.Windows.Forms.MessageBox.Show(Localizer.GetLocalizedString("DLG_RESULTS_ERROR"), Localizer.GetLocalizedString("DLG_RESULTS_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 return;
             }
             else
             {
-                System.Windows.Forms.MessageBox.Show(this, Strings.GetString("DLG_RESULTS_SUCCESS"), Strings.GetString("DLG_RESULTS_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                System.Windows.Forms.MessageBox.Show(this, Localizer.GetLocalizedString("DLG_RESULTS_SUCCESS"), Localizer.GetLocalizedString("DLG_RESULTS_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 return;
             }
         }

@@ -7,6 +7,8 @@ using DummyObjects;
 using ExportBase;
 using GroupObjectExport;
 using DalnoRo.Framework.Mootools;
+using ObjectHandles;
+using SceneItems;
 
 namespace SceneExport
 {
@@ -72,7 +74,7 @@ namespace SceneExport
                 string text = this.GetExporter().GetMaterialName(displayId);
                 displayNode.SetName(text);
                 this.displayNodes.Add(displayId, displayNode);
-                displayNode.SetObjectGUID(parentNode.GetObjectGUID(), ((GuidFactory)SceneBuilder.GetGuidFactory()).CreateGuid(GuidFactory.GuidKind.revit_display_element, (int)(displayId & 0xFFFFFFFFL), (int)(displayId >> 32)), false);
+                displayNode.SetObjectGUID(parentNode.GetObjectGUID(), ((GuidFactory)SceneBuilder.GetGuidFactory()).BuildHandle(GuidFactory.GuidKind.revit_display_element, (int)(displayId & 0xFFFFFFFFL), (int)(displayId >> 32)), false);
                 bool flag = this.exportMode == ExportSettings.CollapseOption.ByElement || this.exportMode == ExportSettings.CollapseOption.ByType;
                 if (flag)
                 {
@@ -88,7 +90,7 @@ namespace SceneExport
                 string text2 = (string)SceneBuilder.LookupName(this.GetExporter(), rootId);
                 c3DSceneNode.SetName(text2);
                 this.sceneNodes.Add(rootId, c3DSceneNode);
-                SceneBuilder.SetNodeGuid(c3DSceneNode, displayNode.GetObjectGUID(), GuidFactory.GetInstance().CreateGuid(GuidFactory.GuidKind.revit_root_element, (int)(rootId & 0xFFFFFFFFL), (int)(rootId >> 32)), false);
+                SceneBuilder.SetNodeGuid(c3DSceneNode, displayNode.GetObjectGUID(), GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.revit_root_element, (int)(rootId & 0xFFFFFFFFL), (int)(rootId >> 32)), false);
                 bool flag3 = this.exportMode == ExportSettings.CollapseOption.ByElement || this.exportMode == ExportSettings.CollapseOption.ByType;
                 if (flag3)
                 {
@@ -361,7 +363,7 @@ namespace SceneExport
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static long ComputeGuid(object object_0, GuidFactory.GuidKind guidKind, int int_0, int int_1)
         {
-            return ((GuidFactory)object_0).CreateGuid(guidKind, int_0, int_1);
+            return ((GuidFactory)object_0).BuildHandle(guidKind, int_0, int_1);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

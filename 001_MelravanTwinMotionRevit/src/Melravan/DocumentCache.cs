@@ -21,6 +21,8 @@ namespace Application
             bounds = new Dictionary<string, BoundingBoxXYZ>();
             InitializeInstance(this);
         }
+        private static void InitializeInstance(DocumentCache cache)
+        {instance = cache;}
         internal static DocumentCache GetInstance()
         {
             if (instance == null)

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using DalnoRo.Framework.Mootools;
-using Melravan.TwinMotion.BIM.Base;
-using Melravan.TwinMotion.BIM;
 using System.Globalization;
 using Autodesk.Revit.DB;
 
@@ -23,6 +21,17 @@ namespace Melravan.TwinMotion.Revit
             _InitializeComponent();
         }
 
+
+        public SynchSettingsForm(Document document) : this()
+        {
+            Document = document;
+            ExportSettingsDialog.FillList(CollapseMode, "DLG_COLLAPSE_BY_MATERIAL", "DLG_COLLAPSE_BY_OBJECT", "DLG_COLLAPSE_BY_ELEMENT", "DLG_COLLAPSE_NONE");
+            versionLabel.Text = ExporterApp.GetCurrentVersion();
+            updateTexts();
+            updateUI();
+            useModelSettings = true;
+            TriggerChanged = true;
+        }
 
         void updateUI()
         {
@@ -51,22 +60,22 @@ namespace Melravan.TwinMotion.Revit
                 minimalSizeMeterTextBox.Text = value.ToString("0.0000");
                 minimalSizeInchTextBox.Text = (3.93700787 * value * 10d).ToString("0.0000");
             }
-            catch (Exception e) { Diagnostics2.Logger.iKK6cEeDrI("UpdateUI", e); }
+            catch (Exception e) { Diagnostics2.Logger.LogException("UpdateUI", e); }
         }
 
         void updateTexts()
         {
             translateControls(this);
-            this.Text = Localization.Strings.R0Y6jqoLym(this.Tag.ToString());
+            this.Text = Localization.Localizer.GetLocalizedString(this.Tag.ToString());
 
             int added = EventManager.GetAddedElements(Document).Count;
             int modified = EventManager.GetModifiedElements(Document).Count;
             int deleted = EventManager.GetDeletedElements(Document).Count;
-            historyLabel.Text = Localization.Strings.R0Y6jqoLym("DLG_SETTINGS_ADDED")
+            historyLabel.Text = Localization.Localizer.GetLocalizedString("DLG_SETTINGS_ADDED")
                 + ": " + added
-                + "     " + Localization.Strings.R0Y6jqoLym("DLG_SETTINGS_MODIFIED")
+                + "     " + Localization.Localizer.GetLocalizedString("DLG_SETTINGS_MODIFIED")
                 + ": " + modified
-                + "     " + Localization.Strings.R0Y6jqoLym("DLG_SETTINGS_REMOVED")
+                + "     " + Localization.Localizer.GetLocalizedString("DLG_SETTINGS_REMOVED")
                 + ": " + deleted;
             languageComboBox.Items.Clear();
         }
@@ -76,7 +85,7 @@ namespace Melravan.TwinMotion.Revit
             foreach (Control c in a.Controls)
             {
                 if (c.Tag != null && !string.IsNullOrEmpty(c.Tag.ToString()))
-                    c.Text = Localization.Strings.R0Y6jqoLym(c.Tag.ToString());
+                    c.Text = Localization.Localizer.GetLocalizedString(c.Tag.ToString());
                 translateControls(c);
             };
         }
@@ -461,7 +470,7 @@ namespace Melravan.TwinMotion.Revit
             this.languageLabel.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.languageLabel.Visible = false;
 
-            this.logoPictureBox.BackgroundImage = global::Melravan.TwinMotion.Revit.Properties.Resources.LogoTwinmotionImage();
+            this.logoPictureBox.BackgroundImage = global::Melravan.TwinMotion.Revit.Properties.Resources.LogoTwinmotionImage;
             this.logoPictureBox.BackgroundImageLayout = ImageLayout.Stretch;
             this.logoPictureBox.Location = new System.Drawing.Point(5, 13);
             this.logoPictureBox.Name = "pictureBox1";
@@ -559,7 +568,7 @@ namespace Melravan.TwinMotion.Revit
             options.SetExportGroups(exportBimCheckBox.Checked);
             options.ExcludeSmallObjects = excludeSmallObjectsCheckBox.Checked;
             options.CollapseMode = (ExportSettings.CollapseOption)(CollapseMode.SelectedIndex + 1);
-            options.tsqWroabmb(excludeMEPCheckBox.Checked);
+            options.SetFlipTextures(excludeMEPCheckBox.Checked);
 
             int port = -1;
             int.TryParse(this.portTextBox.Text, out port);
@@ -588,7 +597,7 @@ namespace Melravan.TwinMotion.Revit
                 float f = System.Convert.ToSingle(minimalSizeInchTextBox.Text.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
                 minimalSizeMeterTextBox.Text = (0.25400000025908 * f / 10d).ToString("0.0000");
             }
-            catch (Exception e) { Diagnostics2.Logger.iKK6cEeDrI("MinimalSizeInch_TextChanged", e); }
+            catch (Exception e) { Diagnostics2.Logger.LogException("MinimalSizeInch_TextChanged", e); }
 
             TriggerChanged = true;
         }
@@ -603,7 +612,7 @@ namespace Melravan.TwinMotion.Revit
                 minimalSizeInchTextBox.Text = (3.93700787 * f * 10d).ToString("0.0000");
 
             }
-            catch (Exception e) { Diagnostics2.Logger.iKK6cEeDrI("MinimalSizeMeter_TextChanged", e); }
+            catch (Exception e) { Diagnostics2.Logger.LogException("MinimalSizeMeter_TextChanged", e); }
             TriggerChanged = true;
         }
 

@@ -36,12 +36,12 @@ namespace Melravan.TwinMotion.Revit
 			}
 			else if (_uiDocument != null)
 			{
-				MessageBox.Show(Strings.GetString("DLG_OPEN_3DVIEW"), Strings.GetString("DLG_OPEN_3DVIEW_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(Localizer.GetLocalizedString("DLG_OPEN_3DVIEW"), Localizer.GetLocalizedString("DLG_OPEN_3DVIEW_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				result = Result.Cancelled;
 			}
 			else
 			{
-				MessageBox.Show(Strings.GetString("DLG_OPEN_DOCUMENT"), Strings.GetString("DLG_OPEN_DOCUMENT_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(Localizer.GetLocalizedString("DLG_OPEN_DOCUMENT"), Localizer.GetLocalizedString("DLG_OPEN_DOCUMENT_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				result = Result.Cancelled;
 			}
 			return result;

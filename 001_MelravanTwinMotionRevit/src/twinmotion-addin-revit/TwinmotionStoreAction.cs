@@ -17,7 +17,7 @@ namespace Melravan.TwinMotion.Revit
 			Result result = Result.Succeeded;
 			try
 			{
-				string text = Strings.GetString("TOOLBAR_STORE_URL");
+				string text = Localizer.GetLocalizedString("TOOLBAR_STORE_URL");
 				if (!string.IsNullOrEmpty(text))
 				{
 					Process.Start(text);
@@ -25,7 +25,7 @@ namespace Melravan.TwinMotion.Revit
 			}
 			catch (System.Exception ex)
 			{
-				Logger.LogError("NotifyUpdateForm linkLabel", ex);
+				Logger.LogException("NotifyUpdateForm linkLabel", ex);
 			}
 			return result;
 		}

@@ -3,6 +3,7 @@ using DocumentModel;
 using GroupObjectExport;
 using DalnoRo.Framework.Mootools;
 using MeshExport;
+using ObjectHandles;
 
 namespace ExportBase
 {
@@ -30,6 +31,36 @@ namespace ExportBase
         private Dictionary<string, string[]> parameters;
         private string jsonData;
         private string substitutionKey;
+
+        internal enum ItemKind
+        {
+            Group,
+            Instance = Group,
+            Link = Group,
+            Mesh,
+            Camera = Mesh,
+            Line,
+            Dummy,
+            Light = Dummy,
+            Replaceable = Dummy,
+        }
+
+        internal SceneNode(SceneExporter exporter, long id, string name, string uniqueId)
+        {
+            SetExporter(exporter);
+            SetGuid(id);
+            SetNodeName(name);
+            SetSubstitutionKey2(uniqueId);
+            SetJsonData2(string.Empty);
+            SetLocalTransform(DalnoRo.Framework.MathLib.Matrix.Identity);
+            SetSourceObjects(new List<MeshExporter>());
+            SetChildren(new List<SceneNode>());
+        }
+
+        internal void SetVisible(bool visible)
+        {
+            SetExcluded(!visible);
+        }
 
         protected abstract C3DBaseObject CreateBaseObject(C3DSceneNode node);
 
@@ -259,7 +290,7 @@ namespace ExportBase
                 }
 
                 C3DSceneNode scaleNode = exportParam.GetDocument()
-                    .SE2gBBUXWP(scaleX, scaleY, scaleZ, (int)(GetLayerId() & 0xFFFFFFFFL), GetGuid(), GetJsonData());
+                    .AddCube(scaleX, scaleY, scaleZ, (int)(GetLayerId() & 0xFFFFFFFFL), GetGuid(), GetJsonData());
                 scaleNode.MarkAsHidden(true);
 
                 if (GetChildren().Count == 0)
@@ -278,7 +309,7 @@ namespace ExportBase
             C3DSceneNode rootNode = parentObject;
             if (useInstances && parentObject != null)
             {
-                rootNode = exportParam.GetDocument().Mg8glSAPqL(parentObject, GetGroupId(), GetSourceId());
+                rootNode = exportParam.GetDocument().BuildGroupNode(parentObject, GetGroupId(), GetSourceId());
                 count++;
                 useInstances = false;
             }
@@ -289,7 +320,7 @@ namespace ExportBase
             }
 
             C3DSceneNode node = rootNode;
-            if (!GuidFactory.uZm6QBwrau().Qmp6Y5s5FK(rootNode.GetObjectGUID()))
+            if (!GuidFactory.GetInstance().IsPrimaryKind(rootNode.GetObjectGUID()))
             {
                 node = scene.CreateChildNode(rootNode);
                 node.MarkAsSelected(true);
@@ -299,7 +330,7 @@ namespace ExportBase
                 C3DBaseObject lodObj = CreateBaseObject(node);
                 count++;
                 node.SetObjectGUID(rootNode.GetObjectGUID(), GetGuid(),
-                    GuidFactory.uZm6QBwrau().Qmp6Y5s5FK(GetGuid()));
+                    GuidFactory.GetInstance().IsPrimaryKind(GetGuid()));
 
                 if (GetJsonData() != string.Empty)
                 {
@@ -317,9 +348,9 @@ namespace ExportBase
                 }
 
                 lodObj.SetIntCustomData(SceneExporter.CollapseFilterId, (int)(GetCustomValue() & 0xFFFFFFFFL));
-                if (GuidFactory.uZm6QBwrau().Rqb6MqkE30(GetGuid()))
+                if (GuidFactory.GetInstance().IsMeshKind(GetGuid()))
                 {
-                    exportParam.GetDocument().L9vGeXoW9g.Add(this, node);
+                    exportParam.GetDocument().itemNodes.Add(this, node);
                 }
             }
 
@@ -351,21 +382,21 @@ namespace ExportBase
                         variant.SortIndex = 1;
                     }
 
-                    variantNode.SetName(variant.Name + "_" + (variant.NMiCcagsHa() & 65535L));
-                    variantNode.SetObjectGUID(node.GetObjectGUID(), variant.NMiCcagsHa(), false);
+                    variantNode.SetName(variant.Name + "_" + (variant.Id & 65535L));
+                    variantNode.SetObjectGUID(node.GetObjectGUID(), variant.Id, false);
                     ((C3DBaseObject) variantGeom).SetIntCustomData(SceneExporter.CollapseFilterId,
                         (int)(GetCustomValue() & 0xFFFFFFFFL));
-                    variantNode.SetInstanceGUID(variant.NMiCcagsHa());
+                    variantNode.SetInstanceGUID(variant.Id);
                 }
                 else
                 {
                     C3DGeomObject instance = scene.CreateObjectInstance(variantGeom, variantNode);
-                    long instanceGuid = GuidFactory.uZm6QBwrau().aDh6DUrrBG(GuidFactory.GuidKind.MeshInstance,
-                        node.GetObjectGUID(), variant.NMiCcagsHa(), variant.SortIndex);
+                    long instanceGuid = GuidFactory.GetInstance().PackHandle(GuidFactory.GuidKind.MeshInstance,
+                        node.GetObjectGUID(), variant.Id, variant.SortIndex);
                     variant.SortIndex = variant.SortIndex + 1;
                     variantNode.SetName(variant.Name + "_" + (instanceGuid & 65535L));
                     variantNode.SetObjectGUID(node.GetObjectGUID(), instanceGuid, false);
-                    variantNode.SetInstanceGUID(variant.NMiCcagsHa());
+                    variantNode.SetInstanceGUID(variant.Id);
                     ((C3DBaseObject) instance).SetIntCustomData(SceneExporter.CollapseFilterId,
                         (int)(GetCustomValue() & 0xFFFFFFFFL));
                 }

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
+using ObjectHandles;
 
 #region Namespaces
 using Autodesk.Revit.UI;
@@ -63,7 +64,7 @@ namespace Melravan.TwinMotion.Revit
             foreach (int idValue in elementIds)
             {
                 ElementId elementId = new ElementId(idValue);
-                long guid = GuidFactory.GetInstance().GetElementGuid(idValue);
+                long guid = GuidFactory.GetInstance().BuildMeshHandle(idValue);
                      
 
                 Element element = document.GetElement(elementId);

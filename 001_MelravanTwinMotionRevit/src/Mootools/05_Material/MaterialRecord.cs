@@ -33,6 +33,18 @@ namespace MaterialImport {
         private System.String substitutionKey;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        internal MaterialRecord (DocumentModel.SceneExporter exporter , long objectGuid , System.String name ) {
+            this.SetExporter(exporter);
+            this.SetObjectGuid(objectGuid);
+            this.SetName2(name);
+            this.SetOpacity(1f);
+            this.SetGlossiness(1f);
+            this.SetSpecularity(1f);
+            this.SetJsonData3(System.String.Empty);
+            this.SetSubstitutionKey3(System.String.Empty);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
         internal long GetObjectGuid ( ) {
             return this.objectGuid;

@@ -22,6 +22,11 @@ namespace RevitDocumentCache
 			InitializeInstance(this);
 		}
 
+		private static void InitializeInstance(DocumentElementCache cache)
+		{
+			DocumentElementCache.instance = cache;
+		}
+
 		internal static DocumentElementCache GetInstance()
 		{
 			if (DocumentElementCache.instance == null)

@@ -345,7 +345,7 @@ namespace Melravan.TwinMotion.Revit
 
             // If this document is not valid, or we don't have a valid doc set up
             // return now
-            if (doc == null || SynchProgressForm.Document == null || !SynchProgressForm.Document.IsValidObject || doc.PathName != SynchProgressForm.Document.PathName)
+            if (doc == null || SynchSettingsForm.Document == null || !SynchSettingsForm.Document.IsValidObject || doc.PathName != SynchSettingsForm.Document.PathName)
                 return;
 
             // Find the changes dictionnary

@@ -26,6 +26,23 @@ namespace Melravan.TwinMotion.Revit
 
 		internal string TexturesPath = "";
 
+		public TwinmotionExporter()
+		{
+		}
+
+		internal TwinmotionExporter(ExportSettingsDialog dialog, UIDocument uiDocument)
+		{
+			progressDialog = dialog;
+			UIDoc = uiDocument;
+			doc = uiDocument.Document;
+			uiApp = doc.Application;
+		}
+
+		public UIDocument UIDocument
+		{
+			get { return UIDoc; }
+		}
+
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
 		{
 			uiApp = commandData.Application.Application;
@@ -43,20 +60,20 @@ namespace Melravan.TwinMotion.Revit
 			{
 				if (UIDoc == null)
 				{
-					MessageBox.Show(Strings.GetString("DLG_OPEN_DOCUMENT"), Strings.GetString("DLG_OPEN_DOCUMENT_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					MessageBox.Show(Localizer.GetLocalizedString("DLG_OPEN_DOCUMENT"), Localizer.GetLocalizedString("DLG_OPEN_DOCUMENT_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				}
 				else
 				{
-					MessageBox.Show(Strings.GetString("DLG_OPEN_3DVIEW"), Strings.GetString("DLG_OPEN_3DVIEW_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					MessageBox.Show(Localizer.GetLocalizedString("DLG_OPEN_3DVIEW"), Localizer.GetLocalizedString("DLG_OPEN_3DVIEW_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				}
 				return Result.Cancelled;
 			}
 			if (string.IsNullOrEmpty(GetSceneName()))
 			{
-				MessageBox.Show(Strings.GetString("DLG_SAVE_DOCUMENT"), Strings.GetString("DLG_SAVE_DOCUMENT_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(Localizer.GetLocalizedString("DLG_SAVE_DOCUMENT"), Localizer.GetLocalizedString("DLG_SAVE_DOCUMENT_TITLE"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
 			IWin32Window win = Control.FromHandle(Process.GetCurrentProcess().MainWindowHandle);
-			progressDialog = new ExportSettingsDialog(this, UIDoc);
+			progressDialog = new ExportSettingsDialog(this);
 			progressDialog.ShowDialog(win);
 			return Result.Cancelled;
 		}

@@ -18,7 +18,7 @@ namespace Melravan.TwinMotion.Revit
 			Result result = Result.Succeeded;
 			try
 			{
-				string text = Strings.GetString("HELPLINK");
+				string text = Localizer.GetLocalizedString("HELPLINK");
 				if (!string.IsNullOrEmpty(text))
 				{
 					Process.Start(text);

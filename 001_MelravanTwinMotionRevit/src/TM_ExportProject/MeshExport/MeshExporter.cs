@@ -42,6 +42,11 @@ namespace MeshExport
             Name = name;
         }
 
+        internal void SetMaterialIndex(int index)
+        {
+            MaterialId = index;
+        }
+
         internal int ComputeBounds(ref Autodesk.Revit.DB.XYZ min, ref Autodesk.Revit.DB.XYZ max)
         {
             double 
@@ -119,7 +124,7 @@ namespace MeshExport
             var faces = geomObject.GetFaceList();
 
             var uvwFaces = (DalnoRo.Framework.Mootools.CUVWFaceList)GetUvwFaceList(uvwChannel);
-            uvwFaces.SetSize(Indices.Count, 3);
+            uvwFaces.SetSize(Indices.Count / 3, 3);
 
             index = 0;
             var faceMaterialId = 0;
@@ -131,7 +136,7 @@ namespace MeshExport
                 faceMaterialId = material.GetMaterial().GetMaterialID();
             }
 
-            faces.SetSize(Indices.Count, 3);
+            faces.SetSize(Indices.Count / 3, 3);
 
             var triangle = new int[3];
 
@@ -142,9 +147,9 @@ namespace MeshExport
 
                 if (index % 3 != 0) { continue; }
 
-                SetPolygon(faces, index / 3, 3, triangle, faceMaterialId);
+                SetPolygon(faces, index / 3 - 1, 3, triangle, faceMaterialId);
 
-                uvwFaces.SetPolySize(index / 3, 3, triangle);
+                uvwFaces.SetPolySize(index / 3 - 1, 3, triangle);
             }
 
             CleanGeometry(geomObject);
@@ -168,6 +173,13 @@ namespace MeshExport
             internal Autodesk.Revit.DB.XYZ Position;
 
             internal Autodesk.Revit.DB.UV TexCoord;
+
+            internal MeshVertex(Autodesk.Revit.DB.XYZ position, Autodesk.Revit.DB.XYZ normal, Autodesk.Revit.DB.UV texCoord)
+            {
+                Position = position;
+                Normal = normal;
+                TexCoord = texCoord;
+            }
         }
     }
 

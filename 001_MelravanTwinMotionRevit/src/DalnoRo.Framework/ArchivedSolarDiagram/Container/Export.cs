@@ -23,7 +23,7 @@ namespace Export
             key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(RegistryPath);
             defaultSettings.ExportContent = (Melravan.TwinMotion.Revit.ExportSettings.ExportContentMode)key.GetValue("ExportContent", 0);
             defaultSettings.ExportTextures = (Melravan.TwinMotion.Revit.ExportSettings.TextureExportMode)key.GetValue("ExportTextures", Melravan.TwinMotion.Revit.ExportSettings.TextureExportMode.Standard);
-            var collapseMode = (int)GetRegistryValueOrDefault(key, "CollapseMode", Melravan.TwinMotion.Revit.ExportSettings.CollapseOption.Complete) - 1;
+            var collapseMode = (int)GetRegistryValueOrDefault(key, "CollapseMode", Melravan.TwinMotion.Revit.ExportSettings.CollapseOption.Complete);
 
             if (collapseMode < 0)
             {

@@ -16,7 +16,7 @@ using Application;
 using Diagnostics2;
 using DocumentModel;
 using ExportBase;
-using IdGeneration;
+using ObjectHandles;
 using MaterialImport;
 using MeshExport;
 using RevitMaterialExport;
@@ -210,7 +210,7 @@ namespace RevitModelExport
         MeshExporter mesh;
         if (!dictionary.TryGetValue(m_currentMaterialId.IntegerValue, out mesh))
         {
-          long meshId = GuidFactory.GetInstance().CreateId(GuidFactory.GuidKind.INTEXT_ID_GENERAL, CurrentElementId.IntegerValue, m_itemCounter);
+          long meshId = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.INTEXT_ID_GENERAL, CurrentElementId.IntegerValue, m_itemCounter);
           mesh = new MeshExporter(m_info, meshId, "Mesh" + m_itemCounter);
           SetMeshIndex(mesh, m_currentMaterialId.IntegerValue);
           dictionary[m_currentMaterialId.IntegerValue] = mesh;
@@ -345,7 +345,7 @@ namespace RevitModelExport
                 RegisterAsset(m_info, textureKey, ConcatPath(directoryInfo.Name, "\\", GetFileName(textureFile)));
               }
               m_currentMaterial.SetLookupKey(textureKey);
-              m_currentMaterial.SetRotation(fPatternRotation);
+              m_currentMaterial.SetGlossiness(fPatternRotation);
               SetAmbientFactor(m_currentMaterial, fTextureOffsetU);
               SetDiffuseFactor(m_currentMaterial, fTextureOffsetV);
               SetSpecularFactor(m_currentMaterial, fTextureScale);
@@ -477,7 +477,7 @@ namespace RevitModelExport
 
             if (flag)
             {
-              long inTEXT_ID_TIMELINE_ANIMATION = GuidFactory.GetInstance().CreateId(GuidFactory.GuidKind.INTEXT_ID_TIMELINE_ANIMATION, GetIntegerId(GetElementId(view)), m_itemCounter);
+              long inTEXT_ID_TIMELINE_ANIMATION = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.INTEXT_ID_TIMELINE_ANIMATION, GetIntegerId(GetElementId(view)), m_itemCounter);
               object item = CreateSceneNode(m_info.GetDocument(), inTEXT_ID_TIMELINE_ANIMATION, ((Element)view).Name, null, string.Empty, SceneNode.ItemKind.Camera);
               (item as MeshItem).SetActive(AreElementIdsEqual(((Element)view).Id, elementId));
               SetNodeHidden(item, false);
@@ -615,7 +615,7 @@ namespace RevitModelExport
         Parameter parameter = (Parameter)GetParameter(element, unchecked((BuiltInParameter)(-1005195)));
         if ((object)parameter != null && HasParameterValue(parameter))
         {
-          long id = GuidFactory.GetInstance().CreateId(GuidFactory.GuidKind.INTEXT_ID_INSTANCE, GetIntegerId(CurrentElementId), m_itemCounter);
+          long id = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.INTEXT_ID_INSTANCE, GetIntegerId(CurrentElementId), m_itemCounter);
           mooNode = m_info.GetDocument().CreateItem(id, ((RenderNode)node).NodeName, CurrentNode, parameterName, SceneNode.ItemKind.Replaceable);
           mooNode.SetCustomValue(GetNodeId(CurrentNode));
           SetNodeCategory(mooNode, GetCategoryId(CurrentNode));
@@ -631,7 +631,7 @@ namespace RevitModelExport
         }
         else
         {
-          long id = ((GuidFactory)GetIdGenerator()).CreateId(GuidFactory.GuidKind.INTEXT_ID_INSTANCE, CurrentElementId.IntegerValue, m_itemCounter);
+          long id = ((GuidFactory)GetIdGenerator()).BuildHandle(GuidFactory.GuidKind.INTEXT_ID_INSTANCE, CurrentElementId.IntegerValue, m_itemCounter);
           mooNode = (SceneNode)CreateSceneNode(m_info.GetDocument(), id, ((RenderNode)node).NodeName, CurrentNode, parameterName, SceneNode.ItemKind.Instance);
           DalnoRo.Framework.MathLib.Matrix transform = ToMatrix(m_currentTransforms.Peek());
           SetNodeLength(mooNode, GetNodeId(CurrentNode));
@@ -646,7 +646,7 @@ namespace RevitModelExport
       }
       else
       {
-        long id = GuidFactory.GetInstance().CreateId(GuidFactory.GuidKind.INTEXT_ID_INSTANCE, CurrentElementId.IntegerValue, m_itemCounter);
+        long id = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.INTEXT_ID_INSTANCE, CurrentElementId.IntegerValue, m_itemCounter);
         mooNode = m_info.GetDocument().CreateItem(id, (string)GetNodeName(node), CurrentNode, parameterName, SceneNode.ItemKind.Instance);
         mooNode.SetCustomValue(CurrentNode.GetCustomValue());
         SetNodeCategory(mooNode, GetCategoryId(CurrentNode));
@@ -762,7 +762,7 @@ namespace RevitModelExport
           if (!m_linkNames.TryGetValue(document.PathName, out text) && MaterialLibraryHelper.TryGetFileName(document.PathName, out text))
             m_linkNames.Add(document.PathName, text);
 
-          long inTEXT_ID_LINK = GuidFactory.GetInstance().CreateId(GuidFactory.GuidKind.INTEXT_ID_LINK, GetIntegerId(linkId), m_linkCounter);
+          long inTEXT_ID_LINK = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.INTEXT_ID_LINK, GetIntegerId(linkId), m_linkCounter);
           m_linkModified = m_boundsChanged;
           if (!m_boundsChanged && GetExportMode(m_info) == SceneExporter.SyncState.ONLY_MODIFIED)
           {
@@ -925,7 +925,7 @@ namespace RevitModelExport
 
     internal static object GetElementId(object element) { return ((Element)element).Id; }
 
-    internal static long GetNextId(object factory, GuidFactory.GuidKind kind, int id, int counter) { return ((GuidFactory)factory).CreateId(kind, id, counter); }
+    internal static long GetNextId(object factory, GuidFactory.GuidKind kind, int id, int counter) { return ((GuidFactory)factory).BuildHandle(kind, id, counter); }
 
     internal static int GetIntegerId(object id) { return ((ElementId)id).IntegerValue; }
 
@@ -1025,7 +1025,7 @@ namespace RevitModelExport
 
     internal static double GetY(object point) { return ((XYZ)point).Y; }
 
-    internal static void SetIdentifier(object factory, int id, long value) { ((GuidFactory)factory).Register(id, value); }
+    internal static void SetIdentifier(object factory, int id, long value) { ((GuidFactory)factory).RegisterItem(id, value); }
 
     internal static object GetIdGenerator() { return GuidFactory.GetInstance(); }
 

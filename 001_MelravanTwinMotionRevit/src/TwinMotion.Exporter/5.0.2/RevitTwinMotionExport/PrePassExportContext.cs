@@ -10,7 +10,7 @@ using Application;
 using Diagnostics2;
 using DocumentModel;
 using RevitMaterialExport;
-using TisOIR0OeWbCyeLZCR;
+using ObjectHandles;
 
 namespace RevitTwinMotionExport
 {
@@ -65,7 +65,7 @@ namespace RevitTwinMotionExport
 			}
 			catch (Exception ex)
 			{
-				Logger.iKK6cEeDrI("MooPrePassExportContext:Start", ex);
+				Logger.LogException("MooPrePassExportContext:Start", ex);
 			}
 			return true;
 		}
@@ -155,7 +155,7 @@ namespace RevitTwinMotionExport
 						}
 						if (flag)
 						{
-							long num = GuidFactory.uZm6QBwrau().dOe681nLwA(GuidFactory.GuidKind.View, view3D.Id.IntegerValue, this.instanceIndex);
+							long num = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.View, view3D.Id.IntegerValue, this.instanceIndex);
 							bool flag3 = !this.nodeNames.ContainsKey(num);
 							if (flag3)
 							{
@@ -167,7 +167,7 @@ namespace RevitTwinMotionExport
 			}
 			catch (Exception ex)
 			{
-				Logger.iKK6cEeDrI("MooPrePassExportContext:OnViewEnd", ex);
+				Logger.LogException("MooPrePassExportContext:OnViewEnd", ex);
 			}
 		}
 
@@ -179,7 +179,7 @@ namespace RevitTwinMotionExport
 				this.instanceIndex = this.linkIndex;
 				this.elementStack.Push(elementId);
 				Element element = this.documentStack.Peek().GetElement(elementId);
-				long num = GuidFactory.uZm6QBwrau().dOe681nLwA(GuidFactory.GuidKind.Element, elementId.IntegerValue, this.instanceIndex);
+				long num = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Element, elementId.IntegerValue, this.instanceIndex);
 				ICollection<ElementId> collection = null;
 				bool flag = this.exportSettings.ExportContent == ExportSettings.ExportContentMode.Selection;
 				if (flag)
@@ -239,7 +239,7 @@ namespace RevitTwinMotionExport
 			}
 			catch (Exception ex)
 			{
-				Logger.iKK6cEeDrI("MooPrePassExportContext:OnElementBegin", ex);
+				Logger.LogException("MooPrePassExportContext:OnElementBegin", ex);
 			}
 			return RenderNodeAction.Proceed;
 		}
@@ -330,7 +330,7 @@ namespace RevitTwinMotionExport
 							this.linkIndex = num;
 						}
 					}
-					long key = GuidFactory.uZm6QBwrau().dOe681nLwA(GuidFactory.GuidKind.Link, elementId.IntegerValue, this.linkIndex);
+					long key = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Link, elementId.IntegerValue, this.linkIndex);
 					bool flag5 = !this.nodeNames.ContainsKey(key);
 					if (flag5)
 					{
@@ -367,7 +367,7 @@ namespace RevitTwinMotionExport
 				}
 				catch (Exception ex)
 				{
-					Logger.iKK6cEeDrI("MooPrePassExportContext:OnLinkBegin", ex);
+					Logger.LogException("MooPrePassExportContext:OnLinkBegin", ex);
 				}
 			}
 			this.documentStack.Push(document);
@@ -397,7 +397,7 @@ namespace RevitTwinMotionExport
 			}
 			catch (Exception ex)
 			{
-				Logger.iKK6cEeDrI("MooPrePassExportContext:OnLinkEnd", ex);
+				Logger.LogException("MooPrePassExportContext:OnLinkEnd", ex);
 			}
 		}
 
@@ -405,7 +405,7 @@ namespace RevitTwinMotionExport
 		public void OnLight(LightNode node)
 		{
 			this.instanceIndex++;
-			long num = GuidFactory.uZm6QBwrau().dOe681nLwA(GuidFactory.GuidKind.Light, this.CurrentElementId.IntegerValue, this.instanceIndex);
+			long num = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Light, this.CurrentElementId.IntegerValue, this.instanceIndex);
 			bool flag = !this.nodeNames.ContainsKey(num);
 			if (flag)
 			{
@@ -417,7 +417,7 @@ namespace RevitTwinMotionExport
 		public void OnRPC(RPCNode node)
 		{
 			this.instanceIndex++;
-			long num = GuidFactory.uZm6QBwrau().dOe681nLwA(GuidFactory.GuidKind.Rpc, this.CurrentElementId.IntegerValue, this.instanceIndex);
+			long num = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Rpc, this.CurrentElementId.IntegerValue, this.instanceIndex);
 			bool flag = !this.nodeNames.ContainsKey(num);
 			if (flag)
 			{

@@ -14,6 +14,19 @@ namespace DocumentModel
     {
         public static readonly uint CollapseFilterId = 1380275785;
 
+        internal enum SyncState
+        {
+            Initial,
+            FullResync,
+            Synchronized,
+            ONLY_MODIFIED = Synchronized,
+        }
+
+        private static void InitializeInstance(SceneExporter exporter)
+        {
+            exporter.SetIdMap(new Dictionary<int, int>());
+        }
+
         private SyncState syncState;
 
         private string sourcePath;
@@ -190,6 +203,10 @@ namespace DocumentModel
             {
                 syncState = SyncState.FullResync;
             }
+            else
+            {
+                syncState = SyncState.Synchronized;
+            }
 
             GetDocument().SetExportMode(collapseOption);
             return error;
@@ -248,7 +265,7 @@ namespace DocumentModel
                     continue;
                 }
 
-                var key = TisOIR0OeWbCyeLZCR.GuidFactory.GetInstance().MakeId(TisOIR0OeWbCyeLZCR.GuidFactory.GuidKind.Geometry, index, 0);
+                var key = ObjectHandles.GuidFactory.GetInstance().BuildHandle(ObjectHandles.GuidFactory.GuidKind.Geometry, index, 0);
                 if (!geometries.TryGetValue(key, out var geomObject))
                 {
                     geomObject = node.GetGeomObject(0);

@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+// Starts the add-in as examples/RevitHost does: through its manifest, beside the test assembly.
+class AddInHost
+{
+    public static readonly string Folder = Path.GetDirectoryName(typeof(AddInHost).Assembly.Location);
+    public readonly Autodesk.Revit.ApplicationServices.Application Application = new Autodesk.Revit.ApplicationServices.Application();
+    public readonly UIControlledApplication Controlled;
+    public readonly IExternalApplication AddIn;
+    public readonly Assembly Assembly;
+    public Result Startup = Result.Failed;
+
+    public AddInHost()
+    {
+        XElement addIn = XDocument.Load(Directory.GetFiles(Folder, "*.addin").Single()).Root.Element("AddIn");
+        Assembly = Assembly.LoadFrom(Path.Combine(Folder, (string)addIn.Element("Assembly")));
+        AddIn = (IExternalApplication)Assembly.CreateInstance((string)addIn.Element("FullClassName"));
+        Controlled = new UIControlledApplication(Application);
+        try
+        {
+            Startup = AddIn.OnStartup(Controlled);
+        }
+        catch (FileNotFoundException e) when (e.Message.Contains("PresentationCore"))
+        {
+        }
+        catch (TypeLoadException e) when (e.Message.Contains("PresentationCore"))
+        {
+        }
+    }
+
+    public static string Sample(string name) { return Path.Combine(Folder, "sample", name); }
+
+    public Result Run(string commandClass)
+    {
+        string message = "";
+        IExternalCommand command = (IExternalCommand)Assembly.CreateInstance(commandClass);
+        return command.Execute(new ExternalCommandData(new UIApplication(Application)), ref message, new ElementSet());
+    }
+}
