@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
 using System.Reflection;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -41,5 +43,39 @@ class AddInHost
         string message = "";
         IExternalCommand command = (IExternalCommand)Assembly.CreateInstance(commandClass);
         return command.Execute(new ExternalCommandData(new UIApplication(Application)), ref message, new ElementSet());
+    }
+
+    // Closes each window that opens while the action runs (a modal loop runs the timer), and returns their titles.
+    public static List<string> CloseDialogs(Action action)
+    {
+        List<string> titles = new List<string>();
+        Timer timer = new Timer { Interval = 300 };
+        timer.Tick += (sender, e) =>
+        {
+            foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+            {
+                titles.Add(form.Text);
+                form.Close();
+            }
+        };
+        timer.Start();
+        try
+        {
+            action();
+        }
+        finally
+        {
+            timer.Dispose();
+        }
+        return titles;
+    }
+
+    // A model file of the given lines, in a folder of its own.
+    public static string Model(params string[] lines)
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(folder);
+        File.WriteAllLines(Path.Combine(folder, "model.txt"), lines);
+        return Path.Combine(folder, "model.txt");
     }
 }

@@ -20,6 +20,8 @@ namespace Localization
     internal static string GetLocalizedString(string key)
     {
       string result;
+      if (Localizer.currentLanguage == string.Empty && !Localizer.SwitchLanguage(System.Threading.Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName.ToUpper()))
+        Localizer.SwitchLanguage("EN");
       if (IsNullOrEmptyString(key))
       {
         result = key;

@@ -238,7 +238,9 @@ namespace NativeStandard
             NObject original = Get<NObject>(source);
             original.Instanced = true;
             NObject instance = new NObject { Kind = original.Kind, Type = original.Type, Geom = original.Geom, Instanced = true };
-            Get<NNode>(n).Object = instance;
+            NNode node = Get<NNode>(n);
+            if (node.Object != null) instance.Custom = new Dictionary<uint, int>(node.Object.Custom);
+            node.Object = instance;
             return Handles.Of<mootools.C3DBaseObject>(instance);
         }
 
@@ -309,8 +311,7 @@ namespace NativeStandard
                 node.Object = Merge(meshes, null, null, faces.Contains);
                 scene.Root.Children.Add(node);
             }
-            foreach (NNode mesh in meshes) mesh.Detach();
-            Prune(scene.Root);
+            Prune(meshes);
         }
 
         // One mesh node for the nodes whose custom data on the filter channel holds each id.
@@ -324,11 +325,10 @@ namespace NativeStandard
                 NObject merged = Merge(meshes, null, null);
                 if (merged == null) continue;
                 merged.Custom[filterId] = ids[i];
-                foreach (NNode n in matching) n.Detach();
+                Prune(matching);
                 NNode node = new NNode { Parent = scene.Root, Name = names[i], Object = merged };
                 scene.Root.Children.Add(node);
             }
-            Prune(scene.Root);
         }
 
         // Geometry of the nodes, in the space of 'into' (null: world) moved by 'tm'.
@@ -368,11 +368,20 @@ namespace NativeStandard
             return tm;
         }
 
-        // Removes the group nodes left without children.
-        static void Prune(NNode node)
+        // Removes the nodes, and the group nodes that they leave without children.
+        static void Prune(IEnumerable<NNode> nodes)
         {
-            foreach (NNode child in node.Children.ToList()) Prune(child);
-            if (node.Parent != null && node.Children.Count == 0 && (node.Object == null || node.Object.Type == "group")) node.Detach();
+            foreach (NNode node in nodes.ToList())
+            {
+                NNode parent = node.Parent;
+                node.Detach();
+                while (parent != null && parent.Parent != null && parent.Children.Count == 0 && (parent.Object == null || parent.Object.Type == "group"))
+                {
+                    NNode up = parent.Parent;
+                    parent.Detach();
+                    parent = up;
+                }
+            }
         }
 
         public static void C3DScene___native_Delete(mootools.C3DScene* s)

@@ -40,6 +40,8 @@ namespace RevitModelExport
       m_currentMaterialId = ElementId.InvalidElementId;
       m_normal = new XYZ(0, 0, 1);
       m_defaultUV = new UV(0, 0);
+      // The document's node: its elements are its children, as a link's elements are the link node's.
+      m_mooNodes.Push((SceneNode)CreateSceneNode(scene, GetNextId(GetIdGenerator(), GuidFactory.GuidKind.revit_root_element, 0, 0), doc.Title, null, string.Empty, SceneNode.ItemKind.Group));
     }
 
     /// <summary>
