@@ -46,7 +46,7 @@ class AddInHost
     }
 
     // Closes each window that opens while the action runs (a modal loop runs the timer), and returns their titles.
-    public static List<string> CloseDialogs(Action action)
+    public static List<string> CloseDialogs(Action action, Action<Form> use = null)
     {
         List<string> titles = new List<string>();
         Timer timer = new Timer { Interval = 300 };
@@ -55,6 +55,8 @@ class AddInHost
             foreach (Form form in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
             {
                 titles.Add(form.Text);
+                if (use != null)
+                    use(form);
                 form.Close();
             }
         };
