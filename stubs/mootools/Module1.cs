@@ -473,6 +473,7 @@ namespace NativeStandard
         public static int C3DIo___native_BeginSynch(mootools.C3DIo* io, long session, bool reset, ref long[] knownIds, ref long[] removedIds, int collapseMode, int version, ref int status, int port, bool extended)
         {
             NIo link = Get<NIo>(io);
+            if (port <= 0) port = 4767; // the viewer's default synch port
             if (!Twinmotion.Viewer.Accept(port, session, reset, out status)) return 1;
             link.Port = port;
             link.Session = session;

@@ -59,7 +59,7 @@ namespace RevitModelExport
 
       Element element = CurrentElement;
       long guid = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Element, elementId.IntegerValue, m_linkCounter);
-      bool known = IsDocumentIncluded(GetViewFilterService(), m_mooDocs.Peek(), guid);
+      bool known = IsDocumentIncluded(GetViewFilterService(), m_doc, guid);
       if (element == null || element is RevitLinkInstance || element.Category != null && element.Category.Id.IntegerValue == -2000500)
         return SkipElement(element is RevitLinkInstance ? RenderNodeAction.Proceed : RenderNodeAction.Skip);
       if (GetExportContent(m_s) == ExportSettings.ExportContentMode.Selection && m_selectedLinkId == ElementId.InvalidElementId && !m_selectedElements.Peek().Contains(elementId))

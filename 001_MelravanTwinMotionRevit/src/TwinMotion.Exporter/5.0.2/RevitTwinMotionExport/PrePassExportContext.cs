@@ -16,6 +16,23 @@ namespace RevitTwinMotionExport
 {
 	internal class PrePassExportContext : IModelExportContext, IExportContext
 	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal PrePassExportContext(UIDocument uiDocument, Document document, SceneExporter sceneExporter, ExportSettings exportSettings)
+		{
+			this.uiDocument = uiDocument;
+			this.document = document;
+			this.sceneExporter = sceneExporter;
+			this.exportSettings = exportSettings;
+			this.nodeNames = new Dictionary<long, string>();
+			this.cameraIds = new HashSet<ElementId>();
+			this.documentStack = new Stack<Document>();
+			this.documentStack.Push(document);
+			this.elementStack = new Stack<ElementId>();
+			this.selectionStack = new Stack<ICollection<ElementId>>();
+			this.selectionRootId = ElementId.InvalidElementId;
+			this.unselectedRootId = ElementId.InvalidElementId;
+		}
+
 		private ElementId CurrentElementId
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]

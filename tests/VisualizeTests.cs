@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Export;
+using Melravan.TwinMotion.Revit;
+using Xunit;
+
+[Collection("Revit")]
+public class VisualizeTests
+{
+    static string[] Record(string folder, int synch) { return File.ReadAllLines(Path.Combine(folder, "synch-" + synch + ".txt")); }
+    static string[] Names(string[] lines) { return lines.Where(l => l.StartsWith("node ")).Select(l => l.Split(' ')[2]).ToArray(); }
+
+    [Fact]
+    public void VisualizeSendsTheWholeViewThenWhatChangedOnTheSettingsPort()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Environment.SetEnvironmentVariable("TWINMOTION_STANDIN_DIR", folder);
+        try
+        {
+            AddInHost host = new AddInHost();
+            ExportSettings settings = ExportSettingsStore.GetCurrentSettings();
+            settings.SetDecimalPlaces(5123);
+            settings.CollapseMode = ExportSettings.CollapseOption.AllPerParameter;
+            settings.ExcludeSmallObjects = false;
+            Document document = host.Application.OpenDocumentFile(AddInHost.Sample("house.txt"));
+            Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionVisualize"));
+            host.Application.ApplyModelFile(document, AddInHost.Sample("house-changed.txt"));
+            Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionVisualize"));
+
+            string[] full = Record(folder, 1);
+            Assert.Equal(new[] { "port=5123", "incremental=False", "deleted=" }, new[] { full[0], full[2], full[3] });
+            Assert.Subset(Names(full).ToHashSet(), new[] { "name=\"Wall_South_300\"", "name=\"Wall_East_301\"", "name=\"Window_302\"", "name=\"Table_401\"", "name=\"Garage_Slab_710\"", "name=\"{3D}\"", "name=\"Garden\"" }.ToHashSet());
+            Assert.Equal(5, full.Count(l => l.StartsWith("geometry ") && l.Contains(" faces=12 ")));
+
+            string[] changed = Record(folder, 2);
+            Assert.Equal(new[] { "port=5123", "incremental=True", "deleted=1293322027008" }, new[] { changed[0], changed[2], changed[3] });
+            Assert.Equal(new[] { "name=\"Window_Wide_302\"", "name=\"Wall_North_303\"" }, Names(changed).Where(n => Regex.IsMatch(n, "_[0-9]+\"$")));
+            Assert.Equal(0, EventManager.GetDocumentHistoryCount(document));
+            document.Close(false);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TWINMOTION_STANDIN_DIR", null);
+        }
+    }
+
+    [Fact]
+    public void WithoutTwinmotionVisualizeSaysItIsNotAvailableAndSendsNothing()
+    {
+        AddInHost host = new AddInHost();
+        Document document = host.Application.OpenDocumentFile(AddInHost.Sample("house.txt"));
+        Result result = Result.Succeeded;
+        Assert.Equal(new[] { "Twinmotion Direct Link" }, AddInHost.CloseDialogs(() => result = host.Run("Melravan.TwinMotion.Revit.TwinmotionVisualize")));
+        Assert.Equal(Result.Failed, result);
+        Assert.False(EventManager.DocumentHasHistory(document));
+        document.Close(false);
+    }
+
+    [Fact]
+    public void TheHistoryRecordsChangesOfTheSynchDocumentOnlyAndIsFlushedOnOpenAndClose()
+    {
+        AddInHost host = new AddInHost();
+        Document document = host.Application.OpenDocumentFile(AddInHost.Sample("house.txt"));
+        Document other = host.Application.OpenDocumentFile(AddInHost.Sample("garage.txt"));
+        SynchSettingsForm.Document = document;
+        host.Application.ApplyModelFile(other, AddInHost.Sample("house.txt"));
+        Assert.False(EventManager.DocumentHasHistory(other));
+
+        host.Application.ApplyModelFile(document, AddInHost.Sample("house-changed.txt"));
+        host.Application.ApplyModelFile(document, AddInHost.Sample("house.txt"));
+        Assert.Equal(new[] { 301 }, EventManager.GetAddedElements(document));
+        Assert.Equal(new[] { 302 }, EventManager.GetModifiedElements(document));
+        Assert.Equal(new[] { 303 }, EventManager.GetDeletedElements(document));
+        EventManager.MarkElementAsDeleted(document, 302);
+        Assert.Equal(new[] { 303, 302 }, EventManager.GetDeletedElements(document));
+        Assert.Equal(new[] { 301 }, EventManager.LoadTrackedElements(document));
+
+        host.Application.OpenDocumentFile(AddInHost.Sample("house.txt"));
+        Assert.False(EventManager.DocumentHasHistory(document));
+        SynchSettingsForm.Document = host.Application.OpenDocumentFile(AddInHost.Sample("house.txt"));
+        host.Application.ApplyModelFile(SynchSettingsForm.Document, AddInHost.Sample("house-changed.txt"));
+        Assert.Equal(3, EventManager.GetDocumentHistoryCount(SynchSettingsForm.Document));
+        SynchSettingsForm.Document.Close(false);
+        Assert.False(EventManager.DocumentHasHistory(document));
+    }
+}
