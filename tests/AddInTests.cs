@@ -14,7 +14,7 @@ public class AddInTests
         AddInHost host = new AddInHost();
         Assert.NotNull(ExportSettingsStore.GetDefaultSettings());
         Assert.NotNull(ExportSettingsStore.GetCurrentSettings());
-        Assert.Equal(-1, ExportSettingsStore.GetCurrentSettings().GetDecimalPlaces() < 0 ? -1 : 0);
+        Assert.NotNull(Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Twinmotion\RevitExporterv2"));
 
         Document document = host.Application.OpenDocumentFile(AddInHost.Sample("house.txt"));
         SynchSettingsForm.Document = document;
