@@ -44,7 +44,6 @@ namespace Autodesk.Revit.DB
         public XYZ Normalize() { double l = GetLength(); return l == 0 ? this : this * (1 / l); }
         public XYZ CrossProduct(XYZ b) { return new XYZ(Y * b.Z - Z * b.Y, Z * b.X - X * b.Z, X * b.Y - Y * b.X); }
         public bool IsAlmostEqualTo(XYZ b) { return (this - b).GetLength() < 1e-9; }
-        public override string ToString() { return "(" + X + ", " + Y + ", " + Z + ")"; }
     }
 
     public class UV
@@ -74,7 +73,6 @@ namespace Autodesk.Revit.DB
         public XYZ Origin { get; set; }
         public XYZ OfPoint(XYZ p) { return Origin + OfVector(p); }
         public XYZ OfVector(XYZ v) { return BasisX * v.X + BasisY * v.Y + BasisZ * v.Z; }
-        public Transform Multiply(Transform right) { return new Transform { BasisX = OfVector(right.BasisX), BasisY = OfVector(right.BasisY), BasisZ = OfVector(right.BasisZ), Origin = OfPoint(right.Origin) }; }
         public bool AlmostEqual(Transform t) { return BasisX.IsAlmostEqualTo(t.BasisX) && BasisY.IsAlmostEqualTo(t.BasisY) && BasisZ.IsAlmostEqualTo(t.BasisZ) && Origin.IsAlmostEqualTo(t.Origin); }
     }
 
@@ -205,7 +203,6 @@ namespace Autodesk.Revit.DB
         internal PolymeshTopology Tessellate()
         {
             List<XYZ> points = new List<XYZ>();
-            List<XYZ> normals = new List<XYZ>();
             List<UV> uvs = new List<UV>();
             List<PolymeshFacet> facets = new List<PolymeshFacet>();
             XYZ size = Max - Min;
@@ -222,13 +219,10 @@ namespace Autodesk.Revit.DB
                         points.Add(new XYZ(Min.X + p[0] * size.X, Min.Y + p[1] * size.Y, Min.Z + p[2] * size.Z));
                         uvs.Add(new UV(p[a], p[b]));
                     }
-                    double[] n = new double[3];
-                    n[axis] = side == 0 ? -1 : 1;
-                    normals.Add(new XYZ(n[0], n[1], n[2]));
                     facets.Add(new PolymeshFacet(first, first + 1, first + 3));
                     facets.Add(new PolymeshFacet(first, first + 3, first + 2));
                 }
-            return new PolymeshTopology(points, uvs, normals, facets);
+            return new PolymeshTopology(points, uvs, facets);
         }
     }
 

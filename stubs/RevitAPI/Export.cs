@@ -95,17 +95,15 @@ namespace Autodesk.Revit.DB
 
     public class PolymeshTopology
     {
-        readonly IList<XYZ> points, normals;
+        readonly IList<XYZ> points;
         readonly IList<UV> uvs;
         readonly IList<PolymeshFacet> facets;
-        internal PolymeshTopology(IList<XYZ> points, IList<UV> uvs, IList<XYZ> normals, IList<PolymeshFacet> facets) { this.points = points; this.uvs = uvs; this.normals = normals; this.facets = facets; }
+        internal PolymeshTopology(IList<XYZ> points, IList<UV> uvs, IList<PolymeshFacet> facets) { this.points = points; this.uvs = uvs; this.facets = facets; }
         public int NumberOfPoints { get { return points.Count; } }
         public int NumberOfUVs { get { return uvs.Count; } }
-        public int NumberOfNormals { get { return normals.Count; } }
         public int NumberOfFacets { get { return facets.Count; } }
         public IList<XYZ> GetPoints() { return points; }
         public IList<UV> GetUVs() { return uvs; }
-        public IList<XYZ> GetNormals() { return normals; }
         public IList<PolymeshFacet> GetFacets() { return facets; }
     }
 

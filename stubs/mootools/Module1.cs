@@ -190,7 +190,7 @@ namespace NativeStandard
         public static string C3DSceneNode___native_GetCollapseKeyName(mootools.C3DSceneNode* n) { return Get<NNode>(n).CollapseName; }
         public static long C3DSceneNode___native_GetCollapseKeyGuid(mootools.C3DSceneNode* n) { return Get<NNode>(n).CollapseGuid; }
         public static long C3DSceneNode___native_GetObjectGUID(mootools.C3DSceneNode* n) { return Get<NNode>(n).Guid; }
-        public static void C3DSceneNode___native_SetObjectGUID(mootools.C3DSceneNode* n, long parentGuid, long guid, bool primary) { NNode node = Get<NNode>(n); node.Guid = guid; node.Primary = primary; }
+        public static void C3DSceneNode___native_SetObjectGUID(mootools.C3DSceneNode* n, long parentGuid, long guid, bool primary) { Get<NNode>(n).Guid = guid; }
         public static void C3DSceneNode___native_SetJsonData(mootools.C3DSceneNode* n, string json) { Get<NNode>(n).Json = json ?? ""; }
         public static void C3DSceneNode___native_SetParametersInfos(mootools.C3DSceneNode* n, Dictionary<string, string[]> parameters) { Get<NNode>(n).Parameters = new Dictionary<string, string[]>(parameters); }
         public static void C3DSceneNode___native_SetSubstitutionKey(mootools.C3DSceneNode* n, string key) { Get<NNode>(n).Key = key ?? ""; }
@@ -393,10 +393,10 @@ namespace NativeStandard
         }
 
         // export options and files
-        public static mootools.CSceneExportOptions* CSceneExportOptions___native_constructor(int flags) { return Handles.Of<mootools.CSceneExportOptions>(new NOptions { Flags = flags }); }
+        public static mootools.CSceneExportOptions* CSceneExportOptions___native_constructor(int flags) { return Handles.Of<mootools.CSceneExportOptions>(new NOptions()); }
         public static void CSceneExportOptions___native_SetEmbeddedCustomData(mootools.CSceneExportOptions* o, bool embed) { Get<NOptions>(o).Embed = embed; }
         public static void CSceneExportOptions___native_destructor(mootools.CSceneExportOptions* o) { Handles.Free(o); }
-        public static mootools.C3DIo* C3DIo___native_constructor(string path, int flags) { return Handles.Of<mootools.C3DIo>(new NIo { Path = path, Flags = flags }); }
+        public static mootools.C3DIo* C3DIo___native_constructor(string path, int flags) { return Handles.Of<mootools.C3DIo>(new NIo { Path = path }); }
         public static void C3DIo___native_destructor(mootools.C3DIo* io) { Handles.Free(io); }
 
         // Writes the scene as text to the path of the C3DIo; 1 when written.

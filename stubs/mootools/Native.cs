@@ -78,7 +78,7 @@ namespace mootools
         public List<NNode> Children = new List<NNode>();
         public string Name = "", CollapseName = "", Json = "", Key = "";
         public long Guid, CollapseGuid, InstanceGuid;
-        public bool Hidden, Selected, Primary;
+        public bool Hidden, Selected;
         public float[] TM = Matrix.Identity();
         public Dictionary<string, string[]> Parameters;
         public NObject Object;
@@ -95,8 +95,8 @@ namespace mootools
         public float Scale = 1f;
     }
 
-    internal class NIo { public string Path; public int Flags; public int Port = -1; public long Session; }
-    internal class NOptions { public int Flags; public bool Embed; }
+    internal class NIo { public string Path; public int Port = -1; public long Session; }
+    internal class NOptions { public bool Embed; }
 
     // 4x4 matrices as 16 floats, column after column (column-vector convention).
     internal static class Matrix

@@ -142,13 +142,17 @@ namespace Melravan.TwinMotion.Revit
         {
             FillList(this.ExportContent, "DLG_EXPORT_CONTENT_ALL", "DLG_EXPORT_CONTENT_SELECTION");
             FillList(this.ExportTextures, "DLG_EXPORT_TEXTURES_NONE", "DLG_EXPORT_TEXTURES_RELATIVE", "DLG_EXPORT_TEXTURES_ABSOLUTE", "DLG_EXPORT_TEXTURES_EMBEDDED");
-            FillList(this.CollapseMode, "DLG_COLLAPSE_BY_MATERIAL", "DLG_COLLAPSE_BY_OBJECT", "DLG_COLLAPSE_BY_ELEMENT", "DLG_COLLAPSE_NONE");
+            FillList(this.CollapseMode, CollapseKeys);
             FillList(this.ExportDetail, "DLG_EXPORT_DETAIL_LOW", "DLG_EXPORT_DETAIL_MEDIUM", "DLG_EXPORT_DETAIL_HIGH", "DLG_EXPORT_DETAIL_MINIMAL");
             if (translate)
             {
-                TranslateControl(this);
+                SynchSettingsForm.translateControls(this);
+                this.Text = Localizer.GetLocalizedString(this.Tag.ToString());
             }
         }
+
+        // The collapse modes from 1 on, as both dialogs list them.
+        internal static readonly string[] CollapseKeys = { "DLG_COLLAPSE_BY_MATERIAL", "DLG_COLLAPSE_BY_OBJECT", "DLG_COLLAPSE_BY_ELEMENT", "DLG_COLLAPSE_NONE" };
 
         internal static void FillList(ComboBox list, params string[] keys)
         {
@@ -156,18 +160,6 @@ namespace Melravan.TwinMotion.Revit
             foreach (string key in keys)
             {
                 list.Items.Add(Localizer.GetLocalizedString(key));
-            }
-        }
-
-        internal static void TranslateControl(Control control)
-        {
-            if (control.Tag != null && !string.IsNullOrEmpty(control.Tag.ToString()))
-            {
-                control.Text = Localizer.GetLocalizedString(control.Tag.ToString());
-            }
-            foreach (Control child in control.Controls)
-            {
-                TranslateControl(child);
             }
         }
 

@@ -25,7 +25,7 @@ namespace Melravan.TwinMotion.Revit
         public SynchSettingsForm(Document document) : this()
         {
             Document = document;
-            ExportSettingsDialog.FillList(CollapseMode, "DLG_COLLAPSE_BY_MATERIAL", "DLG_COLLAPSE_BY_OBJECT", "DLG_COLLAPSE_BY_ELEMENT", "DLG_COLLAPSE_NONE");
+            ExportSettingsDialog.FillList(CollapseMode, ExportSettingsDialog.CollapseKeys);
             versionLabel.Text = ExporterApp.GetCurrentVersion();
             updateTexts();
             updateUI();
@@ -80,7 +80,7 @@ namespace Melravan.TwinMotion.Revit
             languageComboBox.Items.Clear();
         }
 
-        private void translateControls(Control a)
+        internal static void translateControls(Control a)
         {
             foreach (Control c in a.Controls)
             {
