@@ -23,7 +23,7 @@ class AddInHost
         XElement addIn = XDocument.Load(Directory.GetFiles(Folder, "*.addin").Single()).Root.Element("AddIn");
         Assembly = Assembly.LoadFrom(Path.Combine(Folder, (string)addIn.Element("Assembly")));
         AddIn = (IExternalApplication)Assembly.CreateInstance((string)addIn.Element("FullClassName"));
-        Controlled = new UIControlledApplication(Application);
+        Controlled = new UIControlledApplication();
         try
         {
             Startup = AddIn.OnStartup(Controlled);

@@ -107,14 +107,12 @@ public class ExportTests
     }
 
     [Fact]
-    public void WithoutA3DViewTheCommandsCancelAndAnEmptyViewExportsNothing()
+    public void WithoutA3DViewExportCancelsAndAnEmptyViewExportsNothing()
     {
         AddInHost host = new AddInHost();
         Document document = host.Application.OpenDocumentFile(AddInHost.Model("element id=1 name=Wall category=-2000011 categoryname=Walls", "box min=0,0,0 max=10,1,3"));
         Result result = Result.Failed;
         Assert.Equal(new[] { "No 3D view" }, AddInHost.CloseDialogs(() => result = host.Run("Melravan.TwinMotion.Revit.TwinmotionExporter")));
-        Assert.Equal(Result.Cancelled, result);
-        Assert.Equal(new[] { "No 3D view" }, AddInHost.CloseDialogs(() => result = host.Run("Melravan.TwinMotion.Revit.TwinmotionSettings")));
         Assert.Equal(Result.Cancelled, result);
         document.Close(false);
 

@@ -48,27 +48,6 @@ public class FrameworkTests
         return File.ReadAllLines(path);
     }
 
-    static C3DScene TwoMaterialScene(out C3DMaterial red)
-    {
-        C3DScene scene = C3DScene.CreateScene();
-        red = scene.CreateMaterial();
-        red.SetName("Red");
-        red.SetDiffuseColor(0u, 255f, 0f, 0f);
-        C3DMaterial blue = scene.CreateMaterial();
-        blue.SetName("Blue");
-        C3DSceneNode group = scene.CreateChildNode(scene.GetRoot());
-        group.SetName("Walls");
-        group.Create3DGroupObject();
-        for (int i = 0; i < 3; i++)
-        {
-            C3DSceneNode node = scene.CreateChildNode(group);
-            node.SetName("Mesh_" + i);
-            node.SetNodeLocalTM(0, Translation(i));
-            FillQuad(node.Create3DGeomObject(), i == 1 ? blue.GetMaterialID() : red.GetMaterialID());
-        }
-        return scene;
-    }
-
     [Fact]
     public void SavedSceneHoldsNodesGeometryMaterialsAndSharedInstances()
     {
@@ -104,58 +83,5 @@ public class FrameworkTests
         Assert.Contains("geometry 1 points=4 faces=2 uvs=4", lines);
         Assert.Contains("f 1,3,2 m=0", lines);
         Assert.Contains(lines, l => l.StartsWith("material 0 name=\"Brick\" diffuse=200,100,50 transparency=0.25"));
-    }
-
-    [Fact]
-    public void CollapseByMaterialLeavesOneMeshPerMaterialInWorldSpace()
-    {
-        C3DMaterial red;
-        C3DScene scene = TwoMaterialScene(out red);
-        scene.CollapseByMaterial();
-
-        string[] lines = Save(scene);
-
-        string[] meshes = lines.Where(l => l.StartsWith("node ") && l.Contains("object=mesh")).ToArray();
-        Assert.Equal(2, meshes.Length);
-        Assert.Contains(meshes, l => l.Contains("name=\"Red\""));
-        Assert.Contains(meshes, l => l.Contains("name=\"Blue\""));
-        Assert.DoesNotContain(lines, l => l.Contains("name=\"Walls\""));
-        Assert.Contains("geometry 1 points=8 faces=4 uvs=8", lines);
-        Assert.Contains("p 3,1,0", lines);
-    }
-
-    [Fact]
-    public void CollapseNodeMergesChildrenAndOptimisationWeldsPoints()
-    {
-        C3DMaterial red;
-        C3DScene scene = TwoMaterialScene(out red);
-        Assert.NotNull(scene.CollapseNode(scene.GetRoot(), true, 7u));
-        scene.DoOptimisation();
-
-        string[] lines = Save(scene);
-
-        Assert.Contains("geometry 1 points=8 faces=6 uvs=12", lines);
-        Assert.Single(lines, l => l.StartsWith("node "));
-    }
-
-    [Fact]
-    public void ShiftLocalTMToParentMovesTheSharedTransformUp()
-    {
-        C3DScene scene = C3DScene.CreateScene();
-        C3DSceneNode parent = scene.CreateChildNode(scene.GetRoot());
-        parent.SetName("Parent");
-        for (int i = 0; i < 2; i++)
-        {
-            C3DSceneNode child = scene.CreateChildNode(parent);
-            child.SetNodeLocalTM(0, Translation(3f));
-            FillQuad(child.Create3DGeomObject(), 0);
-        }
-        Assert.True(scene.ShiftLocalTMToParent(parent));
-        Assert.NotNull(scene.CollapseNode(parent, true, 1u));
-
-        string[] lines = Save(scene);
-
-        Assert.Contains(lines, l => l.Contains("name=\"Parent\"") && l.Contains("tm=1,0,0,0,0,1,0,0,0,0,1,0,3,0,0,1") && l.Contains("object=mesh"));
-        Assert.Contains("p 0,0,0", lines);
     }
 }

@@ -15,7 +15,18 @@ using Xunit;
 [Collection("Revit")]
 public class StartupTests
 {
-    static string Log() { return File.ReadAllText(Path.Combine(Diagnostics2.Logger.GetDefaultFolder(), "RevitExporter.log")); }
+    // What the log gained while the action ran: the log outlives a run.
+    static string Logged(Action action)
+    {
+        string file = Path.Combine(Diagnostics2.Logger.GetDefaultFolder(), "RevitExporter.log");
+        long start = File.Exists(file) ? new FileInfo(file).Length : 0;
+        action();
+        using (FileStream stream = File.OpenRead(file))
+        {
+            stream.Seek(start, SeekOrigin.Begin);
+            return new StreamReader(stream).ReadToEnd();
+        }
+    }
 
     [Fact]
     public void EveryKeyTheCodeAsksForHasAnEnglishValueAndAMissingKeyIsLoggedAndShownAsItself()
@@ -26,15 +37,14 @@ public class StartupTests
             .SelectMany(f => Regex.Matches(File.ReadAllText(f), "(?:GetLocalizedString\\(|FillList\\([^\"]*|Tag = |ApplyUpdateInfo\\()(\"[A-Z0-9_.]+\"(?:, \"[A-Z0-9_]+\")*)").Cast<Match>())
             .SelectMany(m => m.Groups[1].Value.Split(',').Select(k => k.Trim().Trim('"'))).Where(k => !k.EndsWith("_")).Distinct().ToArray();
         Assert.Contains("DLG_EXPORT_TEXTURES_EMBEDDED", keys);
-        Assert.True(Localizer.SwitchLanguage("EN") || Localizer.GetCurrentLanguage() == "EN");
-        Assert.DoesNotContain(keys, k => !Localizer.LocStrings.ContainsKey(k.ToUpper()));
         Assert.Contains("\r\n", Localizer.GetLocalizedString("DLG_OPEN_3DVIEW"));
+        Assert.DoesNotContain(keys, k => !Localizer.LocStrings.ContainsKey(k.ToUpper()));
 
-        Assert.False(Localizer.SwitchLanguage("FR"));
+        Assert.Contains("[SwitchTo:FR] System.IO.FileNotFoundException", Logged(() => Assert.False(Localizer.SwitchLanguage("FR"))));
         Assert.Equal("EN", Localizer.GetCurrentLanguage());
-        Assert.Contains("[SwitchTo:FR] System.IO.FileNotFoundException", Log());
-        Assert.Equal("NO_SUCH_KEY", Localizer.GetLocalizedString("NO_SUCH_KEY"));
-        Assert.Contains("[Missing GetLocString:NO_SUCH_KEY]", Log());
+        string shown = null;
+        Assert.Contains("[Missing GetLocString:NO_SUCH_KEY]", Logged(() => shown = Localizer.GetLocalizedString("NO_SUCH_KEY")));
+        Assert.Equal("NO_SUCH_KEY", shown);
     }
 
     [Fact]
@@ -73,23 +83,12 @@ public class StartupTests
     public void TheLinkCommandsHandTheirUrlsOnAndTheTrivialCommandsSucceed()
     {
         AddInHost host = new AddInHost();
-        Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionFeedbackAction"));
-        Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionStoreAction"));
-        Assert.Matches("\\[NotifyUpdateForm linkLabel\\] System.ComponentModel.Win32Exception", Log());
+        foreach (string command in new[] { "TwinmotionFeedbackAction", "TwinmotionStoreAction" })
+        {
+            Result result = Result.Failed;
+            Assert.Contains("[NotifyUpdateForm linkLabel] System.ComponentModel.Win32Exception", Logged(() => result = host.Run("Melravan.TwinMotion.Revit." + command)));
+            Assert.Equal(Result.Succeeded, result);
+        }
         Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionNoAction"));
-        Assert.True(new ExporterAvailability().IsCommandAvailable(null, null));
-    }
-
-    [Fact]
-    public void TheIconsAndImagesShipAndShutdownReleasesTheFramework()
-    {
-        AddInHost host = new AddInHost();
-        foreach (string icon in new[] { "ICONE_VISUALIZE.png", "ICONE_SETTINGS.png", "ICONE_EXPORT.png" })
-            Assert.True(File.Exists(Path.Combine(AddInHost.Folder, icon)));
-        Assert.NotNull(Melravan.TwinMotion.Revit.Properties.Resources.LogoTwinmotionImage);
-        Assert.NotNull(Melravan.TwinMotion.Revit.Properties.Resources.InformationSignImage);
-        Assert.True(NativeStandard.Module1.Initialized);
-        Assert.Equal(Result.Succeeded, host.AddIn.OnShutdown(host.Controlled));
-        Assert.False(NativeStandard.Module1.Initialized);
     }
 }

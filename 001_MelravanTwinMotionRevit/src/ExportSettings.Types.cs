@@ -46,7 +46,6 @@ namespace Melravan.TwinMotion.Revit
 
         internal enum ExportFormat
         {
-            Fbx = 0,
         }
     }
 }

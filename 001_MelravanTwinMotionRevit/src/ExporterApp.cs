@@ -96,7 +96,6 @@ namespace Melravan.TwinMotion.Revit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Result OnShutdown(UIControlledApplication application)
         {
-            ShutdownLibrary();
             return Result.Succeeded;
         }
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -137,7 +137,6 @@ namespace ObjectHandles
     // 5 bits of a handle: the kind of object it stands for.
     internal enum GuidKind
     {
-      Unknown = 0,
       INTEXT_ID_GENERAL = 1,
       INTEXT_ID_MATERIAL = 2,
       INTEXT_ID_INSTANCE = 3,

@@ -26,7 +26,7 @@ static class Program
         IExternalApplication external = (IExternalApplication)assembly.CreateInstance((string)addIn.Element("FullClassName"));
 
         Autodesk.Revit.ApplicationServices.Application application = new Autodesk.Revit.ApplicationServices.Application();
-        UIControlledApplication controlled = new UIControlledApplication(application);
+        UIControlledApplication controlled = new UIControlledApplication();
         try
         {
             Console.WriteLine("OnStartup: " + external.OnStartup(controlled));

@@ -8,14 +8,14 @@ using Autodesk.Revit.DB.Visual;
 
 namespace Autodesk.Revit.DB
 {
-    public enum BuiltInCategory { INVALID = -1, OST_Cameras = -2000500, OST_LightingFixtures = -2001120 }
+    public enum BuiltInCategory { }
     public enum BuiltInParameter { INVALID = -1 }
     public enum BuiltInParameterGroup { INVALID = -1, PG_IDENTITY_DATA = -5000100 }
-    public enum StorageType { None, Integer, Double, String, ElementId }
-    public enum ParameterType { Invalid, Text, Integer, Number, Length, YesNo }
-    public enum DisplayUnitType { DUT_METERS, DUT_CENTIMETERS, DUT_MILLIMETERS, DUT_DECIMAL_FEET, DUT_DECIMAL_INCHES }
-    public enum ViewType { Undefined, FloorPlan, ThreeD }
-    public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
+    public enum StorageType { Integer, Double, String, ElementId }
+    public enum ParameterType { Invalid, YesNo }
+    public enum DisplayUnitType { DUT_METERS, DUT_CENTIMETERS, DUT_MILLIMETERS, DUT_DECIMAL_INCHES }
+    public enum ViewType { ThreeD }
+    public enum ViewDetailLevel { Medium, Fine }
     public enum RenderNodeAction { Proceed, Skip }
 
     public class ElementId
@@ -166,7 +166,6 @@ namespace Autodesk.Revit.DB
         public Category Category { get; internal set; }
         public Document Document { get; internal set; }
         public ElementId GroupId { get { return ElementId.InvalidElementId; } }
-        public string UniqueId { get { return Document.PathName + "-" + Id; } }
         public bool Pinned { get; set; }
         public bool IsValidObject { get { return Document != null && Document.GetElement(Id) == this; } }
         public ElementId GetTypeId() { return TypeId; }
@@ -326,15 +325,11 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public enum TransactionStatus { Uninitialized, Started, Committed, RolledBack }
-
     public class Transaction : IDisposable
     {
         public Transaction(Document document) { }
-        public TransactionStatus Status { get; private set; }
-        public TransactionStatus Start(string name) { return Status = TransactionStatus.Started; }
-        public TransactionStatus Commit() { return Status = TransactionStatus.Committed; }
-        public TransactionStatus RollBack() { return Status = TransactionStatus.RolledBack; }
+        public void Start(string name) { }
+        public void Commit() { }
         public void Dispose() { }
     }
 }

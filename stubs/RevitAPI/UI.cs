@@ -1,5 +1,5 @@
 // Stand-in for the Revit 2019 API: the user interface side (RevitAPIUI) and the
-// add-in attributes. The ribbon records what is added to it.
+// add-in attributes. The ribbon shows nothing: its items only keep their text.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,18 +7,18 @@ using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Manual, ReadOnly }
+    public enum TransactionMode { Manual }
     public enum RegenerationOption { Manual }
-    public enum JournalingMode { UsingCommandData, NoCommandData }
+    public enum JournalingMode { NoCommandData }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class TransactionAttribute : Attribute { public TransactionAttribute(TransactionMode mode) { Mode = mode; } public TransactionMode Mode { get; } }
+    public class TransactionAttribute : Attribute { public TransactionAttribute(TransactionMode mode) { } }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class RegenerationAttribute : Attribute { public RegenerationAttribute(RegenerationOption option) { Option = option; } public RegenerationOption Option { get; } }
+    public class RegenerationAttribute : Attribute { public RegenerationAttribute(RegenerationOption option) { } }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public class JournalingAttribute : Attribute { public JournalingAttribute(JournalingMode mode) { Mode = mode; } public JournalingMode Mode { get; } }
+    public class JournalingAttribute : Attribute { public JournalingAttribute(JournalingMode mode) { } }
 }
 
 namespace Autodesk.Revit.UI.Selection
@@ -34,7 +34,7 @@ namespace Autodesk.Revit.UI.Selection
 namespace Autodesk.Revit.UI
 {
     public enum Result { Failed = -1, Succeeded = 0, Cancelled = 1 }
-    public enum ContextualHelpType { None, Url, ChmFile, ContextId }
+    public enum ContextualHelpType { Url }
 
     public interface IExternalApplication
     {
@@ -83,52 +83,37 @@ namespace Autodesk.Revit.UI
 
     public class ContextualHelp
     {
-        public ContextualHelp(ContextualHelpType type, string target) { HelpType = type; HelpPath = target; }
-        public ContextualHelpType HelpType { get; }
-        public string HelpPath { get; }
+        public ContextualHelp(ContextualHelpType type, string target) { }
     }
 
     public class RibbonItemData
     {
-        public string Name { get; }
         public string Text { get; set; }
-        internal RibbonItemData(string name, string text) { Name = name; Text = text; }
+        internal RibbonItemData(string name, string text) { Text = text; }
     }
 
     public class PushButtonData : RibbonItemData
     {
-        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { AssemblyName = assemblyName; ClassName = className; }
-        public string AssemblyName { get; }
-        public string ClassName { get; }
+        public PushButtonData(string name, string text, string assemblyName, string className) : base(name, text) { }
         public System.Windows.Media.ImageSource LargeImage { get; set; }
         public System.Windows.Media.ImageSource Image { get; set; }
     }
 
     public class RibbonItem
     {
-        internal RibbonItem(RibbonItemData data) { Data = data; ItemText = data.Text; }
-        public RibbonItemData Data { get; }
+        internal RibbonItem(RibbonItemData data) { ItemText = data.Text; }
         public string ItemText { get; set; }
-        public ContextualHelp ContextualHelp { get; private set; }
-        public void SetContextualHelp(ContextualHelp help) { ContextualHelp = help; }
+        public void SetContextualHelp(ContextualHelp help) { }
     }
 
     public class RibbonPanel
     {
-        internal RibbonPanel(string tab, string name) { Tab = tab; Name = name; }
-        public string Tab { get; }
-        public string Name { get; }
-        public List<RibbonItem> Items { get; } = new List<RibbonItem>();
-        public RibbonItem AddItem(RibbonItemData data) { RibbonItem item = new RibbonItem(data); Items.Add(item); return item; }
+        public RibbonItem AddItem(RibbonItemData data) { return new RibbonItem(data); }
     }
 
     public class UIControlledApplication
     {
-        public UIControlledApplication(ApplicationServices.Application application) { ControlledApplication = application; }
-        public ApplicationServices.Application ControlledApplication { get; }
-        public List<string> Tabs { get; } = new List<string>();
-        public List<RibbonPanel> Panels { get; } = new List<RibbonPanel>();
-        public void CreateRibbonTab(string name) { Tabs.Add(name); }
-        public RibbonPanel CreateRibbonPanel(string tab, string name) { RibbonPanel panel = new RibbonPanel(tab, name); Panels.Add(panel); return panel; }
+        public void CreateRibbonTab(string name) { }
+        public RibbonPanel CreateRibbonPanel(string tab, string name) { return new RibbonPanel(); }
     }
 }

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.Visual
 {
-    public enum AssetPropertyType { Unknown, Boolean, Enumeration, Integer, Float, Double1, Double44, String, Distance, Reference, List }
+    public enum AssetPropertyType { Unknown, Boolean, Integer, Double44, String, Distance, Reference, List }
     public enum AssetType { Appearance }
 
     public class AssetProperty

@@ -395,7 +395,6 @@ namespace NativeStandard
         // export options and files
         public static mootools.CSceneExportOptions* CSceneExportOptions___native_constructor(int flags) { return Handles.Of<mootools.CSceneExportOptions>(new NOptions()); }
         public static void CSceneExportOptions___native_SetEmbeddedCustomData(mootools.CSceneExportOptions* o, bool embed) { Get<NOptions>(o).Embed = embed; }
-        public static void CSceneExportOptions___native_destructor(mootools.CSceneExportOptions* o) { Handles.Free(o); }
         public static mootools.C3DIo* C3DIo___native_constructor(string path, int flags) { return Handles.Of<mootools.C3DIo>(new NIo { Path = path }); }
         public static void C3DIo___native_destructor(mootools.C3DIo* io) { Handles.Free(io); }
 
@@ -500,9 +499,8 @@ namespace NativeStandard
 
         public static void ViewCleaner___native_CleanUp() { Twinmotion.Viewer.Forget(); }
 
-        // library
-        public static bool Initialized;
-        public static void Library___native_Initialize() { Initialized = true; }
-        public static void Library___native_Shutdown() { Initialized = false; }
+        // library: the stand-in has no native state to set up or release
+        public static void Library___native_Initialize() { }
+        public static void Library___native_Shutdown() { }
     }
 }

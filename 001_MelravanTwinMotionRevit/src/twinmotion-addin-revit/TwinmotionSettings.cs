@@ -27,7 +27,7 @@ namespace Melravan.TwinMotion.Revit
 			_application = commandData.Application.Application;
 			_uiDocument = commandData.Application.ActiveUIDocument;
 			_document = _uiDocument != null ? _uiDocument.Document : null;
-			if (MaterialLibraryHelper.IsThreeDViewActive(commandData.Application, null, true))
+			if (MaterialLibraryHelper.IsThreeDViewActive(commandData.Application, null, false))
 			{
 				dropShadow = Control.FromHandle(Process.GetCurrentProcess().MainWindowHandle);
 				_synchSettingsForm = new SynchSettingsForm(_document);

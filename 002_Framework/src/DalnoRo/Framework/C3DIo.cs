@@ -15,8 +15,7 @@ namespace DalnoRo.Framework.Mootools
 		[Flags]
 		public enum FileParserFlags
 		{
-			PARSER_DEFAULT = 0,
-			PARSER_NO_TEXTURES = 1
+			PARSER_DEFAULT = 0
 		}
 
 		public enum ExchangeError

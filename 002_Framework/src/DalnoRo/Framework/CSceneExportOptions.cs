@@ -10,15 +10,13 @@ using mootools;
 namespace DalnoRo.Framework.Mootools
 {
 	// The class CSceneExportOptions
-	public class CSceneExportOptions : IDisposable
+	public class CSceneExportOptions
 	{
 		// Declaration of the CSceneExportOptions custom-types
 		[Flags]
 		public enum SceneExportFlags
 		{
-			EXPORT_DEFAULT = 0,
-			EXPORT_HIDDEN = 1,
-			EXPORT_SELECTED_ONLY = 2
+			EXPORT_DEFAULT = 0
 		}
 
 		private unsafe mootools.CSceneExportOptions* m_native;
@@ -38,10 +36,5 @@ namespace DalnoRo.Framework.Mootools
 		{
 			return m_native;
 		} // CSceneExportOptions::getNative()
-
-		public unsafe void Dispose()
-		{
-			Module1.CSceneExportOptions___native_destructor(m_native);
-		} // CSceneExportOptions::Dispose()
 	} // CSceneExportOptions
 } // DalnoRo.Framework.Mootools

@@ -20,11 +20,6 @@ namespace DalnoRo.Framework.Mootools
 			m_native = p_list;
 		} // CUVWFaceList::CUVWFaceList(CUVWFaceList* p_list, System.Boolean p_ownsNativeObject)
 
-		public unsafe int GetSize()
-		{
-			return Module1.CFaceList___native_GetSize((CFaceList*) ( m_native));
-		} // CUVWFaceList::GetSize()
-
 		public unsafe void SetSize(int p_size, int defaultSize)
 		{
 			Module1.CFaceList___native_SetSize((CFaceList*) ( m_native), p_size, defaultSize, CFaceList.SetSizeMode.SET_SIZE_NORMAL, -1);
