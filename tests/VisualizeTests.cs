@@ -26,19 +26,23 @@ public class VisualizeTests
             settings.SetDecimalPlaces(5123);
             settings.CollapseMode = ExportSettings.CollapseOption.AllPerParameter;
             settings.ExcludeSmallObjects = false;
+            settings.SetExportGroups(true);
             Document document = host.Application.OpenDocumentFile(AddInHost.Sample("house.txt"));
             Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionVisualize"));
             host.Application.ApplyModelFile(document, AddInHost.Sample("house-changed.txt"));
+            settings.SetExportGroups(false);
             Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionVisualize"));
 
             string[] full = Record(folder, 1);
             Assert.Equal(new[] { "port=5123", "incremental=False", "deleted=" }, new[] { full[0], full[2], full[3] });
             Assert.Subset(Names(full).ToHashSet(), new[] { "name=\"Wall_South_300\"", "name=\"Wall_East_301\"", "name=\"Window_302\"", "name=\"Table_401\"", "name=\"Garage_Slab_710\"", "name=\"{3D}\"", "name=\"Garden\"" }.ToHashSet());
             Assert.Equal(5, full.Count(l => l.StartsWith("geometry ") && l.Contains(" faces=12 ")));
+            Assert.Equal(new[] { "Identity Data=Comments|Load bearing", "Identity Data=Cost|420.5", "" }, new[] { "Wall_South_300", "Window_302", "Wall_East_301" }.Select(n => Regex.Match(full.Single(l => l.Contains("name=\"" + n + "\"")), " parameters=\"(.*)\"$").Groups[1].Value));
 
             string[] changed = Record(folder, 2);
             Assert.Equal(new[] { "port=5123", "incremental=True", "deleted=1293322027008" }, new[] { changed[0], changed[2], changed[3] });
             Assert.Equal(new[] { "name=\"Window_Wide_302\"", "name=\"Wall_North_303\"" }, Names(changed).Where(n => Regex.IsMatch(n, "_[0-9]+\"$")));
+            Assert.DoesNotContain(changed, l => l.Contains(" parameters="));
             Assert.Equal(0, EventManager.GetDocumentHistoryCount(document));
             document.Close(false);
         }

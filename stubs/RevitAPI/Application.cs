@@ -9,6 +9,10 @@
 //   element id=30 name=Wall category=-2000011 categoryname=Walls
 //   symbol id=40 name=Chair category=-2000080 categoryname=Furniture
 //   box min=0,0,0 max=10,1,3 material=10     a box of the element or symbol above it
+//   parameter name=Mark value="W 01" group=-5000100
+//                                            a parameter of the element or symbol above it: a number is
+//                                            a Double, other text a String; group: its BuiltInParameterGroup
+//                                            (none: "Other"); id=N for a built-in one, as get_Parameter asks
 //   instance id=41 symbol=40 name=Chair origin=2,2,0 rotation=90
 //   light id=50 name=Lamp origin=5,5,3
 //   link id=60 file=linked.txt origin=20,0,0 a linked model file (path relative to this one)
@@ -85,6 +89,12 @@ namespace Autodesk.Revit.DB
                     case "element": e = owner = new Element(); break;
                     case "symbol": e = owner = new FamilySymbol(); break;
                     case "box": owner.Boxes.Add(new Box { Min = Point(v, "min"), Max = Point(v, "max"), MaterialId = new ElementId(Int(v, "material", -1)) }); doc.Signatures[owner.Id.IntegerValue] += line; break;
+                    case "parameter":
+                        double number;
+                        bool isNumber = double.TryParse(v["value"], NumberStyles.Float, CultureInfo.InvariantCulture, out number);
+                        owner.Parameters.Add(new Parameter { BuiltIn = (BuiltInParameter)Int(v, "id", -1), Value = isNumber ? (object)number : v["value"], StorageType = isNumber ? StorageType.Double : StorageType.String, Definition = new Definition { Name = v["name"], ParameterGroup = (BuiltInParameterGroup)Int(v, "group", -1) } });
+                        doc.Signatures[owner.Id.IntegerValue] += line;
+                        break;
                     case "instance": e = new FamilyInstance { TypeId = new ElementId(Int(v, "symbol")), Placement = Placement(v) }; break;
                     case "light": e = new LightElement { Placement = Placement(v) }; v["category"] = "-2001120"; v["categoryname"] = "Lighting Fixtures"; break;
                     case "link":

@@ -123,6 +123,7 @@ namespace Autodesk.Revit.DB
     public class Parameter
     {
         internal object Value;
+        internal BuiltInParameter BuiltIn = BuiltInParameter.INVALID;
         public Definition Definition { get; internal set; }
         public StorageType StorageType { get; internal set; }
         public bool HasValue { get { return Value != null; } }
@@ -134,7 +135,7 @@ namespace Autodesk.Revit.DB
 
     public static class LabelUtils
     {
-        public static string GetLabelFor(BuiltInParameterGroup group) { return group == BuiltInParameterGroup.PG_IDENTITY_DATA ? "Identity Data" : group.ToString(); }
+        public static string GetLabelFor(BuiltInParameterGroup group) { return group == BuiltInParameterGroup.PG_IDENTITY_DATA ? "Identity Data" : group == BuiltInParameterGroup.INVALID ? "Other" : group.ToString(); }
     }
 
     public static class UnitUtils
@@ -159,7 +160,7 @@ namespace Autodesk.Revit.DB
     public class Element
     {
         internal List<Box> Boxes = new List<Box>();
-        internal Dictionary<BuiltInParameter, Parameter> Parameters = new Dictionary<BuiltInParameter, Parameter>();
+        internal List<Parameter> Parameters = new List<Parameter>();
         internal ElementId TypeId = ElementId.InvalidElementId;
         public ElementId Id { get; internal set; }
         public string Name { get; internal set; } = "";
@@ -169,8 +170,8 @@ namespace Autodesk.Revit.DB
         public bool Pinned { get; set; }
         public bool IsValidObject { get { return Document != null && Document.GetElement(Id) == this; } }
         public ElementId GetTypeId() { return TypeId; }
-        public Parameter get_Parameter(BuiltInParameter parameter) { Parameter p; Parameters.TryGetValue(parameter, out p); return p; }
-        public IList<Parameter> GetOrderedParameters() { return Parameters.Values.ToList(); }
+        public Parameter get_Parameter(BuiltInParameter parameter) { return Parameters.FirstOrDefault(p => p.BuiltIn == parameter && p.BuiltIn != BuiltInParameter.INVALID); }
+        public IList<Parameter> GetOrderedParameters() { return Parameters.ToList(); }
 
         // The boxes of the element (placed by its transform), in model space.
         public virtual BoundingBoxXYZ get_BoundingBox(View view)
