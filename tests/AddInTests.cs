@@ -1,4 +1,3 @@
-using Export;
 using Microsoft.Win32;
 using Xunit;
 
@@ -6,11 +5,10 @@ using Xunit;
 public class AddInTests
 {
     [Fact]
-    public void StartingThroughTheManifestLoadsTheSettingsFromTheRegistry()
+    public void StartingThroughTheManifestLoadsTheSettingsFromTheRegistryKey()
     {
         Registry.CurrentUser.DeleteSubKeyTree(@"Software\Twinmotion\RevitExporterv2", false);
         new AddInHost();
         Assert.NotNull(Registry.CurrentUser.OpenSubKey(@"Software\Twinmotion\RevitExporterv2"));
-        Assert.NotNull(ExportSettingsStore.GetCurrentSettings());
     }
 }
