@@ -14,6 +14,7 @@ namespace DalnoRo.Framework.Mootools
             if (m_ownsNativeObject)
             {
                 Module1.@delete(m_native);
+                m_ownsNativeObject = false;
             }
         } // C3DBaseObject::__dispose()
     }

@@ -28,6 +28,7 @@ namespace DalnoRo.Framework.Mootools
 				void* memory = (void*) ( Module1.C3DFaceList___native_vector_dtor_0(m_native));
 				Module1.C3DFaceList___native_destructor(m_native);
 				Module1.@delete(memory);
+				m_ownsNativeObject = false;
 			}
 		} // C3DFaceList::__dispose()
 
