@@ -93,6 +93,7 @@ public class SettingsTests
         defaults.ExportDetail = ExportSettings.DetailLevel.High;
         defaults.SetExportHiddenObjects(false);
         defaults.SetFlipTextures(false);
+        defaults.SetScale(0.3f);
         ExportSettingsStore.SaveDefaultSettings();
 
         host = new AddInHost();
@@ -103,6 +104,7 @@ public class SettingsTests
         Assert.Equal(2, Find<ComboBox>(dialog, "ExportDetail").SelectedIndex);
         Assert.False(Find<CheckBox>(dialog, "IncludeLinkedFiles").Checked);
         Assert.False(Find<CheckBox>(dialog, "ExcludeMEPcheckBox").Checked);
+        Assert.Equal(new[] { 0.3f, 0.05f }, new[] { ExportSettingsStore.GetDefaultSettings().GetScale(), ExportSettingsStore.GetCurrentSettings().GetScale() });
         Assert.Equal("Keep the hierarchy", Find<ComboBox>(dialog, "CollapseMode").Items[3]);
         dialog.Dispose();
         document.Close(false);

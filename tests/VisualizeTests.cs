@@ -53,6 +53,37 @@ public class VisualizeTests
     }
 
     [Fact]
+    public void AHostElementAfterALinkKeepsItsOwnNodeAndTheSelectionEndsWithEachSelectedElement()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Environment.SetEnvironmentVariable("TWINMOTION_STANDIN_DIR", folder);
+        try
+        {
+            AddInHost host = new AddInHost();
+            ExportSettings settings = ExportSettingsStore.GetCurrentSettings();
+            settings.ExcludeSmallObjects = false;
+            Document document = host.Application.OpenDocumentFile(AddInHost.Model("view id=1 name={3D} eye=40,-40,30 forward=-0.6,0.6,-0.5 up=0,0,1 active",
+                "link id=600 file=" + AddInHost.Sample("garage.txt") + " origin=30,0,0", "element id=710 name=Shed category=-2000011 categoryname=Walls", "box min=40,0,0 max=42,2,3"));
+            Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionVisualize"));
+            string[] lines = Record(folder, 1);
+            Assert.Contains(lines, l => l.Contains("name=\"Shed_710\""));
+            Assert.Contains(lines, l => l.Contains("name=\"Floors\"") && l.Contains(" parent=" + lines.Single(n => n.Contains("name=\"garage.txt-1\"")).Split(' ')[1] + " "));
+            document.Close(false);
+
+            document = host.Application.OpenDocumentFile(AddInHost.Sample("house.txt"));
+            settings.ExportContent = ExportSettings.ExportContentMode.Selection;
+            Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionVisualize"));
+            settings.ExportContent = ExportSettings.ExportContentMode.All;
+            Assert.Equal(new[] { true, false }, new[] { 300, 301 }.Select(id => Application.DocumentCache.GetInstance().ContainsElementId(document, ObjectHandles.GuidFactory.GetInstance().BuildHandle(ObjectHandles.GuidFactory.GuidKind.Element, id, 0))));
+            document.Close(false);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TWINMOTION_STANDIN_DIR", null);
+        }
+    }
+
+    [Fact]
     public void WithoutTwinmotionVisualizeSaysItIsNotAvailableAndSendsNothing()
     {
         AddInHost host = new AddInHost();

@@ -45,7 +45,7 @@ namespace RibbonIntegration
         pushButtonData = new PushButtonData("ExportButton", Localization.Localizer.GetLocalizedString("TOOLBAR_EXPORT"), ExporterApp.AssemblyPath, "Melravan.TwinMotion.Revit.TwinmotionExporter");
         pushButtonData.LargeImage = new BitmapImage(new Uri(Path.Combine(ExporterApp.AssemblyDirectory, "ICONE_EXPORT.png"), UriKind.Absolute));
         pushButtonData.Image = new BitmapImage(new Uri(Path.Combine(ExporterApp.AssemblyDirectory, "ICONE_EXPORT.png"), UriKind.Absolute));
-        ribbonPanel.AddItem(pushButtonData);
+        RibbonBuilder.ExportItem = ribbonPanel.AddItem(pushButtonData);
         Localization.Localizer.LanguageChanged = (Action)Delegate.Combine(Localization.Localizer.LanguageChanged, new Action(RibbonBuilder.OnLanguageChanged));
         return true;
       }

@@ -59,7 +59,7 @@ namespace TwinmotionRibbon
                 pushButtonData.LargeImage = new BitmapImage(new Uri(Path.Combine(ExporterApp.AssemblyDirectory, "ICONE_EXPORT.png"), UriKind.Absolute));
                 pushButtonData.Image = new BitmapImage(new Uri(Path.Combine(ExporterApp.AssemblyDirectory, "ICONE_EXPORT.png"), UriKind.Absolute));
 
-                ribbonPanel.AddItem(pushButtonData);
+                RibbonBuilder.ExportItem = ribbonPanel.AddItem(pushButtonData);
 
                 Localizer.LanguageChanged += OnLanguageChanged;
 

@@ -249,6 +249,10 @@ namespace Revit.PrePassExport
 
 		public void OnElementEnd(ElementId elementId)
 		{
+			if (selectedRootId == elementId)
+			{
+				selectedRootId = ElementId.InvalidElementId;
+			}
 			elementStack.Pop();
 		}
 
@@ -309,7 +313,7 @@ namespace Revit.PrePassExport
 						}
 					}
 					Dictionary<int, int> value = null;
-					linkIndex++;
+					linkIndex = (linkIndexByDocument.ContainsKey(hostDocument) ? linkIndexByDocument[hostDocument].Count : 0) + 1;
 					if (!linkIndexByDocument.TryGetValue(hostDocument, out value))
 					{
 						value = new Dictionary<int, int>();
@@ -375,10 +379,11 @@ namespace Revit.PrePassExport
 			{
 				return;
 			}
-			if (selectedRootId == node.GetSymbolId())
+			if (selectedRootId == GetCurrentElementId())
 			{
 				selectedRootId = ElementId.InvalidElementId;
 			}
+			linkIndex = 0;
 			try
 			{
 				if (node.GetDocument() != null && settings.ExportContent == ExportSettings.ExportContentMode.Selection)

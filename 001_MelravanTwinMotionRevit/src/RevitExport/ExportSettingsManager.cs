@@ -189,7 +189,7 @@ namespace RevitExport {
             }
 
             try {
-                object minSizeValue = key.GetValue("MinimalSize");
+                object minSizeValue = key.GetValue("ExportMinimalSize");
                 if (minSizeValue != null) {
                     exportSettings.SetMinimalSize(Convert.ToSingle(minSizeValue.ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture));
                 }
@@ -218,7 +218,7 @@ namespace RevitExport {
                 key.SetValue("CollapseMode", (int)exportSettings.CollapseMode + 1);
                 key.SetValue("IncludeLinkedFiles", exportSettings.GetIncludeLinkedFiles());
 
-                key.SetValue("MinimalSize", exportSettings.GetMinimalSize());
+                key.SetValue("ExportMinimalSize", exportSettings.GetMinimalSize());
                 key.SetValue("ExportExcludeMEP", Convert.ToInt32(exportSettings.GetExcludeMEP()));
 
                 key.Close();

@@ -865,7 +865,7 @@ namespace RevitMaterialExport
         public void VisitAssetProperty(AssetProperty property)
         {
             var type = property.Type;
-            if (type == AssetPropertyType.Reference)
+            if (type == AssetPropertyType.Reference && property is Asset)
             {
                 VisitAssetProperties(property as Asset);
             }

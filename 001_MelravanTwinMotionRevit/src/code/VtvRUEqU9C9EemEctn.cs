@@ -329,6 +329,11 @@ namespace Melravan.TwinMotion.Revit.Export
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnElementEnd(ElementId elementId)
         {
+            if (this.selectedRootId == elementId)
+            {
+                this.selectedRootId = ElementId.InvalidElementId;
+            }
+
             this.elementIds.Pop();
         }
 
@@ -405,7 +410,7 @@ namespace Melravan.TwinMotion.Revit.Export
                     Dictionary<int, int> indices = null;
                     long key;
                     FilteredElementCollector collector;
-                    this.linkIndex++;
+                    this.linkIndex = (linkIndices.ContainsKey(this.document) ? linkIndices[this.document].Count : 0) + 1;
                     if (!linkIndices.TryGetValue(this.document, out indices))
                     {
                         indices = new Dictionary<int, int>();
@@ -478,10 +483,12 @@ namespace Melravan.TwinMotion.Revit.Export
                 return;
             }
 
-            if (this.selectedRootId == node.GetSymbolId())
+            if (this.selectedRootId == this.GetCurrentElementId())
             {
                 this.selectedRootId = ElementId.InvalidElementId;
             }
+
+            this.linkIndex = 0;
 
             try
             {

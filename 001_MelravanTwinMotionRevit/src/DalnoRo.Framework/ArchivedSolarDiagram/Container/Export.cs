@@ -44,7 +44,7 @@ namespace Export
 
             try
             {
-                var minimalSize = key.GetValue("MinimalSize");
+                var minimalSize = key.GetValue("ExportMinimalSize");
                 if (minimalSize != null)
                     SetMinimalSize(defaultSettings, ParseFloatInvariant(minimalSize.ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture));
             }
@@ -66,7 +66,7 @@ namespace Export
             key.SetValue("IncludeLinkedFiles", defaultSettings.GetExportHiddenObjects());
             key.SetValue("ExportTextures", (int)defaultSettings.ExportTextures);
             key.SetValue("ExportDetail", (int)defaultSettings.ExportDetail);
-            key.SetValue("MinimalSize", GetMinimalSize(defaultSettings));
+            key.SetValue("ExportMinimalSize", GetMinimalSize(defaultSettings));
             key.SetValue("ExportExcludeMEP", BoolToInt(defaultSettings.GetFlipTextures()));
             key.SetValue("exportVegetation", defaultSettings.GetExportMaterials());
 

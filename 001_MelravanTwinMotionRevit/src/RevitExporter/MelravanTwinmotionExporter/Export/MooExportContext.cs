@@ -742,7 +742,7 @@ namespace RevitModelExport
           }
 
           Dictionary<int, int> dictionary = null;
-          m_linkCounter++;
+          m_linkCounter = (s_linkIndices.ContainsKey(m_doc) ? s_linkIndices[m_doc].Count : 0) + 1;
           if (!s_linkIndices.TryGetValue(m_doc, out dictionary))
           {
             dictionary = new Dictionary<int, int>();
@@ -826,9 +826,10 @@ namespace RevitModelExport
       if (!IsExportingLinks(m_s))
         return;
 
-      if (m_selectedLinkId == ((GroupNode)node).GetSymbolId())
+      if (m_selectedLinkId == CurrentElementId)
         m_selectedLinkId = (ElementId)GetInvalidElementId();
       m_linkModified = m_boundsChanged;
+      m_linkCounter = 0;
 
       try
       {

@@ -264,6 +264,10 @@ namespace RevitTwinMotionExport
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void OnElementEnd(ElementId elementId)
 		{
+			if (this.selectionRootId == elementId)
+			{
+				this.selectionRootId = ElementId.InvalidElementId;
+			}
 			this.elementStack.Pop();
 		}
 
@@ -326,7 +330,7 @@ namespace RevitTwinMotionExport
 							break;
 						}
 					}
-					this.linkIndex++;
+					this.linkIndex = (PrePassExportContext.linkIndices.ContainsKey(this.document) ? PrePassExportContext.linkIndices[this.document].Count : 0) + 1;
 					Dictionary<int, int> dictionary;
 					if (!PrePassExportContext.linkIndices.TryGetValue(this.document, out dictionary))
 					{
@@ -399,10 +403,11 @@ namespace RevitTwinMotionExport
 			{
 				return;
 			}
-			if (this.selectionRootId == node.GetSymbolId())
+			if (this.selectionRootId == this.CurrentElementId)
 			{
 				this.selectionRootId = ElementId.InvalidElementId;
 			}
+			this.linkIndex = 0;
 			try
 			{
 				bool flag2 = node.GetDocument() != null && this.exportSettings.ExportContent == ExportSettings.ExportContentMode.Selection;
