@@ -27,11 +27,11 @@ public class ExportTests
         settings.ExportTextures = ExportSettings.TextureExportMode.Standard;
         settings.CollapseMode = collapse;
         settings.ExportDetail = ExportSettings.DetailLevel.Medium;
-        settings.SetExportHiddenObjects(links);
-        settings.SetFlipTextures(excludeMep);
+        settings.SetIncludeLinkedFiles(links);
+        settings.SetExcludeMEP(excludeMep);
         settings.ExcludeSmallObjects = true;
-        settings.SetScale(minimalSize);
-        settings.SetExportMaterials(true);
+        settings.SetMinimalSize(minimalSize);
+        settings.SetExportVegetation(true);
         return settings;
     }
 

@@ -37,10 +37,10 @@ public class SettingsTests
         ExportSettings saved = ExportSettingsStore.GetCurrentSettings();
         Assert.NotEqual(ExportSettings.DetailLevel.Optimized, saved.ExportDetail);
         Assert.True(saved.ExcludeSmallObjects);
-        Assert.Equal(0.5f, saved.GetScale());
+        Assert.Equal(0.5f, saved.GetMinimalSize());
         Assert.Equal(ExportSettings.CollapseOption.AllPerParameter, saved.CollapseMode);
-        Assert.True(saved.GetExportGroups());
-        Assert.Equal(5123, saved.GetDecimalPlaces());
+        Assert.True(saved.GetBimInfo());
+        Assert.Equal(5123, saved.GetSynchPort());
         document.Close(false);
     }
 
@@ -91,9 +91,9 @@ public class SettingsTests
         defaults.CollapseMode = ExportSettings.CollapseOption.AllByObject;
         defaults.ExportTextures = ExportSettings.TextureExportMode.AbsolutePath;
         defaults.ExportDetail = ExportSettings.DetailLevel.High;
-        defaults.SetExportHiddenObjects(false);
-        defaults.SetFlipTextures(false);
-        defaults.SetScale(0.3f);
+        defaults.SetIncludeLinkedFiles(false);
+        defaults.SetExcludeMEP(false);
+        defaults.SetMinimalSize(0.3f);
         ExportSettingsStore.SaveDefaultSettings();
 
         host = new AddInHost();
@@ -104,7 +104,7 @@ public class SettingsTests
         Assert.Equal(2, Find<ComboBox>(dialog, "ExportDetail").SelectedIndex);
         Assert.False(Find<CheckBox>(dialog, "IncludeLinkedFiles").Checked);
         Assert.False(Find<CheckBox>(dialog, "ExcludeMEPcheckBox").Checked);
-        Assert.Equal(new[] { 0.3f, 0.05f }, new[] { ExportSettingsStore.GetDefaultSettings().GetScale(), ExportSettingsStore.GetCurrentSettings().GetScale() });
+        Assert.Equal(new[] { 0.3f, 0.05f }, new[] { ExportSettingsStore.GetDefaultSettings().GetMinimalSize(), ExportSettingsStore.GetCurrentSettings().GetMinimalSize() });
         Assert.Equal("Keep the hierarchy", Find<ComboBox>(dialog, "CollapseMode").Items[3]);
         dialog.Dispose();
         document.Close(false);

@@ -23,14 +23,14 @@ public class VisualizeTests
         {
             AddInHost host = new AddInHost();
             ExportSettings settings = ExportSettingsStore.GetCurrentSettings();
-            settings.SetDecimalPlaces(5123);
+            settings.SetSynchPort(5123);
             settings.CollapseMode = ExportSettings.CollapseOption.AllPerParameter;
             settings.ExcludeSmallObjects = false;
-            settings.SetExportGroups(true);
+            settings.SetBimInfo(true);
             Document document = host.Application.OpenDocumentFile(AddInHost.Sample("house.txt"));
             Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionVisualize"));
             host.Application.ApplyModelFile(document, AddInHost.Sample("house-changed.txt"));
-            settings.SetExportGroups(false);
+            settings.SetBimInfo(false);
             Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionVisualize"));
 
             string[] full = Record(folder, 1);

@@ -7,20 +7,20 @@ namespace Melravan.TwinMotion.Revit
     public partial class ExportSettings
     {
         private bool excludeSmallObjects = false;
-        private float scale;
+        private float minimalSize;
         private ExportContentMode exportContent;
         private TextureExportMode exportTextures;
         private CollapseOption collapseMode;
-        private bool exportHiddenObjects;
-        private bool exportMaterials;
+        private bool includeLinkedFiles;
+        private bool exportVegetation;
         private DetailLevel exportDetail;
         private ExportFormat exportFormat;
-        private bool exportLights;
-        private bool exportCameras;
-        private bool exportGroups;
+        private bool syncTMMaterial;
+        private bool syncTMObject;
+        private bool bimInfo;
         private bool useFullUV;
-        private int decimalPlaces;
-        private bool flipTextures;
+        private int synchPort;
+        private bool excludeMEP;
 
         internal bool ExcludeSmallObjects
         {
@@ -29,14 +29,14 @@ namespace Melravan.TwinMotion.Revit
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal float GetScale()
+		internal float GetMinimalSize()
         {
-            return scale;
+            return minimalSize;
         }
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetScale(float value)
+		internal void SetMinimalSize(float value)
         {
-            scale = value;
+            minimalSize = value;
         }
 
         internal ExportContentMode ExportContent
@@ -58,25 +58,25 @@ namespace Melravan.TwinMotion.Revit
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal bool GetExportHiddenObjects()
+		internal bool GetIncludeLinkedFiles()
         {
-            return exportHiddenObjects;
+            return includeLinkedFiles;
         }
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetExportHiddenObjects(bool value)
+		internal void SetIncludeLinkedFiles(bool value)
         {
-            exportHiddenObjects = value;
+            includeLinkedFiles = value;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal bool GetExportMaterials()
+		internal bool GetExportVegetation()
         {
-            return exportMaterials;
+            return exportVegetation;
         }
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetExportMaterials(bool value)
+		internal void SetExportVegetation(bool value)
         {
-            exportMaterials = value;
+            exportVegetation = value;
         }
 
         internal DetailLevel ExportDetail
@@ -97,36 +97,36 @@ namespace Melravan.TwinMotion.Revit
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal bool GetExportLights()
+		internal bool GetSyncTMMaterial()
         {
-            return exportLights;
+            return syncTMMaterial;
         }
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetExportLights(bool value)
+		internal void SetSyncTMMaterial(bool value)
         {
-            exportLights = value;
-        }
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal bool GetExportCameras()
-        {
-            return exportCameras;
-        }
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetExportCameras(bool value)
-        {
-            exportCameras = value;
+            syncTMMaterial = value;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal bool GetExportGroups()
+		internal bool GetSyncTMObject()
         {
-            return exportGroups;
+            return syncTMObject;
         }
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetExportGroups(bool value)
+		internal void SetSyncTMObject(bool value)
         {
-            exportGroups = value;
+            syncTMObject = value;
+        }
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal bool GetBimInfo()
+        {
+            return bimInfo;
+        }
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal void SetBimInfo(bool value)
+        {
+            bimInfo = value;
         }
 
         internal bool UseFullUV
@@ -136,25 +136,25 @@ namespace Melravan.TwinMotion.Revit
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal int GetDecimalPlaces()
+		internal int GetSynchPort()
         {
-            return decimalPlaces;
+            return synchPort;
         }
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetDecimalPlaces(int value)
+		internal void SetSynchPort(int value)
         {
-            decimalPlaces = value;
+            synchPort = value;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal bool GetFlipTextures()
+		internal bool GetExcludeMEP()
         {
-            return flipTextures;
+            return excludeMEP;
         }
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal void SetFlipTextures(bool value)
+		internal void SetExcludeMEP(bool value)
         {
-            flipTextures = value;
+            excludeMEP = value;
         }
     }
 }

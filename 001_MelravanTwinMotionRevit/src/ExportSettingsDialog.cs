@@ -114,13 +114,13 @@ namespace Melravan.TwinMotion.Revit
                 this.CollapseMode.Enabled = true;
                 this.ExportDetail.Enabled = true;
                 this.ExportTextures.Enabled = true;
-                this.ExcludeMEPcheckBox.Checked = settings.GetFlipTextures();
+                this.ExcludeMEPcheckBox.Checked = settings.GetExcludeMEP();
 
-                this.IncludeLinkedFiles.Checked = settings.GetExportHiddenObjects();
-                this.exportVegetation.Checked = settings.GetExportMaterials();
+                this.IncludeLinkedFiles.Checked = settings.GetIncludeLinkedFiles();
+                this.exportVegetation.Checked = settings.GetExportVegetation();
                 try
                 {
-                    this.MinimalSize.Text = ("" + Convert.ToSingle(settings.GetScale().ToString().Replace(",", "."),
+                    this.MinimalSize.Text = ("" + Convert.ToSingle(settings.GetMinimalSize().ToString().Replace(",", "."),
                               CultureInfo.InvariantCulture));
                 }
                 catch (Exception)
@@ -208,27 +208,27 @@ namespace Melravan.TwinMotion.Revit
             try
             {
                 General.ExportContent = (ExportSettings.ExportContentMode)this.ExportContent.SelectedIndex;
-                General.SetExportHiddenObjects(this.IncludeLinkedFiles.Checked);
-                General.SetFlipTextures(this.ExcludeMEPcheckBox.Checked);
+                General.SetIncludeLinkedFiles(this.IncludeLinkedFiles.Checked);
+                General.SetExcludeMEP(this.ExcludeMEPcheckBox.Checked);
 
                 string size = this.MinimalSize.Text.Replace(",", ".");
                 General.ExcludeSmallObjects = true;
                 float cm;
                 if (float.TryParse(size, NumberStyles.Float, CultureInfo.InvariantCulture, out cm))
                 {
-                    General.SetScale(cm);
+                    General.SetMinimalSize(cm);
                 }
                 else if (float.TryParse(MinimalSize.Text, out cm))
                 {
-                    General.SetScale(cm);
+                    General.SetMinimalSize(cm);
                 }
                
                 General.ExportDetail = (ExportSettings.DetailLevel)this.ExportDetail.SelectedIndex;
-                General.SetExportMaterials(this.exportVegetation.Checked);
+                General.SetExportVegetation(this.exportVegetation.Checked);
                 General.ExportTextures = (ExportSettings.TextureExportMode)this.ExportTextures.SelectedIndex;
 
-                General.SetExportGroups(false);
-                General.SetExportLights(false);
+                General.SetBimInfo(false);
+                General.SetSyncTMMaterial(false);
                 General.CollapseMode = (ExportSettings.CollapseOption)((this.CollapseMode.SelectedIndex + 1));
             }
             catch (Exception exception)
@@ -260,7 +260,7 @@ namespace Melravan.TwinMotion.Revit
 
             ExportButton.Enabled = false;
             this.progressBar.Visible = true;
-            if (!General.GetFlipTextures())
+            if (!General.GetExcludeMEP())
             {
                 exportlodTransaction = new Transaction(m_uiDocument.Document);
                 exportlodTransaction.Start("Export-LOD");

@@ -39,23 +39,23 @@ namespace Melravan.TwinMotion.Revit
 
             optimiseCheckBox.Checked = Options.ExportDetail == ExportSettings.DetailLevel.Optimized;
             useFullUVCheckBox.Checked = Options.UseFullUV;
-            useTMMaterialCheckBox.Checked = Options.GetExportLights();
-            useTMObjectCheckBox.Checked = Options.GetExportCameras();
-            exportBimCheckBox.Checked = Options.GetExportGroups();
+            useTMMaterialCheckBox.Checked = Options.GetSyncTMMaterial();
+            useTMObjectCheckBox.Checked = Options.GetSyncTMObject();
+            exportBimCheckBox.Checked = Options.GetBimInfo();
             excludeSmallObjectsCheckBox.Checked = Options.ExcludeSmallObjects;
             minimalSizeMeterTextBox.Enabled = excludeSmallObjectsCheckBox.Checked;
             minimalSizeInchTextBox.Enabled = excludeSmallObjectsCheckBox.Checked;
-            excludeMEPCheckBox.Checked = Options.GetFlipTextures();
+            excludeMEPCheckBox.Checked = Options.GetExcludeMEP();
             int m = (int)Options.CollapseMode - 1;
             if (m < 0)
                 m = 0;
             CollapseMode.SelectedIndex = m;
             exportBimCheckBox.Enabled = CollapseMode.SelectedIndex == 2;
-            portTextBox.Text = Options.GetDecimalPlaces().ToString();
+            portTextBox.Text = Options.GetSynchPort().ToString();
 
             try
             {
-                float meterValue = Options.GetScale();
+                float meterValue = Options.GetMinimalSize();
                 float value = Convert.ToSingle(meterValue.ToString().Replace(",", "."), CultureInfo.InvariantCulture);
                 minimalSizeMeterTextBox.Text = value.ToString("0.0000");
                 minimalSizeInchTextBox.Text = (3.93700787 * value * 10d).ToString("0.0000");
@@ -563,22 +563,22 @@ namespace Melravan.TwinMotion.Revit
             ExportSettings options = global::Export.ExportSettingsStore.GetCurrentSettings();
             options.ExportDetail = optimiseCheckBox.Checked ? ExportSettings.DetailLevel.Optimized : ExportSettings.DetailLevel.Full;
             options.UseFullUV = useFullUVCheckBox.Checked;
-            options.SetExportLights(useTMMaterialCheckBox.Checked);
-            options.SetExportCameras(useTMObjectCheckBox.Checked);
-            options.SetExportGroups(exportBimCheckBox.Checked);
+            options.SetSyncTMMaterial(useTMMaterialCheckBox.Checked);
+            options.SetSyncTMObject(useTMObjectCheckBox.Checked);
+            options.SetBimInfo(exportBimCheckBox.Checked);
             options.ExcludeSmallObjects = excludeSmallObjectsCheckBox.Checked;
             options.CollapseMode = (ExportSettings.CollapseOption)(CollapseMode.SelectedIndex + 1);
-            options.SetFlipTextures(excludeMEPCheckBox.Checked);
+            options.SetExcludeMEP(excludeMEPCheckBox.Checked);
 
             int port = -1;
             int.TryParse(this.portTextBox.Text, out port);
             if (port > 0)
-                options.SetDecimalPlaces(port);
+                options.SetSynchPort(port);
 
             float f = 0.2f;
             string text = minimalSizeMeterTextBox.Text.Replace(",", ".");
             if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out f) || float.TryParse(text, out f))
-                options.SetScale(f);
+                options.SetMinimalSize(f);
 
             if (apply)
                 global::Export.ExportSettingsStore.SaveCurrentSettings();

@@ -119,7 +119,7 @@ namespace Melravan.TwinMotion.Revit
 				{
 					Logger.LogException("Texture CreateDirectory", ex);
 				}
-				MaterialLibraryHelper.FillExcludedCategories(doc.ActiveView, exportData.GetFlipTextures());
+				MaterialLibraryHelper.FillExcludedCategories(doc.ActiveView, exportData.GetExcludeMEP());
 				progressDialog.UpdateProgress(20);
 				DocumentModel.SceneExporter sceneExporter = new DocumentModel.SceneExporter(destPath);
 				Autodesk.Revit.DB.View3D view3D = null;
@@ -137,7 +137,7 @@ namespace Melravan.TwinMotion.Revit
 				if (flag)
 				{
 					flag = false;
-					int num6 = sceneExporter.SaveScene(exportData.ExportTextures == ExportSettings.TextureExportMode.SaveTexturesInTempFolderOnly, exportData.CollapseMode, exportData.GetExportMaterials(), exportData.ExportDetail == ExportSettings.DetailLevel.ExportMinimalData);
+					int num6 = sceneExporter.SaveScene(exportData.ExportTextures == ExportSettings.TextureExportMode.SaveTexturesInTempFolderOnly, exportData.CollapseMode, exportData.GetExportVegetation(), exportData.ExportDetail == ExportSettings.DetailLevel.ExportMinimalData);
 					if (num6 == 1)
 					{
 						flag = true;

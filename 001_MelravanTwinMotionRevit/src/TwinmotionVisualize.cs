@@ -46,7 +46,7 @@ namespace Melravan.TwinMotion.Revit
 			int status = 0;
 			long[] knownIds = null;
 			long[] removedIds = null;
-			C3DIo.ExchangeError error = sceneExporter.BeginSync(!EventManager.DocumentHasHistory(document), ref status, ref knownIds, ref removedIds, document.PathName.GetHashCode(), settings.CollapseMode, settings.GetDecimalPlaces(), settings.GetExportGroups());
+			C3DIo.ExchangeError error = sceneExporter.BeginSync(!EventManager.DocumentHasHistory(document), ref status, ref knownIds, ref removedIds, document.PathName.GetHashCode(), settings.CollapseMode, settings.GetSynchPort(), settings.GetBimInfo());
 			if (error != C3DIo.ExchangeError.EXCHANGE_OK)
 			{
 				sceneExporter.CloseImporter();
@@ -57,7 +57,7 @@ namespace Melravan.TwinMotion.Revit
 			try
 			{
 				EventManager.LoadTrackedElements(document);
-				MaterialLibraryHelper.FillExcludedCategories(view, settings.GetFlipTextures());
+				MaterialLibraryHelper.FillExcludedCategories(view, settings.GetExcludeMEP());
 				new CustomExporter(document, new RevitTwinMotionExport.PrePassExportContext(uiDocument, document, sceneExporter, settings)).Export(view);
 				new CustomExporter(document, new RevitModelExport.ModelExportContext(application, sceneExporter, uiDocument, sceneExporter.GetDocument(), document, settings)).Export(view);
 				long[] deletedIds = EventManager.GetDeletedElements(document).Select(id => GuidFactory.GetInstance().BuildMeshHandle(id)).ToArray();

@@ -63,12 +63,12 @@ namespace Export
 
             key.SetValue("ExportContent", (int)defaultSettings.ExportContent);
             key.SetValue("CollapseMode", (int)defaultSettings.CollapseMode);
-            key.SetValue("IncludeLinkedFiles", defaultSettings.GetExportHiddenObjects());
+            key.SetValue("IncludeLinkedFiles", defaultSettings.GetIncludeLinkedFiles());
             key.SetValue("ExportTextures", (int)defaultSettings.ExportTextures);
             key.SetValue("ExportDetail", (int)defaultSettings.ExportDetail);
             key.SetValue("ExportMinimalSize", GetMinimalSize(defaultSettings));
-            key.SetValue("ExportExcludeMEP", BoolToInt(defaultSettings.GetFlipTextures()));
-            key.SetValue("exportVegetation", defaultSettings.GetExportMaterials());
+            key.SetValue("ExportExcludeMEP", BoolToInt(defaultSettings.GetExcludeMEP()));
+            key.SetValue("exportVegetation", defaultSettings.GetExportVegetation());
 
             CloseRegistryKey(key);
             return true;
@@ -95,25 +95,25 @@ namespace Export
 
                 currentSettings.ExcludeSmallObjects = (int)GetRegistryValueOrDefault(key, "ExcludeSmallObjects", 0) == 1;
 
-                currentSettings.SetExportLights((int)GetRegistryValueOrDefault(key, "SynchTMMaterial", 1) == 1);
-                currentSettings.SetExportCameras((int)key.GetValue("SynchTMObject", 1) == 1);
+                currentSettings.SetSyncTMMaterial((int)GetRegistryValueOrDefault(key, "SynchTMMaterial", 1) == 1);
+                currentSettings.SetSyncTMObject((int)key.GetValue("SynchTMObject", 1) == 1);
                 SetBimInfo(currentSettings, (int)GetRegistryValueOrDefault(key, "SynchBimInfo", 0) == 1);
                 SetUseFullUV(currentSettings, (int)key.GetValue("UseFullUV", 0) == 1);
                 SetCollapseMode(currentSettings, (Melravan.TwinMotion.Revit.ExportSettings.CollapseOption)key.GetValue("SynchCollapseMode", Melravan.TwinMotion.Revit.ExportSettings.CollapseOption.ByMaterial));
-                currentSettings.SetFlipTextures((int)key.GetValue("SynchExcludeMEP", 1) == 1);
+                currentSettings.SetExcludeMEP((int)key.GetValue("SynchExcludeMEP", 1) == 1);
 
                 int i = -1;
                 int.TryParse(GetRegistryValueOrDefault(key, "SynchPort", "").ToString(), out i);
                 if (i > 0)
-                    currentSettings.SetDecimalPlaces(i);
+                    currentSettings.SetSynchPort(i);
                 else
-                    currentSettings.SetDecimalPlaces(-1);
+                    currentSettings.SetSynchPort(-1);
 
                 object minimalSizeValue = GetRegistryValue(key, "MinimalSize");
                 if (minimalSizeValue != null)
                 {
                     var minimalSize = ParseFloatInvariant(minimalSizeValue.ToString().Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
-                    currentSettings.SetScale(minimalSize);
+                    currentSettings.SetMinimalSize(minimalSize);
                 }
             }
             catch (Exception ex)
@@ -135,14 +135,14 @@ namespace Export
                 return true;
 
             key.SetValue("SynchDetail", (int)currentSettings.ExportDetail);
-            key.SetValue("SynchTMMaterial", System.Convert.ToInt32(currentSettings.GetExportLights()));
-            key.SetValue("SynchTMObject", BoolToInt(currentSettings.GetExportCameras()));
-            key.SetValue("SynchBimInfo", System.Convert.ToInt32(currentSettings.GetExportGroups()));
+            key.SetValue("SynchTMMaterial", System.Convert.ToInt32(currentSettings.GetSyncTMMaterial()));
+            key.SetValue("SynchTMObject", BoolToInt(currentSettings.GetSyncTMObject()));
+            key.SetValue("SynchBimInfo", System.Convert.ToInt32(currentSettings.GetBimInfo()));
             key.SetValue("UseFullUV", BoolToInt(GetUseFullUV(currentSettings)));
             SetRegistryValue(key, "ExcludeSmallObjects", BoolToInt(currentSettings.ExcludeSmallObjects));
             key.SetValue("SynchCollapseMode", (int)GetCollapseMode(currentSettings));
-            SetRegistryValue(key, "SynchExcludeMEP", System.Convert.ToInt32(currentSettings.GetFlipTextures()));
-            key.SetValue("SynchPort", currentSettings.GetDecimalPlaces());
+            SetRegistryValue(key, "SynchExcludeMEP", System.Convert.ToInt32(currentSettings.GetExcludeMEP()));
+            key.SetValue("SynchPort", currentSettings.GetSynchPort());
             key.SetValue("MinimalSize", GetMinimalSize(currentSettings));
             CloseRegistryKey(key);
             return true;
@@ -202,7 +202,7 @@ namespace Export
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetBimInfo(object a, bool value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetExportGroups(value);
+            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetBimInfo(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -232,7 +232,7 @@ namespace Export
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetSynchTmObject(object a, bool value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetExportCameras(value);
+            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetSyncTMObject(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -250,13 +250,13 @@ namespace Export
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static float GetMinimalSize(object a)
         {
-            return ((Melravan.TwinMotion.Revit.ExportSettings)a).GetScale();
+            return ((Melravan.TwinMotion.Revit.ExportSettings)a).GetMinimalSize();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetMinimalSize(object a, float value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetScale(value);
+            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetMinimalSize(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -274,19 +274,19 @@ namespace Export
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetExportVegetation(object a, bool value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetExportMaterials(value);
+            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetExportVegetation(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetExcludeMep(object a, bool value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetFlipTextures(value);
+            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetExcludeMEP(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetIncludeLinkedFiles(object a, bool value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetExportHiddenObjects(value);
+            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetIncludeLinkedFiles(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -306,18 +306,18 @@ namespace Export
         {
             currentSettings.ExportContent = Melravan.TwinMotion.Revit.ExportSettings.ExportContentMode.All;
             currentSettings.ExportTextures = Melravan.TwinMotion.Revit.ExportSettings.TextureExportMode.Full;
-            currentSettings.SetExportMaterials(true);
-            currentSettings.SetScale(0.05f);
-            currentSettings.SetExportHiddenObjects(true);
+            currentSettings.SetExportVegetation(true);
+            currentSettings.SetMinimalSize(0.05f);
+            currentSettings.SetIncludeLinkedFiles(true);
             SetExportDetail(currentSettings, Melravan.TwinMotion.Revit.ExportSettings.DetailLevel.Low);
             SetExcludeSmallObjects(currentSettings, false);
-            currentSettings.SetExportLights(true);
+            currentSettings.SetSyncTMMaterial(true);
             SetSynchTmObject(currentSettings, true);
-            currentSettings.SetExportGroups(false);
+            currentSettings.SetBimInfo(false);
             SetUseFullUV(currentSettings, false);
             SetCollapseMode(currentSettings, Melravan.TwinMotion.Revit.ExportSettings.CollapseOption.Complete);
-            currentSettings.SetFlipTextures(true);
-            currentSettings.SetDecimalPlaces(-1);
+            currentSettings.SetExcludeMEP(true);
+            currentSettings.SetSynchPort(-1);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -328,15 +328,15 @@ namespace Export
             SetExportVegetation(defaultSettings, true);
             SetMinimalSize(defaultSettings, 0.2f);
             defaultSettings.ExcludeSmallObjects = true;
-            defaultSettings.SetExportHiddenObjects(true);
+            defaultSettings.SetIncludeLinkedFiles(true);
             defaultSettings.ExportDetail = Melravan.TwinMotion.Revit.ExportSettings.DetailLevel.Medium;
-            defaultSettings.SetExportLights(true);
+            defaultSettings.SetSyncTMMaterial(true);
             SetSynchTmObject(defaultSettings, true);
-            defaultSettings.SetExportGroups(false);
+            defaultSettings.SetBimInfo(false);
             SetUseFullUV(defaultSettings, false);
             defaultSettings.CollapseMode = Melravan.TwinMotion.Revit.ExportSettings.CollapseOption.Instances;
-            defaultSettings.SetFlipTextures(true);
-            defaultSettings.SetDecimalPlaces(-1);
+            defaultSettings.SetExcludeMEP(true);
+            defaultSettings.SetSynchPort(-1);
         }
 
         static readonly string RegistryPath = @"Software\Twinmotion\RevitExporterv2";

@@ -610,7 +610,7 @@ namespace RevitMaterialExport
                 {
                     return true;
                 }
-                if (!settings.GetExportMaterials() && element.Category.Id.IntegerValue == -2001360)
+                if (!settings.GetExportVegetation() && element.Category.Id.IntegerValue == -2001360)
                 {
                     return true;
                 }
@@ -624,7 +624,7 @@ namespace RevitMaterialExport
                 }
                 var boundingBoxXYZ = n.Max - n.Min;
                 if (boundingBoxXYZ.X * boundingBoxXYZ.X + boundingBoxXYZ.Y * boundingBoxXYZ.Y + boundingBoxXYZ.Z * boundingBoxXYZ.Z <
-                    settings.GetScale() * 3.28d * settings.GetScale() * 3.28d)
+                    settings.GetMinimalSize() * 3.28d * settings.GetMinimalSize() * 3.28d)
                 {
                     return true;
                 }

@@ -712,7 +712,7 @@ namespace RevitModelExport
     /// </summary>
     public RenderNodeAction OnLinkBegin(LinkNode node)
     {
-      if (!m_s.GetExportHiddenObjects())
+      if (!m_s.GetIncludeLinkedFiles())
         return RenderNodeAction.Skip;
 
       m_currentTransforms.Push(Transform.Identity);
@@ -877,7 +877,7 @@ namespace RevitModelExport
       DalnoRo.Framework.MathLib.Matrix value = ToMatrix(((ContentNode)node).GetTransform());
       mooNode.SetLocalTransform(value);
       Asset asset = ((ContentNode)node).GetAsset();
-      if (m_s.GetExportCameras())
+      if (m_s.GetSyncTMObject())
         mooNode.SetSubstitutionKey2(MaterialLibraryHelper.DumpAssetProperties(asset, "RPCTypeID"));
     }
 
@@ -972,7 +972,7 @@ namespace RevitModelExport
 
     internal static void SetMaterialColor(object material, DalnoRo.Framework.MathLib.Color3 color) { ((MaterialRecord)material).SetDiffuseColor2(color); }
 
-    internal static bool IsTextureExportEnabled(object settings) { return ((ExportSettings)settings).GetExportLights(); }
+    internal static bool IsTextureExportEnabled(object settings) { return ((ExportSettings)settings).GetSyncTMMaterial(); }
 
     internal static bool IsPropertyDifferent(object first, object second) { return (PropertyInfo)first != (PropertyInfo)second; }
 
@@ -1046,7 +1046,7 @@ namespace RevitModelExport
 
     internal static object GetFamilySymbol(object instance) { return ((FamilyInstance)instance).Symbol; }
 
-    internal static bool IsExportEnabled(object settings) { return ((ExportSettings)settings).GetExportGroups(); }
+    internal static bool IsExportEnabled(object settings) { return ((ExportSettings)settings).GetBimInfo(); }
 
     internal static ExportSettings.CollapseOption GetCollapseMode(object settings) { return ((ExportSettings)settings).CollapseMode; }
 
@@ -1084,7 +1084,7 @@ namespace RevitModelExport
 
     internal static DalnoRo.Framework.MathLib.Matrix ToMatrix(object transform) { return MaterialLibraryHelper.ToMatrix((Transform)transform); }
 
-    internal static bool IsTextureExport(object settings) { return ((ExportSettings)settings).GetExportCameras(); }
+    internal static bool IsTextureExport(object settings) { return ((ExportSettings)settings).GetSyncTMObject(); }
 
     internal static void SetNodeLength(object node, long value) { ((SceneNode)node).SetCustomValue(value); }
 
@@ -1114,7 +1114,7 @@ namespace RevitModelExport
 
     internal static int GetElementCount(object elements) { return ((ICollection<Element>)elements).Count; }
 
-    internal static bool IsExportingLinks(object settings) { return ((ExportSettings)settings).GetExportHiddenObjects(); }
+    internal static bool IsExportingLinks(object settings) { return ((ExportSettings)settings).GetIncludeLinkedFiles(); }
 
     internal static object GetContentTransform(object node) { return ((ContentNode)node).GetTransform(); }
 

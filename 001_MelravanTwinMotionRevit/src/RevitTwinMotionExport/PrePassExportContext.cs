@@ -206,7 +206,7 @@ namespace RevitTwinMotionExport
 				bool flag2 = element is RevitLinkInstance;
 				if (flag2)
 				{
-					if (this.exportSettings.GetExportHiddenObjects())
+					if (this.exportSettings.GetIncludeLinkedFiles())
 					{
 						return RenderNodeAction.Proceed;
 					}
@@ -297,7 +297,7 @@ namespace RevitTwinMotionExport
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public RenderNodeAction OnLinkBegin(LinkNode linkNode)
 		{
-			bool flag = this.exportSettings.GetExportHiddenObjects();
+			bool flag = this.exportSettings.GetIncludeLinkedFiles();
 			if (!flag)
 			{
 				return RenderNodeAction.Skip;
@@ -398,7 +398,7 @@ namespace RevitTwinMotionExport
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void OnLinkEnd(LinkNode node)
 		{
-			bool flag = this.exportSettings.GetExportHiddenObjects();
+			bool flag = this.exportSettings.GetIncludeLinkedFiles();
 			if (!flag)
 			{
 				return;
