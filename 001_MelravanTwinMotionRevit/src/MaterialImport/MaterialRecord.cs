@@ -20,13 +20,13 @@ namespace MaterialImport {
         
         private DalnoRo.Framework.Mootools.C3DMaterial material;
         
-        private System.Single glossiness;
+        private System.Single scaleU;
         
-        private System.Single specularity;
+        private System.Single scaleV;
         
-        private System.Single emissiveness;
+        private System.Single offsetU;
         
-        private System.Single reflectance;
+        private System.Single offsetV;
         
         private System.String jsonData;
         
@@ -36,12 +36,12 @@ namespace MaterialImport {
         internal MaterialRecord (DocumentModel.SceneExporter exporter , long objectGuid , System.String name ) {
             this.SetExporter(exporter);
             this.SetObjectGuid(objectGuid);
-            this.SetName2(name);
+            this.SetName(name);
             this.SetOpacity(1f);
-            this.SetGlossiness(1f);
-            this.SetSpecularity(1f);
-            this.SetJsonData3(System.String.Empty);
-            this.SetSubstitutionKey3(System.String.Empty);
+            this.SetScaleU(1f);
+            this.SetScaleV(1f);
+            this.SetJsonData(System.String.Empty);
+            this.SetSubstitutionKey(System.String.Empty);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -64,7 +64,7 @@ namespace MaterialImport {
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal void SetName2 (System.String value ) {
+        internal void SetName (System.String value ) {
             this.name = value;
         }
 
@@ -88,7 +88,7 @@ namespace MaterialImport {
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal void SetDiffuseColor2 (DalnoRo.Framework.MathLib.Color3 value ) {
+        internal void SetDiffuseColor (DalnoRo.Framework.MathLib.Color3 value ) {
             this.diffuseColor = value;
         }
 
@@ -130,50 +130,50 @@ namespace MaterialImport {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal System.Single GetGlossiness ( ) {
-            return this.glossiness;
+        internal System.Single GetScaleU ( ) {
+            return this.scaleU;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal void SetGlossiness (System.Single value ) {
-            this.glossiness = value;
+        internal void SetScaleU (System.Single value ) {
+            this.scaleU = value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal System.Single GetSpecularity ( ) {
-            return this.specularity;
+        internal System.Single GetScaleV ( ) {
+            return this.scaleV;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal void SetSpecularity (System.Single value ) {
-            this.specularity = value;
+        internal void SetScaleV (System.Single value ) {
+            this.scaleV = value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal System.Single GetEmissiveness ( ) {
-            return this.emissiveness;
+        internal System.Single GetOffsetU ( ) {
+            return this.offsetU;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal void SetEmissiveness (System.Single value ) {
-            this.emissiveness = value;
+        internal void SetOffsetU (System.Single value ) {
+            this.offsetU = value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal System.Single GetReflectance ( ) {
-            return this.reflectance;
+        internal System.Single GetOffsetV ( ) {
+            return this.offsetV;
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal void SetReflectance (System.Single value ) {
-            this.reflectance = value;
+        internal void SetOffsetV (System.Single value ) {
+            this.offsetV = value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -184,7 +184,7 @@ namespace MaterialImport {
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal void SetJsonData3 (System.String value ) {
+        internal void SetJsonData (System.String value ) {
             this.jsonData = value;
         }
 
@@ -196,7 +196,7 @@ namespace MaterialImport {
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         [System.Runtime.CompilerServices.SpecialName]
-        internal void SetSubstitutionKey3 (System.String value ) {
+        internal void SetSubstitutionKey (System.String value ) {
             this.substitutionKey = value;
         }
 

@@ -121,7 +121,7 @@ namespace RevitModelExport
       get
       {
         if (GetElementIdStackCount(m_meshIds) <= 0)
-          return (ElementId)GetInvalidElementId();
+          return GetInvalidElementId();
         return m_meshIds.Peek();
       }
     }
@@ -153,15 +153,15 @@ namespace RevitModelExport
     /// </summary>
     public bool Start()
     {
-      CultureInfo cultureInfo = (CultureInfo)CloneCulture(((Thread)GetCurrentThread()).CurrentCulture);
+      CultureInfo cultureInfo = (CultureInfo)CloneCulture(GetCurrentThread().CurrentCulture);
       cultureInfo.NumberFormat.NumberDecimalSeparator = ".";
-      ((Thread)GetCurrentThread()).CurrentCulture = cultureInfo;
+      GetCurrentThread().CurrentCulture = cultureInfo;
 
       FilteredElementCollector filteredElementCollector;
       if (m_mooDocs.Peek().ActiveView == null)
         filteredElementCollector = new FilteredElementCollector(m_mooDocs.Peek());
       else
-        filteredElementCollector = new FilteredElementCollector(m_mooDocs.Peek(), ((Element)m_mooDocs.Peek().ActiveView).Id);
+        filteredElementCollector = new FilteredElementCollector(m_mooDocs.Peek(), m_mooDocs.Peek().ActiveView.Id);
       filteredElementCollector.WhereElementIsNotElementType();
 
       try
@@ -188,8 +188,8 @@ namespace RevitModelExport
     public void Finish()
     {
       if (twinmotionExporter == null)
-        ((DocumentCache)GetViewFilterService()).SetElementIds(m_mooDocs.Peek(), null);
-      GetLogger();
+        GetDocumentCache().SetElementIds(m_mooDocs.Peek(), null);
+      GetLogFolder();
     }
 
     /// <summary>
@@ -201,7 +201,7 @@ namespace RevitModelExport
     {
       if (m_skippedElementId != ElementId.InvalidElementId)
         return;
-      if (m_instanceSymbolId != (ElementId)null)
+      if (m_instanceSymbolId != null)
         return;
 
       try
@@ -212,7 +212,7 @@ namespace RevitModelExport
         {
           long meshId = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.INTEXT_ID_GENERAL, CurrentElementId.IntegerValue, m_itemCounter);
           mesh = new MeshExporter(m_info, meshId, "Mesh" + m_itemCounter);
-          SetMeshIndex(mesh, m_currentMaterialId.IntegerValue);
+          SetMaterialIndex(mesh, m_currentMaterialId.IntegerValue);
           dictionary[m_currentMaterialId.IntegerValue] = mesh;
           m_itemCounter++;
         }
@@ -234,7 +234,7 @@ namespace RevitModelExport
           UV value = uvs[i];
           UV uv;
           if (m_currentMaterial != null)
-            uv = new UV((double)((float)value.U * GetScaleU(m_currentMaterial) + GetOffsetU(m_currentMaterial) * m_currentMaterial.GetGlossiness()), (double)((float)GetV(value) * m_currentMaterial.GetSpecularity() + m_currentMaterial.GetReflectance() * GetOffsetV(m_currentMaterial)));
+            uv = new UV((double)((float)value.U * GetScaleU(m_currentMaterial) + GetOffsetU(m_currentMaterial) * m_currentMaterial.GetScaleU()), (double)((float)GetV(value) * m_currentMaterial.GetScaleV() + m_currentMaterial.GetOffsetV() * GetScaleV(m_currentMaterial)));
           else
             uv = new UV((double)(float)GetU(value), (double)(float)GetV(value));
 
@@ -264,7 +264,7 @@ namespace RevitModelExport
     string GetCurrentElementName()
     {
       Element element = CurrentElement;
-      if ((object)element != null)
+      if (element != null)
         return element.Name;
       return string.Empty;
     }
@@ -277,7 +277,7 @@ namespace RevitModelExport
     public void OnMaterial(MaterialNode node)
     {
       m_currentMaterial = null;
-      m_currentMaterialId = (ElementId)GetInvalidElementId();
+      m_currentMaterialId = GetInvalidElementId();
       if (CurrentNode == null)
         return;
       if (IsDifferentId(m_skippedElementId, GetInvalidElementId()))
@@ -291,44 +291,44 @@ namespace RevitModelExport
           return;
 
         Material material = m_mooDocs.Peek().GetElement(m_currentMaterialId) as Material;
-        if ((object)material == null)
+        if (material == null)
           return;
 
         m_currentMaterial = new MaterialRecord(m_info, GetNextId(GuidFactory.GetInstance(), GuidFactory.GuidKind.INTEXT_ID_MATERIAL, key, 0), material.Name);
-        m_currentMaterial.SetSubstitutionKey3("");
+        m_currentMaterial.SetSubstitutionKey("");
         if (IsColorValid(material.Color))
-          SetMaterialColor(m_currentMaterial, new DalnoRo.Framework.MathLib.Color3(((Color)GetMaterialBaseColor(material)).Red, ((Color)GetMaterialBaseColor(material)).Green, GetBlueComponent(material.Color)));
+          SetMaterialColor(m_currentMaterial, new DalnoRo.Framework.MathLib.Color3(GetMaterialBaseColor(material).Red, GetMaterialBaseColor(material).Green, GetBlueComponent(material.Color)));
         else
-          m_currentMaterial.SetDiffuseColor2(default(DalnoRo.Framework.MathLib.Color3));
+          m_currentMaterial.SetDiffuseColor(default(DalnoRo.Framework.MathLib.Color3));
         m_currentMaterial.SetOpacity(0.01f * (100 - material.Transparency));
 
         Asset asset = null;
         AppearanceAssetElement appearanceAssetElement = m_mooDocs.Peek().GetElement(material.AppearanceAssetId) as AppearanceAssetElement;
-        if ((object)appearanceAssetElement != null)
+        if (appearanceAssetElement != null)
           asset = appearanceAssetElement.GetRenderingAsset();
 
-        if ((object)asset != null)
+        if (asset != null)
         {
-          AssetProperty assetProperty = ((AssetProperties)asset).FindByName("VersionGUID");
-          if ((object)assetProperty != null && IsTextureExportEnabled(m_s))
+          AssetProperty assetProperty = asset.FindByName("VersionGUID");
+          if (assetProperty != null && GetSyncTMMaterial(m_s))
           {
-            PropertyInfo propertyInfo = ((object)assetProperty).GetType().GetProperty("Value");
+            PropertyInfo propertyInfo = assetProperty.GetType().GetProperty("Value");
             if (IsPropertyDifferent(propertyInfo, null))
-              m_currentMaterial.SetSubstitutionKey3(propertyInfo.GetValue((object)assetProperty).ToString());
+              m_currentMaterial.SetSubstitutionKey(propertyInfo.GetValue(assetProperty).ToString());
           }
 
-          string strTexturePath = (string)GetLogger();
+          string strTexturePath = GetLogFolder();
           if (twinmotionExporter != null)
             strTexturePath = twinmotionExporter.TexturesPath;
 
-          DalnoRo.Framework.MathLib.Color3 clsAlbedo = GetColor3(m_currentMaterial);
+          DalnoRo.Framework.MathLib.Color3 clsAlbedo = GetDiffuseColor(m_currentMaterial);
           string textureFile = string.Empty;
           if (m_s.ExportTextures != ExportSettings.TextureExportMode.None)
           {
-            float fPatternRotation, fTextureOffsetU, fTextureOffsetV, fTextureScale;
-            textureFile = MaterialLibraryHelper.ExtractTexture(asset, strTexturePath, ref clsAlbedo, out fPatternRotation, out fTextureOffsetU, out fTextureOffsetV, out fTextureScale);
-            if (textureFile == string.Empty && m_hashAssetNames.TryGetValue(((AssetProperty)asset).Name, out asset))
-              textureFile = MaterialLibraryHelper.ExtractTexture(asset, strTexturePath, ref clsAlbedo, out fPatternRotation, out fTextureOffsetU, out fTextureOffsetV, out fTextureScale);
+            float scaleU, scaleV, offsetU, offsetV;
+            textureFile = MaterialLibraryHelper.ExtractTexture(asset, strTexturePath, ref clsAlbedo, out scaleU, out scaleV, out offsetU, out offsetV);
+            if (textureFile == string.Empty && m_hashAssetNames.TryGetValue(asset.Name, out asset))
+              textureFile = MaterialLibraryHelper.ExtractTexture(asset, strTexturePath, ref clsAlbedo, out scaleU, out scaleV, out offsetU, out offsetV);
 
             if (textureFile != string.Empty)
             {
@@ -337,7 +337,7 @@ namespace RevitModelExport
               textureKey = string.Concat(textureKey, hashCode.ToString());
               if (GetTextureMode(m_s) == ExportSettings.TextureExportMode.AbsolutePath)
               {
-                m_info.AddCustomData(textureKey, (string)ConcatPath(strTexturePath, "\\", Path.GetFileName(textureFile)));
+                m_info.AddCustomData(textureKey, ConcatPath(strTexturePath, "\\", Path.GetFileName(textureFile)));
               }
               else
               {
@@ -345,13 +345,13 @@ namespace RevitModelExport
                 RegisterAsset(m_info, textureKey, ConcatPath(directoryInfo.Name, "\\", GetFileName(textureFile)));
               }
               m_currentMaterial.SetLookupKey(textureKey);
-              m_currentMaterial.SetGlossiness(fPatternRotation);
-              SetAmbientFactor(m_currentMaterial, fTextureOffsetU);
-              SetDiffuseFactor(m_currentMaterial, fTextureOffsetV);
-              SetSpecularFactor(m_currentMaterial, fTextureScale);
+              m_currentMaterial.SetScaleU(scaleU);
+              SetScaleV(m_currentMaterial, scaleV);
+              SetOffsetU(m_currentMaterial, offsetU);
+              SetOffsetV(m_currentMaterial, offsetV);
             }
           }
-          m_currentMaterial.SetDiffuseColor2(clsAlbedo);
+          m_currentMaterial.SetDiffuseColor(clsAlbedo);
         }
         m_info.GetHandlers()[key] = m_currentMaterial;
       }
@@ -369,8 +369,8 @@ namespace RevitModelExport
       try
       {
         Material material = GetDocumentElement(m_mooDocs.Peek(), materialId) as Material;
-        if ((object)material != null)
-          return ((Element)material).Name;
+        if (material != null)
+          return material.Name;
       }
       catch (Exception ex)
       {
@@ -386,7 +386,7 @@ namespace RevitModelExport
     {
       try
       {
-        if ((object)m_mooDocs.Peek().GetElement(materialId) is Material)
+        if (m_mooDocs.Peek().GetElement(materialId) is Material)
           return true;
       }
       catch (Exception ex)
@@ -411,9 +411,9 @@ namespace RevitModelExport
     public RenderNodeAction OnViewBegin(ViewNode node)
     {
       SetLevelOfDetail(node, -1);
-      GetCameraInfo2(node);
+      GetCameraInfo(node);
       m_view3D = GetDocumentElement(m_mooDocs.Peek(), node.ViewId) as View3D;
-      if ((object)m_view3D == null)
+      if (m_view3D == null)
         return RenderNodeAction.Proceed;
 
       if (!m_view3D.IsSectionBoxActive)
@@ -422,8 +422,8 @@ namespace RevitModelExport
       }
       else
       {
-        BoundingBoxXYZ boundingBox = (BoundingBoxXYZ)GetSectionBox2(m_view3D);
-        m_boundsChanged = ((DocumentCache)GetViewFilterService()).UpdateBounds(m_mooDocs.Peek(), boundingBox);
+        BoundingBoxXYZ boundingBox = GetSectionBox(m_view3D);
+        m_boundsChanged = GetDocumentCache().UpdateBounds(m_mooDocs.Peek(), boundingBox);
       }
       return RenderNodeAction.Proceed;
     }
@@ -437,20 +437,20 @@ namespace RevitModelExport
     {
       try
       {
-        object obj = FilterByClass(new FilteredElementCollector(m_mooDocs.Peek()), typeof(View3D));
+        FilteredElementCollector viewCollector = FilterByClass(new FilteredElementCollector(m_mooDocs.Peek()), typeof(View3D));
         bool flag = false;
-        IEnumerator<Element> enumerator = ((FilteredElementCollector)obj).GetEnumerator();
+        IEnumerator<Element> enumerator = viewCollector.GetEnumerator();
         try
         {
           while (MoveNextElement(enumerator))
           {
-            View3D view = (View3D)(object)enumerator.Current;
-            if (((View)view).IsTemplate)
+            View3D view = (View3D)enumerator.Current;
+            if (view.IsTemplate)
               continue;
 
             if (m_info.GetSyncState() == SceneExporter.SyncState.ONLY_MODIFIED)
             {
-              if (IsElementFlagged(m_mooDocs.Peek(), ((Element)view).Id.IntegerValue))
+              if (RemoveTrackedElement(m_mooDocs.Peek(), view.Id.IntegerValue))
               {
                 flag = true;
               }
@@ -460,9 +460,9 @@ namespace RevitModelExport
                 foreach (ElementId modifiedId in m_modifiedElementIds)
                 {
                   Element element = m_mooDocs.Peek().GetElement(modifiedId);
-                  if ((object)element == null)
+                  if (element == null)
                     continue;
-                  if (element.Name == (string)GetElementName(view))
+                  if (element.Name == GetElementName(view))
                   {
                     flag = true;
                     break;
@@ -478,13 +478,13 @@ namespace RevitModelExport
             if (flag)
             {
               long inTEXT_ID_TIMELINE_ANIMATION = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.INTEXT_ID_TIMELINE_ANIMATION, GetIntegerId(GetElementId(view)), m_itemCounter);
-              object item = CreateSceneNode(m_info.GetDocument(), inTEXT_ID_TIMELINE_ANIMATION, ((Element)view).Name, null, string.Empty, SceneNode.ItemKind.Camera);
-              (item as MeshItem).SetActive(AreElementIdsEqual(((Element)view).Id, elementId));
-              SetNodeHidden(item, false);
-              ((SceneNode)item).SetExcluded(false);
-              ViewOrientation3D viewOrientation3D = (ViewOrientation3D)GetView3DOrientation(view);
+              SceneNode item = CreateSceneNode(m_info.GetDocument(), inTEXT_ID_TIMELINE_ANIMATION, view.Name, null, string.Empty, SceneNode.ItemKind.Camera);
+              (item as MeshItem).SetActive(AreElementIdsEqual(view.Id, elementId));
+              SetNodeScaled(item, false);
+              item.SetExcluded(false);
+              ViewOrientation3D viewOrientation3D = GetView3DOrientation(view);
               DalnoRo.Framework.MathLib.Matrix value = CreateLookAtMatrix(viewOrientation3D.EyePosition, viewOrientation3D.EyePosition + viewOrientation3D.ForwardDirection, viewOrientation3D.UpDirection);
-              ((SceneNode)item).SetLocalTransform(value);
+              item.SetLocalTransform(value);
             }
           }
         }
@@ -506,7 +506,7 @@ namespace RevitModelExport
       XYZ back = eye - at;
       back.Normalize();
       XYZ upDirection = up;
-      XYZ right = (XYZ)CrossDirection(upDirection, back);
+      XYZ right = CrossDirection(upDirection, back);
       right.Normalize();
       NormalizeVector(upDirection);
       result.set_Columns(0, new DalnoRo.Framework.MathLib.Vector4((float)GetX(right), (float)GetY(right), (float)right.Z, 0f));
@@ -525,7 +525,7 @@ namespace RevitModelExport
       try
       {
         if (elementId == m_skippedElementId)
-          m_skippedElementId = (ElementId)GetInvalidElementId();
+          m_skippedElementId = GetInvalidElementId();
         if (m_selectedLinkId == elementId)
           m_selectedLinkId = ElementId.InvalidElementId;
 
@@ -572,23 +572,23 @@ namespace RevitModelExport
     public RenderNodeAction OnInstanceBegin(InstanceNode node)
     {
       m_itemCounter++;
-      if (m_skippedElementId != (ElementId)GetInvalidElementId())
+      if (m_skippedElementId != GetInvalidElementId())
       {
         m_totalShapes.Push(new Dictionary<int, MeshExporter>());
         return RenderNodeAction.Skip;
       }
 
       string parameterName = string.Empty;
-      Transform currentTransform = ((GroupNode)node).GetTransform();
+      Transform currentTransform = node.GetTransform();
       m_currentTransforms.Push(currentTransform);
 
-      m_instanceSymbolId = (ElementId)GetGroupSymbolId(node);
+      m_instanceSymbolId = GetGroupSymbolId(node);
       int index = m_instanceSymbolId.IntegerValue;
-      BoundingBoxXYZ viewBoundingBox = CurrentElement.get_BoundingBox((View)m_view3D);
-      if ((object)viewBoundingBox != null)
+      BoundingBoxXYZ viewBoundingBox = CurrentElement.get_BoundingBox(m_view3D);
+      if (viewBoundingBox != null)
       {
-        BoundingBoxXYZ modelBoundingBox = (BoundingBoxXYZ)GetBoundingBox(CurrentElement, null);
-        if ((object)modelBoundingBox != null)
+        BoundingBoxXYZ modelBoundingBox = GetBoundingBox(CurrentElement, null);
+        if (modelBoundingBox != null)
         {
           BoundingBoxXYZ knownBoundingBox = null;
           m_instanceBounds.TryGetValue(index, out knownBoundingBox);
@@ -596,7 +596,7 @@ namespace RevitModelExport
           {
             index = NextVariantIndex();
           }
-          else if ((object)knownBoundingBox != null)
+          else if (knownBoundingBox != null)
           {
             if (!(knownBoundingBox.Max - knownBoundingBox.Min).IsAlmostEqualTo(modelBoundingBox.Max - modelBoundingBox.Min))
               index = NextVariantIndex();
@@ -610,34 +610,34 @@ namespace RevitModelExport
 
       SceneNode mooNode;
       Element element = m_mooDocs.Peek().GetElement(m_instanceSymbolId);
-      if ((object)element is FamilySymbol)
+      if (element is FamilySymbol)
       {
-        Parameter parameter = (Parameter)GetParameter(element, unchecked((BuiltInParameter)(-1005195)));
-        if ((object)parameter != null && HasParameterValue(parameter))
+        Parameter parameter = GetParameter(element, unchecked((BuiltInParameter)(-1005195)));
+        if (parameter != null && HasParameterValue(parameter))
         {
           long id = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.INTEXT_ID_INSTANCE, GetIntegerId(CurrentElementId), m_itemCounter);
-          mooNode = m_info.GetDocument().CreateItem(id, ((RenderNode)node).NodeName, CurrentNode, parameterName, SceneNode.ItemKind.Replaceable);
-          mooNode.SetCustomValue(GetNodeId(CurrentNode));
-          SetNodeCategory(mooNode, GetCategoryId(CurrentNode));
-          mooNode.SetSourceId(GetNodeStart(CurrentNode));
+          mooNode = m_info.GetDocument().CreateItem(id, node.NodeName, CurrentNode, parameterName, SceneNode.ItemKind.Replaceable);
+          mooNode.SetCustomValue(GetNodeCustomValue(CurrentNode));
+          SetNodeGroupId(mooNode, GetNodeGroupId(CurrentNode));
+          mooNode.SetSourceId(GetNodeSourceId(CurrentNode));
           mooNode.SetLayerId(CurrentNode.GetLayerId());
-          SetNodeHidden(mooNode, m_isScaled);
+          SetNodeScaled(mooNode, m_isScaled);
           mooNode.SetExcluded(m_isExcluded);
           DalnoRo.Framework.MathLib.Matrix transform = ToMatrix(m_currentTransforms.Peek());
           mooNode.SetIndex(index);
           mooNode.SetLocalTransform(transform);
-          if (IsTextureExport(m_s))
+          if (GetSyncTMObject(m_s))
             mooNode.SetSubstitutionKey2(parameter.AsString());
         }
         else
         {
-          long id = ((GuidFactory)GetIdGenerator()).BuildHandle(GuidFactory.GuidKind.INTEXT_ID_INSTANCE, CurrentElementId.IntegerValue, m_itemCounter);
-          mooNode = (SceneNode)CreateSceneNode(m_info.GetDocument(), id, ((RenderNode)node).NodeName, CurrentNode, parameterName, SceneNode.ItemKind.Instance);
+          long id = GetIdGenerator().BuildHandle(GuidFactory.GuidKind.INTEXT_ID_INSTANCE, CurrentElementId.IntegerValue, m_itemCounter);
+          mooNode = CreateSceneNode(m_info.GetDocument(), id, node.NodeName, CurrentNode, parameterName, SceneNode.ItemKind.Instance);
           DalnoRo.Framework.MathLib.Matrix transform = ToMatrix(m_currentTransforms.Peek());
-          SetNodeLength(mooNode, GetNodeId(CurrentNode));
+          SetNodeCustomValue(mooNode, GetNodeCustomValue(CurrentNode));
           mooNode.SetGroupId(CurrentNode.GetGroupId());
-          SetNodeId(mooNode, CurrentNode.GetSourceId());
-          SetNodeParentId(mooNode, CurrentNode.GetLayerId());
+          SetNodeSourceId(mooNode, CurrentNode.GetSourceId());
+          SetNodeLayerId(mooNode, CurrentNode.GetLayerId());
           mooNode.SetScaled(m_isScaled);
           mooNode.SetExcluded(m_isExcluded);
           SetNodeIndex(mooNode, index);
@@ -647,12 +647,12 @@ namespace RevitModelExport
       else
       {
         long id = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.INTEXT_ID_INSTANCE, CurrentElementId.IntegerValue, m_itemCounter);
-        mooNode = m_info.GetDocument().CreateItem(id, (string)GetNodeName(node), CurrentNode, parameterName, SceneNode.ItemKind.Instance);
+        mooNode = m_info.GetDocument().CreateItem(id, GetNodeName(node), CurrentNode, parameterName, SceneNode.ItemKind.Instance);
         mooNode.SetCustomValue(CurrentNode.GetCustomValue());
-        SetNodeCategory(mooNode, GetCategoryId(CurrentNode));
+        SetNodeGroupId(mooNode, GetNodeGroupId(CurrentNode));
         mooNode.SetSourceId(CurrentNode.GetSourceId());
-        mooNode.SetLayerId(GetNodeParent(CurrentNode));
-        SetNodeHidden(mooNode, m_isScaled);
+        mooNode.SetLayerId(GetNodeLayerId(CurrentNode));
+        SetNodeScaled(mooNode, m_isScaled);
         mooNode.SetExcluded(m_isExcluded);
         mooNode.SetIndex(index);
         DalnoRo.Framework.MathLib.Matrix transform = MaterialLibraryHelper.ToMatrix(m_currentTransforms.Peek());
@@ -680,7 +680,7 @@ namespace RevitModelExport
     /// </summary>
     public void OnInstanceEnd(InstanceNode node)
     {
-      if (m_skippedElementId != (ElementId)GetInvalidElementId())
+      if (m_skippedElementId != GetInvalidElementId())
         return;
 
       Dictionary<int, MeshExporter> dictionary = m_totalShapes.Peek();
@@ -692,11 +692,11 @@ namespace RevitModelExport
           CurrentNode.GetSourceObjects().Add(current.Value);
         dictionary.Clear();
 
-        if (m_instanceSymbolId == (ElementId)null)
+        if (m_instanceSymbolId == null)
         {
           int index = GetSceneIndex(CurrentNode);
           m_info.GetNodeItems()[index] = CurrentNode.GetSourceObjects();
-          m_info.GetIdMap()[index] = ((ElementId)GetElementId(CurrentElement)).IntegerValue;
+          m_info.GetIdMap()[index] = GetElementId(CurrentElement).IntegerValue;
         }
       }
       m_instanceSymbolId = null;
@@ -717,8 +717,8 @@ namespace RevitModelExport
 
       m_currentTransforms.Push(Transform.Identity);
       Document document = node.GetDocument();
-      ElementId symbolId = ((GroupNode)node).GetSymbolId();
-      if ((object)document != null)
+      ElementId symbolId = node.GetSymbolId();
+      if (document != null)
       {
         try
         {
@@ -729,15 +729,15 @@ namespace RevitModelExport
           ElementId linkId = symbolId;
           foreach (RevitLinkInstance revitLinkInstance in filteredElementCollector)
           {
-            RevitLinkType revitLinkType = m_mooDocs.Peek().GetElement(((Element)revitLinkInstance).GetTypeId()) as RevitLinkType;
-            if (!((ElementId)GetParentId2(revitLinkType) == ElementId.InvalidElementId))
+            RevitLinkType revitLinkType = m_mooDocs.Peek().GetElement(revitLinkInstance.GetTypeId()) as RevitLinkType;
+            if (!(GetParentId(revitLinkType) == ElementId.InvalidElementId))
               continue;
-            if (!(((Element)revitLinkType).Id == symbolId))
+            if (!(revitLinkType.Id == symbolId))
               continue;
-            ((Instance)revitLinkInstance).GetTransform();
-            if (!((Instance)revitLinkInstance).GetTransform().AlmostEqual(((GroupNode)node).GetTransform()))
+            revitLinkInstance.GetTransform();
+            if (!revitLinkInstance.GetTransform().AlmostEqual(node.GetTransform()))
               continue;
-            linkId = (ElementId)GetElementId(revitLinkInstance);
+            linkId = GetElementId(revitLinkInstance);
             break;
           }
 
@@ -764,25 +764,25 @@ namespace RevitModelExport
 
           long inTEXT_ID_LINK = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.INTEXT_ID_LINK, GetIntegerId(linkId), m_linkCounter);
           m_linkModified = m_boundsChanged;
-          if (!m_boundsChanged && GetExportMode(m_info) == SceneExporter.SyncState.ONLY_MODIFIED)
+          if (!m_boundsChanged && GetSyncState(m_info) == SceneExporter.SyncState.ONLY_MODIFIED)
           {
             bool flag = EventManager.IsTrackedElement(m_mooDocs.Peek(), linkId.IntegerValue);
             if (!flag)
-              flag = IsElementInSet(m_mooDocs.Peek(), symbolId.IntegerValue);
+              flag = IsTrackedElement(m_mooDocs.Peek(), symbolId.IntegerValue);
             m_linkModified |= flag;
           }
 
           text = text + "-" + m_linkCounter;
-          SceneNode mooNode = (SceneNode)CreateSceneNode(GetSceneExporter(m_info), inTEXT_ID_LINK, text, null, string.Empty, SceneNode.ItemKind.Link);
+          SceneNode mooNode = CreateSceneNode(GetSceneBuilder(m_info), inTEXT_ID_LINK, text, null, string.Empty, SceneNode.ItemKind.Link);
           m_mooNodes.Push(mooNode);
           SetNodeVisible(mooNode, true);
-          DalnoRo.Framework.MathLib.Matrix value = MaterialLibraryHelper.ToMatrix(((GroupNode)node).GetTransform());
+          DalnoRo.Framework.MathLib.Matrix value = MaterialLibraryHelper.ToMatrix(node.GetTransform());
           mooNode.SetLocalTransform(value);
           m_totalShapes.Push(new Dictionary<int, MeshExporter>());
 
           FilteredElementCollector filteredElementCollector2;
           if (GetActiveView(document) != null)
-            filteredElementCollector2 = new FilteredElementCollector(document, ((Element)GetActiveView(document)).Id);
+            filteredElementCollector2 = new FilteredElementCollector(document, GetActiveView(document).Id);
           else
             filteredElementCollector2 = new FilteredElementCollector(document);
           filteredElementCollector2.WhereElementIsNotElementType();
@@ -796,7 +796,7 @@ namespace RevitModelExport
             }
             try
             {
-              ICollection<ElementId> elementIds = ((Autodesk.Revit.UI.Selection.Selection)GetSelection(new UIDocument(document))).GetElementIds();
+              ICollection<ElementId> elementIds = GetSelection(new UIDocument(document)).GetElementIds();
               m_selectedElements.Push(elementIds);
             }
             catch (Exception)
@@ -823,18 +823,18 @@ namespace RevitModelExport
     /// </summary>
     public void OnLinkEnd(LinkNode node)
     {
-      if (!IsExportingLinks(m_s))
+      if (!GetIncludeLinkedFiles(m_s))
         return;
 
       if (m_selectedLinkId == CurrentElementId)
-        m_selectedLinkId = (ElementId)GetInvalidElementId();
+        m_selectedLinkId = GetInvalidElementId();
       m_linkModified = m_boundsChanged;
       m_linkCounter = 0;
 
       try
       {
         m_currentTransforms.Pop();
-        if ((object)node.GetDocument() != null)
+        if (node.GetDocument() != null)
         {
           m_mooNodes.Pop();
           m_totalShapes.Pop();
@@ -856,7 +856,7 @@ namespace RevitModelExport
     {
       m_itemCounter++;
       long mId = GetNextId(GuidFactory.GetInstance(), GuidFactory.GuidKind.INTEXT_ID_LIGHT, CurrentElementId.IntegerValue, m_itemCounter);
-      SceneNode mooNode = m_info.GetDocument().CreateItem(mId, (string)GetNodeName(node), CurrentNode, string.Empty, SceneNode.ItemKind.Light);
+      SceneNode mooNode = m_info.GetDocument().CreateItem(mId, GetNodeName(node), CurrentNode, string.Empty, SceneNode.ItemKind.Light);
       mooNode.SetScaled(false);
       mooNode.SetExcluded(false);
       DalnoRo.Framework.MathLib.Matrix value = ToMatrix(GetContentTransform(node));
@@ -871,12 +871,12 @@ namespace RevitModelExport
     {
       m_itemCounter++;
       long mId = GetNextId(GuidFactory.GetInstance(), GuidFactory.GuidKind.INTEXT_ID_RPC, GetIntegerId(CurrentElementId), m_itemCounter);
-      SceneNode mooNode = ((SceneBuilder)GetSceneExporter(m_info)).CreateItem(mId, (string)GetNodeName(node), CurrentNode, string.Empty, SceneNode.ItemKind.Replaceable);
+      SceneNode mooNode = GetSceneBuilder(m_info).CreateItem(mId, GetNodeName(node), CurrentNode, string.Empty, SceneNode.ItemKind.Replaceable);
       mooNode.SetScaled(false);
       mooNode.SetExcluded(false);
-      DalnoRo.Framework.MathLib.Matrix value = ToMatrix(((ContentNode)node).GetTransform());
+      DalnoRo.Framework.MathLib.Matrix value = ToMatrix(node.GetTransform());
       mooNode.SetLocalTransform(value);
-      Asset asset = ((ContentNode)node).GetAsset();
+      Asset asset = node.GetAsset();
       if (m_s.GetSyncTMObject())
         mooNode.SetSubstitutionKey2(MaterialLibraryHelper.DumpAssetProperties(asset, "RPCTypeID"));
     }
@@ -916,208 +916,208 @@ namespace RevitModelExport
 
     #endregion // members
 
-    internal static int GetElementIdStackCount(object stack) { return ((Stack<ElementId>)stack).Count; }
+    internal static int GetElementIdStackCount(Stack<ElementId> stack) { return stack.Count; }
 
-    internal static object GetInvalidElementId() { return ElementId.InvalidElementId; }
+    internal static ElementId GetInvalidElementId() { return ElementId.InvalidElementId; }
 
-    internal static int GetSceneNodeStackCount(object stack) { return ((Stack<SceneNode>)stack).Count; }
+    internal static int GetSceneNodeStackCount(Stack<SceneNode> stack) { return stack.Count; }
 
-    internal static object GetSiteLocation(object document) { return ((Document)document).SiteLocation; }
+    internal static SiteLocation GetSiteLocation(Document document) { return document.SiteLocation; }
 
-    internal static object GetElementId(object element) { return ((Element)element).Id; }
+    internal static ElementId GetElementId(Element element) { return element.Id; }
 
-    internal static long GetNextId(object factory, GuidFactory.GuidKind kind, int id, int counter) { return ((GuidFactory)factory).BuildHandle(kind, id, counter); }
+    internal static long GetNextId(GuidFactory factory, GuidFactory.GuidKind kind, int id, int counter) { return factory.BuildHandle(kind, id, counter); }
 
-    internal static int GetIntegerId(object id) { return ((ElementId)id).IntegerValue; }
+    internal static int GetIntegerId(ElementId id) { return id.IntegerValue; }
 
-    internal static object GetCategory(object categories, BuiltInCategory category) { return ((Categories)categories)[category]; }
+    internal static Category GetCategory(Categories categories, BuiltInCategory category) { return categories[category]; }
 
-    internal static object GetCurrentThread() { return Thread.CurrentThread; }
+    internal static Thread GetCurrentThread() { return Thread.CurrentThread; }
 
-    internal static object CloneCulture(object culture) { return ((CultureInfo)culture).Clone(); }
+    internal static object CloneCulture(CultureInfo culture) { return culture.Clone(); }
 
-    internal static ExportSettings.ExportContentMode GetExportContent(object settings) { return ((ExportSettings)settings).ExportContent; }
+    internal static ExportSettings.ExportContentMode GetExportContent(ExportSettings settings) { return settings.ExportContent; }
 
-    internal static void LogError(object context, object exception) { Logger.LogException((string)context, (Exception)exception); }
+    internal static void LogError(string context, Exception exception) { Logger.LogException(context, exception); }
 
-    internal static object GetViewFilterService() { return DocumentCache.GetInstance(); }
+    internal static DocumentCache GetDocumentCache() { return DocumentCache.GetInstance(); }
 
-    internal static object GetLogger() { return Logger.GetDefaultFolder(); }
+    internal static string GetLogFolder() { return Logger.GetDefaultFolder(); }
 
-    internal static void SetMeshIndex(object mesh, int index) { ((MeshExporter)mesh).SetMaterialIndex(index); }
+    internal static void SetMaterialIndex(MeshExporter mesh, int index) { mesh.SetMaterialIndex(index); }
 
-    internal static int GetVertexCount(object vertices) { return ((LinkedList<MeshExporter.MeshVertex>)vertices).Count; }
+    internal static int GetVertexCount(LinkedList<MeshExporter.MeshVertex> vertices) { return vertices.Count; }
 
-    internal static int GetPointCount(object topology) { return ((PolymeshTopology)topology).NumberOfPoints; }
+    internal static int GetPointCount(PolymeshTopology topology) { return topology.NumberOfPoints; }
 
-    internal static float GetScaleU(object material) { return ((MaterialRecord)material).GetGlossiness(); }
+    internal static float GetScaleU(MaterialRecord material) { return material.GetScaleU(); }
 
-    internal static float GetOffsetU(object material) { return ((MaterialRecord)material).GetEmissiveness(); }
+    internal static float GetOffsetU(MaterialRecord material) { return material.GetOffsetU(); }
 
-    internal static double GetV(object uv) { return ((UV)uv).V; }
+    internal static double GetV(UV uv) { return uv.V; }
 
-    internal static float GetOffsetV(object material) { return ((MaterialRecord)material).GetSpecularity(); }
+    internal static float GetScaleV(MaterialRecord material) { return material.GetScaleV(); }
 
-    internal static double GetU(object uv) { return ((UV)uv).U; }
+    internal static double GetU(UV uv) { return uv.U; }
 
-    internal static int GetFacetCount(object topology) { return ((PolymeshTopology)topology).NumberOfFacets; }
+    internal static int GetFacetCount(PolymeshTopology topology) { return topology.NumberOfFacets; }
 
-    internal static bool IsDifferentId(object first, object second) { return (ElementId)first != (ElementId)second; }
+    internal static bool IsDifferentId(ElementId first, ElementId second) { return first != second; }
 
-    internal static bool IsColorValid(object color) { return ((Color)color).IsValid; }
+    internal static bool IsColorValid(Color color) { return color.IsValid; }
 
-    internal static object GetMaterialBaseColor(object material) { return ((Material)material).Color; }
+    internal static Color GetMaterialBaseColor(Material material) { return material.Color; }
 
-    internal static byte GetBlueComponent(object color) { return ((Color)color).Blue; }
+    internal static byte GetBlueComponent(Color color) { return color.Blue; }
 
-    internal static void SetMaterialColor(object material, DalnoRo.Framework.MathLib.Color3 color) { ((MaterialRecord)material).SetDiffuseColor2(color); }
+    internal static void SetMaterialColor(MaterialRecord material, DalnoRo.Framework.MathLib.Color3 color) { material.SetDiffuseColor(color); }
 
-    internal static bool IsTextureExportEnabled(object settings) { return ((ExportSettings)settings).GetSyncTMMaterial(); }
+    internal static bool GetSyncTMMaterial(ExportSettings settings) { return settings.GetSyncTMMaterial(); }
 
-    internal static bool IsPropertyDifferent(object first, object second) { return (PropertyInfo)first != (PropertyInfo)second; }
+    internal static bool IsPropertyDifferent(PropertyInfo first, PropertyInfo second) { return first != second; }
 
-    internal static DalnoRo.Framework.MathLib.Color3 GetColor3(object material) { return ((MaterialRecord)material).GetDiffuseColor(); }
+    internal static DalnoRo.Framework.MathLib.Color3 GetDiffuseColor(MaterialRecord material) { return material.GetDiffuseColor(); }
 
-    internal static ExportSettings.TextureExportMode GetTextureMode(object settings) { return ((ExportSettings)settings).ExportTextures; }
+    internal static ExportSettings.TextureExportMode GetTextureMode(ExportSettings settings) { return settings.ExportTextures; }
 
-    internal static object ConcatPath(object first, object second, object third) { return string.Concat((string)first, (string)second, (string)third); }
+    internal static string ConcatPath(string first, string second, string third) { return string.Concat(first, second, third); }
 
-    internal static object GetFileName(object path) { return Path.GetFileName((string)path); }
+    internal static string GetFileName(string path) { return Path.GetFileName(path); }
 
-    internal static void RegisterAsset(object exporter, object key, object value) { ((SceneExporter)exporter).AddCustomData((string)key, (string)value); }
+    internal static void RegisterAsset(SceneExporter exporter, string key, string value) { exporter.AddCustomData(key, value); }
 
-    internal static void SetAmbientFactor(object material, float value) { ((MaterialRecord)material).SetSpecularity(value); }
+    internal static void SetScaleV(MaterialRecord material, float value) { material.SetScaleV(value); }
 
-    internal static void SetDiffuseFactor(object material, float value) { ((MaterialRecord)material).SetEmissiveness(value); }
+    internal static void SetOffsetU(MaterialRecord material, float value) { material.SetOffsetU(value); }
 
-    internal static void SetSpecularFactor(object material, float value) { ((MaterialRecord)material).SetReflectance(value); }
+    internal static void SetOffsetV(MaterialRecord material, float value) { material.SetOffsetV(value); }
 
-    internal static object GetDocumentElement(object document, object id) { return ((Document)document).GetElement((ElementId)id); }
+    internal static Element GetDocumentElement(Document document, ElementId id) { return document.GetElement(id); }
 
-    internal static void SetLevelOfDetail(object node, int levelOfDetail) { ((ViewNode)node).LevelOfDetail = levelOfDetail; }
+    internal static void SetLevelOfDetail(ViewNode node, int levelOfDetail) { node.LevelOfDetail = levelOfDetail; }
 
-    internal static object GetCameraInfo2(object node) { return ((ViewNode)node).GetCameraInfo(); }
+    internal static CameraInfo GetCameraInfo(ViewNode node) { return node.GetCameraInfo(); }
 
-    internal static object GetSectionBox2(object view) { return ((View3D)view).GetSectionBox(); }
+    internal static BoundingBoxXYZ GetSectionBox(View3D view) { return view.GetSectionBox(); }
 
-    internal static object FilterByClass(object collector, Type type) { return ((FilteredElementCollector)collector).OfClass(type); }
+    internal static FilteredElementCollector FilterByClass(FilteredElementCollector collector, Type type) { return collector.OfClass(type); }
 
-    internal static bool IsElementFlagged(object document, int id) { return EventManager.RemoveTrackedElement((Document)document, id); }
+    internal static bool RemoveTrackedElement(Document document, int id) { return EventManager.RemoveTrackedElement(document, id); }
 
-    internal static object GetElementName(object element) { return ((Element)element).Name; }
+    internal static string GetElementName(Element element) { return element.Name; }
 
-    internal static object CreateSceneNode(object builder, long id, object name, object parent, object key, SceneNode.ItemKind kind) { return ((SceneBuilder)builder).CreateItem(id, (string)name, (SceneNode)parent, (string)key, kind); }
+    internal static SceneNode CreateSceneNode(SceneBuilder builder, long id, string name, SceneNode parent, string key, SceneNode.ItemKind kind) { return builder.CreateItem(id, name, parent, key, kind); }
 
-    internal static bool AreElementIdsEqual(object first, object second) { return (ElementId)first == (ElementId)second; }
+    internal static bool AreElementIdsEqual(ElementId first, ElementId second) { return first == second; }
 
-    internal static void SetNodeHidden(object node, bool value) { ((SceneNode)node).SetScaled(value); }
+    internal static void SetNodeScaled(SceneNode node, bool value) { node.SetScaled(value); }
 
-    internal static object GetView3DOrientation(object view) { return ((View3D)view).GetOrientation(); }
+    internal static ViewOrientation3D GetView3DOrientation(View3D view) { return view.GetOrientation(); }
 
-    internal static bool MoveNextElement(object enumerator) { return ((System.Collections.IEnumerator)enumerator).MoveNext(); }
+    internal static bool MoveNextElement(IEnumerator<Element> enumerator) { return enumerator.MoveNext(); }
 
-    internal static void DisposeEnumerator(object disposable) { ((IDisposable)disposable).Dispose(); }
+    internal static void DisposeEnumerator(IDisposable disposable) { disposable.Dispose(); }
 
-    internal static object CrossDirection(object first, object second) { return ((XYZ)first).CrossProduct((XYZ)second); }
+    internal static XYZ CrossDirection(XYZ first, XYZ second) { return first.CrossProduct(second); }
 
-    internal static object NormalizeVector(object vector) { return ((XYZ)vector).Normalize(); }
+    internal static XYZ NormalizeVector(XYZ vector) { return vector.Normalize(); }
 
-    internal static double GetX(object point) { return ((XYZ)point).X; }
+    internal static double GetX(XYZ point) { return point.X; }
 
-    internal static double GetY(object point) { return ((XYZ)point).Y; }
+    internal static double GetY(XYZ point) { return point.Y; }
 
-    internal static void SetIdentifier(object factory, int id, long value) { ((GuidFactory)factory).RegisterItem(id, value); }
+    internal static void RegisterItem(GuidFactory factory, int group, long item) { factory.RegisterItem(group, item); }
 
-    internal static object GetIdGenerator() { return GuidFactory.GetInstance(); }
+    internal static GuidFactory GetIdGenerator() { return GuidFactory.GetInstance(); }
 
-    internal static SceneExporter.SyncState GetExportMode(object exporter) { return ((SceneExporter)exporter).GetSyncState(); }
+    internal static SceneExporter.SyncState GetSyncState(SceneExporter exporter) { return exporter.GetSyncState(); }
 
-    internal static bool IsDocumentIncluded(object cache, object document, long id) { return ((DocumentCache)cache).ContainsElementId((Document)document, id); }
+    internal static bool ContainsElementId(DocumentCache cache, Document document, long id) { return cache.ContainsElementId(document, id); }
 
-    internal static object GetTypeId2(object element) { return ((Element)element).GetTypeId(); }
+    internal static ElementId GetTypeId(Element element) { return element.GetTypeId(); }
 
-    internal static object GetCategoryOf(object element) { return ((Element)element).Category; }
+    internal static Category GetCategoryOf(Element element) { return element.Category; }
 
-    internal static void SetNodeParentId(object node, long value) { ((SceneNode)node).SetLayerId(value); }
+    internal static void SetNodeLayerId(SceneNode node, long value) { node.SetLayerId(value); }
 
-    internal static void SetNodeId(object node, long value) { ((SceneNode)node).SetSourceId(value); }
+    internal static void SetNodeSourceId(SceneNode node, long value) { node.SetSourceId(value); }
 
-    internal static void SetNodeStatic(object node, bool value) { ((SceneNode)node).SetExcluded(value); }
+    internal static void SetNodeExcluded(SceneNode node, bool value) { node.SetExcluded(value); }
 
-    internal static object GetFamilySymbol(object instance) { return ((FamilyInstance)instance).Symbol; }
+    internal static FamilySymbol GetFamilySymbol(FamilyInstance instance) { return instance.Symbol; }
 
-    internal static bool IsExportEnabled(object settings) { return ((ExportSettings)settings).GetBimInfo(); }
+    internal static bool GetBimInfo(ExportSettings settings) { return settings.GetBimInfo(); }
 
-    internal static ExportSettings.CollapseOption GetCollapseMode(object settings) { return ((ExportSettings)settings).CollapseMode; }
+    internal static ExportSettings.CollapseOption GetCollapseMode(ExportSettings settings) { return settings.CollapseMode; }
 
-    internal static object ConcatStrings(object first, object second) { return string.Concat((string)first, (string)second); }
+    internal static string ConcatStrings(string first, string second) { return string.Concat(first, second); }
 
-    internal static object GetCategoryName(object category) { return ((Category)category).Name; }
+    internal static string GetCategoryName(Category category) { return category.Name; }
 
-    internal static void SetNodeCategory(object node, long value) { ((SceneNode)node).SetGroupId(value); }
+    internal static void SetNodeGroupId(SceneNode node, long value) { node.SetGroupId(value); }
 
-    internal static object GetDocumentPath(object document) { return ((Document)document).PathName; }
+    internal static string GetDocumentPath(Document document) { return document.PathName; }
 
-    internal static long GetOrCreateId(object exporter, int id, int index, object name) { return ((SceneExporter)exporter).RegisterMaterial(id, index, (string)name); }
+    internal static long RegisterMaterial(SceneExporter exporter, int groupId, int objectId, string name) { return exporter.RegisterMaterial(groupId, objectId, name); }
 
-    internal static void MarkElementDeleted(object document, int id) { EventManager.MarkElementAsDeleted((Document)document, id); }
+    internal static void MarkElementDeleted(Document document, int id) { EventManager.MarkElementAsDeleted(document, id); }
 
-    internal static int GetListCapacity(object list) { return ((List<MeshExporter>)list).Capacity; }
+    internal static int GetListCapacity(List<MeshExporter> list) { return list.Capacity; }
 
-    internal static int GetMeshCount(object meshes) { return ((Dictionary<int, MeshExporter>)meshes).Count; }
+    internal static int GetMeshCount(Dictionary<int, MeshExporter> meshes) { return meshes.Count; }
 
-    internal static void ClearMeshes(object meshes) { ((Dictionary<int, MeshExporter>)meshes).Clear(); }
+    internal static void ClearMeshes(Dictionary<int, MeshExporter> meshes) { meshes.Clear(); }
 
-    internal static object GetGroupSymbolId(object node) { return ((GroupNode)node).GetSymbolId(); }
+    internal static ElementId GetGroupSymbolId(GroupNode node) { return node.GetSymbolId(); }
 
-    internal static object GetBoundingBox(object element, object view) { return ((Element)element).get_BoundingBox((View)view); }
+    internal static BoundingBoxXYZ GetBoundingBox(Element element, View view) { return element.get_BoundingBox(view); }
 
-    internal static object GetParameter(object element, BuiltInParameter parameter) { return ((Element)element).get_Parameter(parameter); }
+    internal static Parameter GetParameter(Element element, BuiltInParameter parameter) { return element.get_Parameter(parameter); }
 
-    internal static bool HasParameterValue(object parameter) { return ((Parameter)parameter).HasValue; }
+    internal static bool HasParameterValue(Parameter parameter) { return parameter.HasValue; }
 
-    internal static long GetNodeId(object node) { return ((SceneNode)node).GetCustomValue(); }
+    internal static long GetNodeCustomValue(SceneNode node) { return node.GetCustomValue(); }
 
-    internal static long GetCategoryId(object node) { return ((SceneNode)node).GetGroupId(); }
+    internal static long GetNodeGroupId(SceneNode node) { return node.GetGroupId(); }
 
-    internal static long GetNodeStart(object node) { return ((SceneNode)node).GetSourceId(); }
+    internal static long GetNodeSourceId(SceneNode node) { return node.GetSourceId(); }
 
-    internal static DalnoRo.Framework.MathLib.Matrix ToMatrix(object transform) { return MaterialLibraryHelper.ToMatrix((Transform)transform); }
+    internal static DalnoRo.Framework.MathLib.Matrix ToMatrix(Transform transform) { return MaterialLibraryHelper.ToMatrix(transform); }
 
-    internal static bool IsTextureExport(object settings) { return ((ExportSettings)settings).GetSyncTMObject(); }
+    internal static bool GetSyncTMObject(ExportSettings settings) { return settings.GetSyncTMObject(); }
 
-    internal static void SetNodeLength(object node, long value) { ((SceneNode)node).SetCustomValue(value); }
+    internal static void SetNodeCustomValue(SceneNode node, long value) { node.SetCustomValue(value); }
 
-    internal static void SetNodeIndex(object node, int index) { ((SceneNode)node).SetIndex(index); }
+    internal static void SetNodeIndex(SceneNode node, int index) { node.SetIndex(index); }
 
-    internal static void SetNodeMatrix(object node, DalnoRo.Framework.MathLib.Matrix matrix) { ((SceneNode)node).SetLocalTransform(matrix); }
+    internal static void SetNodeMatrix(SceneNode node, DalnoRo.Framework.MathLib.Matrix matrix) { node.SetLocalTransform(matrix); }
 
-    internal static object GetNodeName(object node) { return ((RenderNode)node).NodeName; }
+    internal static string GetNodeName(RenderNode node) { return node.NodeName; }
 
-    internal static long GetNodeParent(object node) { return ((SceneNode)node).GetLayerId(); }
+    internal static long GetNodeLayerId(SceneNode node) { return node.GetLayerId(); }
 
-    internal static int GetSceneIndex(object node) { return ((SceneNode)node).GetIndex(); }
+    internal static int GetSceneIndex(SceneNode node) { return node.GetIndex(); }
 
     internal static Type GetTypeFromHandle(RuntimeTypeHandle handle) { return Type.GetTypeFromHandle(handle); }
 
-    internal static object GetParentId2(object linkType) { return ((RevitLinkType)linkType).GetParentId(); }
+    internal static ElementId GetParentId(RevitLinkType linkType) { return linkType.GetParentId(); }
 
-    internal static bool IsElementInSet(object document, int id) { return EventManager.IsTrackedElement((Document)document, id); }
+    internal static bool IsTrackedElement(Document document, int id) { return EventManager.IsTrackedElement(document, id); }
 
-    internal static object GetSceneExporter(object exporter) { return ((SceneExporter)exporter).GetDocument(); }
+    internal static SceneBuilder GetSceneBuilder(SceneExporter exporter) { return exporter.GetDocument(); }
 
-    internal static void SetNodeVisible(object node, bool value) { ((SceneNode)node).SetVisible(value); }
+    internal static void SetNodeVisible(SceneNode node, bool value) { node.SetVisible(value); }
 
-    internal static object GetActiveView(object document) { return ((Document)document).ActiveView; }
+    internal static View GetActiveView(Document document) { return document.ActiveView; }
 
-    internal static object GetSelection(object uiDocument) { return ((UIDocument)uiDocument).Selection; }
+    internal static Autodesk.Revit.UI.Selection.Selection GetSelection(UIDocument uiDocument) { return uiDocument.Selection; }
 
-    internal static int GetElementCount(object elements) { return ((ICollection<Element>)elements).Count; }
+    internal static int GetElementCount(ICollection<Element> elements) { return elements.Count; }
 
-    internal static bool IsExportingLinks(object settings) { return ((ExportSettings)settings).GetIncludeLinkedFiles(); }
+    internal static bool GetIncludeLinkedFiles(ExportSettings settings) { return settings.GetIncludeLinkedFiles(); }
 
-    internal static object GetContentTransform(object node) { return ((ContentNode)node).GetTransform(); }
+    internal static Transform GetContentTransform(ContentNode node) { return node.GetTransform(); }
 
-    internal static object GetContentAsset(object node) { return ((ContentNode)node).GetAsset(); }
+    internal static Asset GetContentAsset(ContentNode node) { return node.GetAsset(); }
   }
 }

@@ -41,7 +41,7 @@ namespace RevitModelExport
       m_normal = new XYZ(0, 0, 1);
       m_defaultUV = new UV(0, 0);
       // The document's node: its elements are its children, as a link's elements are the link node's.
-      m_mooNodes.Push((SceneNode)CreateSceneNode(scene, GetNextId(GetIdGenerator(), GuidFactory.GuidKind.revit_root_element, 0, 0), doc.Title, null, string.Empty, SceneNode.ItemKind.Group));
+      m_mooNodes.Push(CreateSceneNode(scene, GetNextId(GetIdGenerator(), GuidFactory.GuidKind.revit_root_element, 0, 0), doc.Title, null, string.Empty, SceneNode.ItemKind.Group));
     }
 
     /// <summary>
@@ -59,32 +59,32 @@ namespace RevitModelExport
 
       Element element = CurrentElement;
       long guid = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Element, elementId.IntegerValue, m_linkCounter);
-      bool known = IsDocumentIncluded(GetViewFilterService(), m_doc, guid);
+      bool known = ContainsElementId(GetDocumentCache(), m_doc, guid);
       if (element == null || element is RevitLinkInstance || element.Category != null && element.Category.Id.IntegerValue == -2000500)
         return SkipElement(element is RevitLinkInstance ? RenderNodeAction.Proceed : RenderNodeAction.Skip);
       if (GetExportContent(m_s) == ExportSettings.ExportContentMode.Selection && m_selectedLinkId == ElementId.InvalidElementId && !m_selectedElements.Peek().Contains(elementId))
         return SkipElement(RenderNodeAction.Skip);
       if (MaterialLibraryHelper.ShouldExportElement(m_mooDocs.Peek(), element, m_mooDocs.Peek().ActiveView, m_s))
       {
-        if (known && GetExportMode(m_info) == SceneExporter.SyncState.ONLY_MODIFIED)
+        if (known && GetSyncState(m_info) == SceneExporter.SyncState.ONLY_MODIFIED)
           MarkElementDeleted(m_doc, elementId.IntegerValue);
         return SkipElement(RenderNodeAction.Skip);
       }
-      if (GetExportMode(m_info) == SceneExporter.SyncState.ONLY_MODIFIED && known && !m_linkModified && !IsElementInSet(m_mooDocs.Peek(), elementId.IntegerValue))
+      if (GetSyncState(m_info) == SceneExporter.SyncState.ONLY_MODIFIED && known && !m_linkModified && !IsTrackedElement(m_mooDocs.Peek(), elementId.IntegerValue))
         return SkipElement(RenderNodeAction.Skip);
 
-      Category category = (Category)GetCategoryOf(element);
+      Category category = GetCategoryOf(element);
       int categoryId = category == null ? -1 : category.Id.IntegerValue;
-      long displayId = GetOrCreateId(m_info, categoryId, categoryId, category == null ? "Other" : GetCategoryName(category));
-      long rootId = GetOrCreateId(m_info, m_linkCounter, elementId.IntegerValue, GetElementName(element));
-      SceneNode node = (SceneNode)CreateSceneNode(GetSceneExporter(m_info), guid, ConcatStrings(GetElementName(element), "_" + elementId.IntegerValue), CurrentNode, string.Empty, SceneNode.ItemKind.Group);
-      SetNodeCategory(node, displayId);
-      SetNodeId(node, rootId);
-      SetNodeParentId(node, categoryId);
-      SetNodeLength(node, displayId);
-      SetNodeStatic(node, m_isExcluded);
+      long displayId = RegisterMaterial(m_info, categoryId, categoryId, category == null ? "Other" : GetCategoryName(category));
+      long rootId = RegisterMaterial(m_info, m_linkCounter, elementId.IntegerValue, GetElementName(element));
+      SceneNode node = CreateSceneNode(GetSceneBuilder(m_info), guid, ConcatStrings(GetElementName(element), "_" + elementId.IntegerValue), CurrentNode, string.Empty, SceneNode.ItemKind.Group);
+      SetNodeGroupId(node, displayId);
+      SetNodeSourceId(node, rootId);
+      SetNodeLayerId(node, categoryId);
+      SetNodeCustomValue(node, displayId);
+      SetNodeExcluded(node, m_isExcluded);
       node.SetScaled(m_isScaled);
-      if (IsExportEnabled(m_s))
+      if (GetBimInfo(m_s))
         node.SetParameters(MaterialLibraryHelper.GroupParametersByGroup(m_mooDocs.Peek(), element.GetOrderedParameters()));
       m_mooNodes.Push(node);
       return RenderNodeAction.Proceed;
