@@ -32,7 +32,7 @@ namespace Export
             defaultSettings.CollapseMode = (Melravan.TwinMotion.Revit.ExportSettings.CollapseOption)collapseMode;
             defaultSettings.ExportDetail = (Melravan.TwinMotion.Revit.ExportSettings.DetailLevel)key.GetValue("ExportDetail", Melravan.TwinMotion.Revit.ExportSettings.DetailLevel.Medium);
 
-            SetExcludeMep(defaultSettings, (int)key.GetValue("ExportExcludeMEP", 1) == 1);
+            SetExcludeMEP(defaultSettings, (int)key.GetValue("ExportExcludeMEP", 1) == 1);
 
             var includeLinkedFiles = key.GetValue("IncludeLinkedFiles");
             if (includeLinkedFiles != null)
@@ -57,7 +57,7 @@ namespace Export
         internal static bool SaveDefaultSettings()
         {
             Microsoft.Win32.RegistryKey key = null;
-            key = (Microsoft.Win32.RegistryKey)OpenRegistrySubKey(Microsoft.Win32.Registry.CurrentUser, RegistryPath, true);
+            key = OpenRegistrySubKey(Microsoft.Win32.Registry.CurrentUser, RegistryPath, true);
             if (key == null)
                 return true;
 
@@ -152,141 +152,141 @@ namespace Export
         static Melravan.TwinMotion.Revit.ExportSettings defaultSettings;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetRegistryValueOrDefault(object a, object d, object f)
+        internal static object GetRegistryValueOrDefault(Microsoft.Win32.RegistryKey key, string name, object defaultValue)
         {
-            return ((Microsoft.Win32.RegistryKey)a).GetValue((string)d, f);
+            return key.GetValue(name, defaultValue);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetRegistryValue(object a, object d)
+        internal static object GetRegistryValue(Microsoft.Win32.RegistryKey key, string name)
         {
-            return ((Microsoft.Win32.RegistryKey)a).GetValue((string)d);
+            return key.GetValue(name);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetRegistryValue(object a, object d, object f)
+        internal static void SetRegistryValue(Microsoft.Win32.RegistryKey key, string name, object value)
         {
-            ((Microsoft.Win32.RegistryKey)a).SetValue((string)d, f);
+            key.SetValue(name, value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object OpenRegistrySubKey(object a, object d, bool f)
+        internal static Microsoft.Win32.RegistryKey OpenRegistrySubKey(Microsoft.Win32.RegistryKey key, string name, bool writable)
         {
-            return ((Microsoft.Win32.RegistryKey)a).OpenSubKey((string)d, f);
+            return key.OpenSubKey(name, writable);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void CloseRegistryKey(object a)
+        internal static void CloseRegistryKey(Microsoft.Win32.RegistryKey key)
         {
-            ((Microsoft.Win32.RegistryKey)a).Close();
+            key.Close();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static float ParseFloatInvariant(object a, object d)
+        internal static float ParseFloatInvariant(string text, System.IFormatProvider provider)
         {
-            return System.Convert.ToSingle((string)a, (System.IFormatProvider)d);
+            return System.Convert.ToSingle(text, provider);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static int BoolToInt(bool a)
+        internal static int BoolToInt(bool value)
         {
-            return System.Convert.ToInt32(a);
+            return System.Convert.ToInt32(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool ConvertToBool(object a)
+        internal static bool ConvertToBool(object value)
         {
-            return System.Convert.ToBoolean(a);
+            return System.Convert.ToBoolean(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetBimInfo(object a, bool value)
+        internal static void SetBimInfo(Melravan.TwinMotion.Revit.ExportSettings settings, bool value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetBimInfo(value);
+            settings.SetBimInfo(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetUseFullUV(object a, bool value)
+        internal static void SetUseFullUV(Melravan.TwinMotion.Revit.ExportSettings settings, bool value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).UseFullUV = value;
+            settings.UseFullUV = value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool GetUseFullUV(object a)
+        internal static bool GetUseFullUV(Melravan.TwinMotion.Revit.ExportSettings settings)
         {
-            return ((Melravan.TwinMotion.Revit.ExportSettings)a).UseFullUV;
+            return settings.UseFullUV;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetCollapseMode(object a, Melravan.TwinMotion.Revit.ExportSettings.CollapseOption value)
+        internal static void SetCollapseMode(Melravan.TwinMotion.Revit.ExportSettings settings, Melravan.TwinMotion.Revit.ExportSettings.CollapseOption value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).CollapseMode = value;
+            settings.CollapseMode = value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static Melravan.TwinMotion.Revit.ExportSettings.CollapseOption GetCollapseMode(object a)
+        internal static Melravan.TwinMotion.Revit.ExportSettings.CollapseOption GetCollapseMode(Melravan.TwinMotion.Revit.ExportSettings settings)
         {
-            return ((Melravan.TwinMotion.Revit.ExportSettings)a).CollapseMode;
+            return settings.CollapseMode;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetSynchTmObject(object a, bool value)
+        internal static void SetSyncTMObject(Melravan.TwinMotion.Revit.ExportSettings settings, bool value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetSyncTMObject(value);
+            settings.SetSyncTMObject(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetExcludeSmallObjects(object a, bool value)
+        internal static void SetExcludeSmallObjects(Melravan.TwinMotion.Revit.ExportSettings settings, bool value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).ExcludeSmallObjects = value;
+            settings.ExcludeSmallObjects = value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetExportDetail(object a, Melravan.TwinMotion.Revit.ExportSettings.DetailLevel value)
+        internal static void SetExportDetail(Melravan.TwinMotion.Revit.ExportSettings settings, Melravan.TwinMotion.Revit.ExportSettings.DetailLevel value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).ExportDetail = value;
+            settings.ExportDetail = value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static float GetMinimalSize(object a)
+        internal static float GetMinimalSize(Melravan.TwinMotion.Revit.ExportSettings settings)
         {
-            return ((Melravan.TwinMotion.Revit.ExportSettings)a).GetMinimalSize();
+            return settings.GetMinimalSize();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetMinimalSize(object a, float value)
+        internal static void SetMinimalSize(Melravan.TwinMotion.Revit.ExportSettings settings, float value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetMinimalSize(value);
+            settings.SetMinimalSize(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetExportContent(object a, Melravan.TwinMotion.Revit.ExportSettings.ExportContentMode value)
+        internal static void SetExportContent(Melravan.TwinMotion.Revit.ExportSettings settings, Melravan.TwinMotion.Revit.ExportSettings.ExportContentMode value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).ExportContent = value;
+            settings.ExportContent = value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetExportTextures(object a, Melravan.TwinMotion.Revit.ExportSettings.TextureExportMode value)
+        internal static void SetExportTextures(Melravan.TwinMotion.Revit.ExportSettings settings, Melravan.TwinMotion.Revit.ExportSettings.TextureExportMode value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).ExportTextures = value;
+            settings.ExportTextures = value;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetExportVegetation(object a, bool value)
+        internal static void SetExportVegetation(Melravan.TwinMotion.Revit.ExportSettings settings, bool value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetExportVegetation(value);
+            settings.SetExportVegetation(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetExcludeMep(object a, bool value)
+        internal static void SetExcludeMEP(Melravan.TwinMotion.Revit.ExportSettings settings, bool value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetExcludeMEP(value);
+            settings.SetExcludeMEP(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetIncludeLinkedFiles(object a, bool value)
+        internal static void SetIncludeLinkedFiles(Melravan.TwinMotion.Revit.ExportSettings settings, bool value)
         {
-            ((Melravan.TwinMotion.Revit.ExportSettings)a).SetIncludeLinkedFiles(value);
+            settings.SetIncludeLinkedFiles(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -312,7 +312,7 @@ namespace Export
             SetExportDetail(currentSettings, Melravan.TwinMotion.Revit.ExportSettings.DetailLevel.Low);
             SetExcludeSmallObjects(currentSettings, false);
             currentSettings.SetSyncTMMaterial(true);
-            SetSynchTmObject(currentSettings, true);
+            SetSyncTMObject(currentSettings, true);
             currentSettings.SetBimInfo(false);
             SetUseFullUV(currentSettings, false);
             SetCollapseMode(currentSettings, Melravan.TwinMotion.Revit.ExportSettings.CollapseOption.Complete);
@@ -331,7 +331,7 @@ namespace Export
             defaultSettings.SetIncludeLinkedFiles(true);
             defaultSettings.ExportDetail = Melravan.TwinMotion.Revit.ExportSettings.DetailLevel.Medium;
             defaultSettings.SetSyncTMMaterial(true);
-            SetSynchTmObject(defaultSettings, true);
+            SetSyncTMObject(defaultSettings, true);
             defaultSettings.SetBimInfo(false);
             SetUseFullUV(defaultSettings, false);
             defaultSettings.CollapseMode = Melravan.TwinMotion.Revit.ExportSettings.CollapseOption.Instances;

@@ -61,11 +61,11 @@ namespace Localization
         try
         {
           Dictionary<string, string> dictionary = new Dictionary<string, string>();
-          StreamReader streamReader = new StreamReader(Path.Combine(ExporterApp.AssemblyDirectory, (string)Localizer.BuildLocFilePath("loc", language, ".txt")));
+          StreamReader streamReader = new StreamReader(Path.Combine(ExporterApp.AssemblyDirectory, Localizer.BuildLocFilePath("loc", language, ".txt")));
           string line;
           string[] parts;
           string value;
-          while ((line = (string)ReadNextLine(streamReader)) != null)
+          while ((line = ReadNextLine(streamReader)) != null)
           {
             parts = line.Split(new char[]
             {
@@ -110,39 +110,39 @@ namespace Localization
     internal static Action LanguageChanged;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static bool IsNullOrEmptyString(object value)
+    internal static bool IsNullOrEmptyString(string value)
     {
-      return string.IsNullOrEmpty((string)value);
+      return string.IsNullOrEmpty(value);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ConcatStrings(object first, object second)
+    internal static string ConcatStrings(string first, string second)
     {
-      return (string)first + (string)second;
+      return first + second;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object BuildLocFilePath(object prefix, object language, object extension)
+    internal static string BuildLocFilePath(string prefix, string language, string extension)
     {
-      return (string)prefix + (string)language + (string)extension;
+      return prefix + language + extension;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ReadNextLine(object reader)
+    internal static string ReadNextLine(StreamReader reader)
     {
-      return ((StreamReader)reader).ReadLine();
+      return reader.ReadLine();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static void InvokeAction(object action)
+    internal static void InvokeAction(Action action)
     {
-      ((Action)action).Invoke();
+      action.Invoke();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static void LogError(object message, object exception)
+    internal static void LogError(string message, Exception exception)
     {
-      Logger.LogException((string)message, (Exception)exception);
+      Logger.LogException(message, exception);
     }
   }
 }

@@ -227,23 +227,23 @@ namespace MaterialImport {
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ApplyTransparency (System.Object material , System.UInt32 layer , System.Single factor ) {
-            ((DalnoRo.Framework.Mootools.C3DMaterial)(material)).SetTransparencyFactor(layer, factor);
+        internal static void ApplyTransparency (DalnoRo.Framework.Mootools.C3DMaterial material , System.UInt32 layer , System.Single factor ) {
+            material.SetTransparencyFactor(layer, factor);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ApplyObjectGuid (System.Object material , System.Int64 guid ) {
-            ((DalnoRo.Framework.Mootools.C3DMaterial)(material)).SetObjectGUID(guid);
+        internal static void ApplyObjectGuid (DalnoRo.Framework.Mootools.C3DMaterial material , System.Int64 guid ) {
+            material.SetObjectGUID(guid);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ApplySubstitutionKey (System.Object material , System.Object key ) {
-            ((DalnoRo.Framework.Mootools.C3DMaterial)(material)).SetSubstitutionKey(((System.String)(key)));
+        internal static void ApplySubstitutionKey (DalnoRo.Framework.Mootools.C3DMaterial material , System.String key ) {
+            material.SetSubstitutionKey(key);
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static System.Object ApplyDiffuseMaps (System.Object material , System.Object maps , System.Int32 layer ) {
-            return ((DalnoRo.Framework.Mootools.C3DMaterial)(material)).SetDiffuseMaps(((System.String)(maps)), layer);
+        internal static System.Boolean ApplyDiffuseMaps (DalnoRo.Framework.Mootools.C3DMaterial material , System.String maps , System.Int32 layer ) {
+            return material.SetDiffuseMaps(maps, layer);
         }
     }
 }

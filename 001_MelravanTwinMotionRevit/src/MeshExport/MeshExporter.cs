@@ -90,7 +90,7 @@ namespace MeshExport
             var localPoints = geomObject.GetPointList();
             localPoints.SetSize(CountVertices(Vertices));
 
-            var uvwChannel = (DalnoRo.Framework.Mootools.CUVWChannel)CreateUvwChannel(geomObject, 0);
+            var uvwChannel = CreateUvwChannel(geomObject, 0);
             var uvwPoints = uvwChannel.GetUVWPointList();
             uvwPoints.SetSize(Vertices.Count);
 
@@ -106,7 +106,7 @@ namespace MeshExport
                         (float)GetY(localPoint),
                         (float)localPoint.Z
                     );
-                    if ((object)vertex.TexCoord != null)
+                    if (vertex.TexCoord != null)
                     {
                         uvwPoints.SetElementAt(
                             index,
@@ -123,7 +123,7 @@ namespace MeshExport
 
             var faces = geomObject.GetFaceList();
 
-            var uvwFaces = (DalnoRo.Framework.Mootools.CUVWFaceList)GetUvwFaceList(uvwChannel);
+            var uvwFaces = GetUvwFaceList(uvwChannel);
             uvwFaces.SetSize(Indices.Count / 3, 3);
 
             index = 0;
@@ -157,14 +157,14 @@ namespace MeshExport
             return true;
         }
 
-        internal static int CountVertices(object vertices){ return ((LinkedList<MeshVertex>)vertices).Count; }
-        internal static double GetY(object point){ return ((Autodesk.Revit.DB.XYZ)point).Y; }
-        internal static double GetZ(object point){ return ((Autodesk.Revit.DB.XYZ)point).Z; }
-        internal static object CreateUvwChannel(object geomObject, int channel){ return ((DalnoRo.Framework.Mootools.C3DGeomObject)geomObject).CreateUVWChannel(channel); }
-        internal static double GetU(object uv){ return ((Autodesk.Revit.DB.UV)uv).U; }
-        internal static object GetUvwFaceList(object uvwChannel){ return ((DalnoRo.Framework.Mootools.CUVWChannel)uvwChannel).GetUVWFaceList(); }
-        internal static void SetPolygon(object faces, int face, int size, object polygon, int materialId){ ((DalnoRo.Framework.Mootools.C3DFaceList)faces).SetPolySize(face, size, (int[])polygon, materialId); }
-        internal static void CleanGeometry(object geomObject){ ((DalnoRo.Framework.Mootools.C3DGeomObject)geomObject).Clean(); }
+        internal static int CountVertices(LinkedList<MeshVertex> vertices){ return vertices.Count; }
+        internal static double GetY(Autodesk.Revit.DB.XYZ point){ return point.Y; }
+        internal static double GetZ(Autodesk.Revit.DB.XYZ point){ return point.Z; }
+        internal static DalnoRo.Framework.Mootools.CUVWChannel CreateUvwChannel(DalnoRo.Framework.Mootools.C3DGeomObject geomObject, int channel){ return geomObject.CreateUVWChannel(channel); }
+        internal static double GetU(Autodesk.Revit.DB.UV uv){ return uv.U; }
+        internal static DalnoRo.Framework.Mootools.CUVWFaceList GetUvwFaceList(DalnoRo.Framework.Mootools.CUVWChannel uvwChannel){ return uvwChannel.GetUVWFaceList(); }
+        internal static void SetPolygon(DalnoRo.Framework.Mootools.C3DFaceList faces, int face, int size, int[] polygon, int materialId){ faces.SetPolySize(face, size, polygon, materialId); }
+        internal static void CleanGeometry(DalnoRo.Framework.Mootools.C3DGeomObject geomObject){ geomObject.Clean(); }
 
         internal class MeshVertex
         {

@@ -68,7 +68,7 @@ namespace RevitDocumentCache
 		internal bool IsHidden(Document document, long elementId)
 		{
 			HashSet<long> ids;
-			if (DocumentElementCache.AlwaysFalse() || (!this.hiddenIds.TryGetValue((string)GetPathName(document), out ids) || ids == null || !ids.Contains(elementId)))
+			if (!this.hiddenIds.TryGetValue(GetPathName(document), out ids) || ids == null || !ids.Contains(elementId))
 			{
 				return false;
 			}
@@ -128,19 +128,19 @@ namespace RevitDocumentCache
 		{
 			BoundingBoxXYZ stored = null;
 			BoundingBoxXYZ copy;
-			if (this.bounds.TryGetValue((string)GetPathName(document), out stored))
+			if (this.bounds.TryGetValue(GetPathName(document), out stored))
 			{
 				if (boundingBox == null)
 				{
-					this.bounds.Remove((string)GetPathName(document));
+					this.bounds.Remove(GetPathName(document));
 					return true;
 				}
 
 				if (stored != null)
 				{
-					if (stored.Max.IsAlmostEqualTo((XYZ)GetMax(boundingBox)))
+					if (stored.Max.IsAlmostEqualTo(GetMax(boundingBox)))
 					{
-						if (((XYZ)GetMin(stored)).IsAlmostEqualTo(boundingBox.Min) && ((Transform)GetTransform(stored)).AlmostEqual(boundingBox.Transform))
+						if (GetMin(stored).IsAlmostEqualTo(boundingBox.Min) && GetTransform(stored).AlmostEqual(boundingBox.Transform))
 						{
 							return false;
 						}
@@ -148,10 +148,10 @@ namespace RevitDocumentCache
 				}
 
 				copy = new BoundingBoxXYZ();
-				copy.Max = new XYZ(((XYZ)GetMax(boundingBox)).X, boundingBox.Max.Y, boundingBox.Max.Z);
+				copy.Max = new XYZ(GetMax(boundingBox).X, boundingBox.Max.Y, boundingBox.Max.Z);
 				copy.Min = new XYZ(boundingBox.Min.X, boundingBox.Min.Y, boundingBox.Min.Z);
-				copy.Transform = new Transform((Transform)GetTransform(boundingBox));
-				this.bounds.Remove((string)GetPathName(document));
+				copy.Transform = new Transform(GetTransform(boundingBox));
+				this.bounds.Remove(GetPathName(document));
 			}
 			else
 			{
@@ -162,8 +162,8 @@ namespace RevitDocumentCache
 
 				copy = new BoundingBoxXYZ();
 				SetMax(copy, new XYZ(boundingBox.Max.X, boundingBox.Max.Y, GetZ(boundingBox.Max)));
-				copy.Min = new XYZ(boundingBox.Min.X, boundingBox.Min.Y, ((XYZ)GetMin(boundingBox)).Z);
-				copy.Transform = new Transform((Transform)GetTransform(boundingBox));
+				copy.Min = new XYZ(boundingBox.Min.X, boundingBox.Min.Y, GetMin(boundingBox).Z);
+				copy.Transform = new Transform(GetTransform(boundingBox));
 			}
 
 			this.bounds.Add(document.PathName, copy);
@@ -179,13 +179,11 @@ namespace RevitDocumentCache
 			this.bounds.Remove(document.PathName);
 		}
 
-		internal static bool AlwaysTrue() { return true; }
-		internal static bool AlwaysFalse() { return false; }
-		internal static object GetPathName(object document) { return ((Document)document).PathName; }
-		internal static double GetZ(object point) { return ((XYZ)point).Z; }
-		internal static void SetMax(object boundingBox, object point) { ((BoundingBoxXYZ)boundingBox).Max = (XYZ)point; }
-		internal static object GetMin(object boundingBox) { return ((BoundingBoxXYZ)boundingBox).Min; }
-		internal static object GetTransform(object boundingBox) { return ((BoundingBoxXYZ)boundingBox).Transform; }
-		internal static object GetMax(object boundingBox) { return ((BoundingBoxXYZ)boundingBox).Max; }
+		internal static string GetPathName(Document document) { return document.PathName; }
+		internal static double GetZ(XYZ point) { return point.Z; }
+		internal static void SetMax(BoundingBoxXYZ boundingBox, XYZ point) { boundingBox.Max = point; }
+		internal static XYZ GetMin(BoundingBoxXYZ boundingBox) { return boundingBox.Min; }
+		internal static Transform GetTransform(BoundingBoxXYZ boundingBox) { return boundingBox.Transform; }
+		internal static XYZ GetMax(BoundingBoxXYZ boundingBox) { return boundingBox.Max; }
 	}
 }

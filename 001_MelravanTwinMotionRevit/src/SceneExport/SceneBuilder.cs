@@ -71,50 +71,45 @@ namespace SceneExport
             {
                 displayNode = this.GetScene().CreateChildNode(parentNode);
                 displayNode.Create3DGroupObject();
-                string text = this.GetExporter().GetMaterialName(displayId);
-                displayNode.SetName(text);
+                string displayName = this.GetExporter().GetMaterialName(displayId);
+                displayNode.SetName(displayName);
                 this.displayNodes.Add(displayId, displayNode);
-                displayNode.SetObjectGUID(parentNode.GetObjectGUID(), ((GuidFactory)SceneBuilder.GetGuidFactory()).BuildHandle(GuidFactory.GuidKind.revit_display_element, (int)(displayId & 0xFFFFFFFFL), (int)(displayId >> 32)), false);
-                bool flag = this.exportMode == ExportSettings.CollapseOption.ByElement || this.exportMode == ExportSettings.CollapseOption.ByType;
-                if (flag)
+                displayNode.SetObjectGUID(parentNode.GetObjectGUID(), SceneBuilder.GetGuidFactory().BuildHandle(GuidFactory.GuidKind.revit_display_element, (int)(displayId & 0xFFFFFFFFL), (int)(displayId >> 32)), false);
+                if (this.exportMode == ExportSettings.CollapseOption.ByElement || this.exportMode == ExportSettings.CollapseOption.ByType)
                 {
-                    displayNode.SetCollapseKey(text, displayId);
+                    displayNode.SetCollapseKey(displayName, displayId);
                 }
             }
-            C3DSceneNode c3DSceneNode;
-            bool flag2 = !this.sceneNodes.TryGetValue(rootId, out c3DSceneNode);
-            if (flag2)
+            C3DSceneNode rootNode;
+            if (!this.sceneNodes.TryGetValue(rootId, out rootNode))
             {
-                c3DSceneNode = this.GetScene().CreateChildNode(displayNode);
-                c3DSceneNode.Create3DGroupObject();
-                string text2 = (string)SceneBuilder.LookupName(this.GetExporter(), rootId);
-                c3DSceneNode.SetName(text2);
-                this.sceneNodes.Add(rootId, c3DSceneNode);
-                SceneBuilder.SetNodeGuid(c3DSceneNode, displayNode.GetObjectGUID(), GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.revit_root_element, (int)(rootId & 0xFFFFFFFFL), (int)(rootId >> 32)), false);
-                bool flag3 = this.exportMode == ExportSettings.CollapseOption.ByElement || this.exportMode == ExportSettings.CollapseOption.ByType;
-                if (flag3)
+                rootNode = this.GetScene().CreateChildNode(displayNode);
+                rootNode.Create3DGroupObject();
+                string rootNodeName = SceneBuilder.LookupName(this.GetExporter(), rootId);
+                rootNode.SetName(rootNodeName);
+                this.sceneNodes.Add(rootId, rootNode);
+                SceneBuilder.SetNodeGuid(rootNode, displayNode.GetObjectGUID(), GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.revit_root_element, (int)(rootId & 0xFFFFFFFFL), (int)(rootId >> 32)), false);
+                if (this.exportMode == ExportSettings.CollapseOption.ByElement || this.exportMode == ExportSettings.CollapseOption.ByType)
                 {
-                    c3DSceneNode.SetCollapseKey((string)SceneBuilder.LookupName(this.GetExporter(), displayId), displayId);
+                    rootNode.SetCollapseKey(SceneBuilder.LookupName(this.GetExporter(), displayId), displayId);
                 }
                 else if (this.exportMode == ExportSettings.CollapseOption.ByRoot)
                 {
-                    SceneBuilder.SetNodeCollapseKey(c3DSceneNode, text2, rootId);
+                    SceneBuilder.SetNodeCollapseKey(rootNode, rootNodeName, rootId);
                 }
             }
-            return c3DSceneNode;
+            return rootNode;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal C3DSceneNode AddCube(float w, float h, float d, int categoryId, long materialId, string ifcMaterialJson)
         {
             SceneBuilder.CubeGroup cubeGroup;
-            bool flag = this.groupStack.Peek() == null;
-            if (flag)
+            if (this.groupStack.Peek() == null)
             {
                 return null;
             }
-            bool flag2 = !this.cubeGroups.TryGetValue(categoryId, out cubeGroup);
-            if (flag2)
+            if (!this.cubeGroups.TryGetValue(categoryId, out cubeGroup))
             {
                 cubeGroup = new SceneBuilder.CubeGroup();
                 cubeGroup.GroupNode = this.GetScene().CreateChildNode(this.groupStack.Peek());
@@ -124,37 +119,35 @@ namespace SceneExport
                 SceneBuilder.SetNodeName(cubeGroup.GroupNode, this.GetExporter().GetMaterialName(categoryId));
                 this.cubeGroups.Add(categoryId, cubeGroup);
             }
-            C3DSceneNode c3DSceneNode2 = this.GetScene().CreateChildNode(cubeGroup.GroupNode);
-            c3DSceneNode2.MarkAsHidden(true);
-            SceneBuilder.SetNodeGuid(c3DSceneNode2, cubeGroup.GroupNode.GetObjectGUID(), materialId, false);
-            SceneBuilder.SetNodeJson(c3DSceneNode2, ifcMaterialJson);
-            c3DSceneNode2.SetName((string)SceneBuilder.ConcatValues("cube_", cubeGroup.CubeCount));
+            C3DSceneNode cubeNode = this.GetScene().CreateChildNode(cubeGroup.GroupNode);
+            cubeNode.MarkAsHidden(true);
+            SceneBuilder.SetNodeGuid(cubeNode, cubeGroup.GroupNode.GetObjectGUID(), materialId, false);
+            SceneBuilder.SetNodeJson(cubeNode, ifcMaterialJson);
+            cubeNode.SetName(SceneBuilder.ConcatValues("cube_", cubeGroup.CubeCount));
             cubeGroup.CubeCount++;
-            c3DSceneNode2.Create3DCubeObject((double)w, (double)h, (double)d);
-            return c3DSceneNode2;
+            cubeNode.Create3DCubeObject(w, h, d);
+            return cubeNode;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void BeginItemGroup(SceneNode node)
         {
-            bool flag = SceneBuilder.IsGroupItem(node);
-            if (!flag)
+            if (!SceneBuilder.IsGroupItem(node))
             {
                 return;
             }
             C3DSceneNode root = this.GetScene().GetRoot();
-            C3DSceneNode c3DSceneNode = this.GetScene().CreateChildNode(root);
-            SceneBuilder.SetNodeName(c3DSceneNode, SceneBuilder.GetItemName(node));
-            c3DSceneNode.MarkAsHidden(true);
-            c3DSceneNode.Create3DGroupObject();
-            this.groupStack.Push(c3DSceneNode);
+            C3DSceneNode groupNode = this.GetScene().CreateChildNode(root);
+            SceneBuilder.SetNodeName(groupNode, SceneBuilder.GetItemName(node));
+            groupNode.MarkAsHidden(true);
+            groupNode.Create3DGroupObject();
+            this.groupStack.Push(groupNode);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void EndItemGroup(SceneNode node)
         {
-            bool flag = !node.IsLoaded();
-            if (flag)
+            if (!node.IsLoaded())
             {
                 return;
             }
@@ -165,20 +158,19 @@ namespace SceneExport
         internal int ExportItems(SceneExporter exporter, bool mergeSolids, bool ignoreNestedLibraryLoaded)
         {
             this.GetScene().GetRoot().SetName(this.GetRootName());
-            int num = 0;
+            int count = 0;
             foreach (SceneNode sceneNode in this.GetItems())
             {
-                num += sceneNode.BuildScene(exporter, this.GetScene(), null, ignoreNestedLibraryLoaded);
+                count += sceneNode.BuildScene(exporter, this.GetScene(), null, ignoreNestedLibraryLoaded);
             }
-            return num;
+            return count;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal SceneNode CreateItem(long elemId, string elemTypeId, SceneNode hostInstance, string libGuid, SceneNode.ItemKind libState)
         {
             SceneNode sceneNode;
-            bool flag = this.itemsById.TryGetValue(elemId, out sceneNode);
-            if (flag)
+            if (this.itemsById.TryGetValue(elemId, out sceneNode))
             {
                 return sceneNode;
             }
@@ -199,8 +191,7 @@ namespace SceneExport
                 sceneNode = new GroupObjectExporter(this.GetExporter(), elemId, elemTypeId, libGuid);
             }
             sceneNode.SetParent(hostInstance);
-            bool flag2 = hostInstance == null;
-            if (flag2)
+            if (hostInstance == null)
             {
                 this.GetItems().Add(sceneNode);
             }
@@ -212,15 +203,13 @@ namespace SceneExport
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal bool ValidateItems()
         {
-            bool flag = this.cubeGroups != null && this.cubeGroups.Count > 0;
-            if (flag)
+            if (this.cubeGroups != null && this.cubeGroups.Count > 0)
             {
                 return false;
             }
             foreach (SceneNode sceneNode in this.GetAllItems())
             {
-                bool flag2 = !sceneNode.HasValidChildren();
-                if (flag2)
+                if (!sceneNode.HasValidChildren())
                 {
                     return false;
                 }
@@ -331,75 +320,75 @@ namespace SceneExport
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetGuidFactory()
+        internal static GuidFactory GetGuidFactory()
         {
             return GuidFactory.GetInstance();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object LookupName(object object_0, long long_0)
+        internal static string LookupName(SceneExporter exporter, long key)
         {
-            return ((SceneExporter)object_0).GetMaterialName(long_0);
+            return exporter.GetMaterialName(key);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetNodeGuid(object object_0, long long_0, long long_1, bool bool_0)
+        internal static void SetNodeGuid(C3DSceneNode node, long parentGuid, long guid, bool instance)
         {
-            ((C3DSceneNode)object_0).SetObjectGUID(long_0, long_1, bool_0);
+            node.SetObjectGUID(parentGuid, guid, instance);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetNodeCollapseKey(object object_0, object object_1, long long_0)
+        internal static void SetNodeCollapseKey(C3DSceneNode node, string name, long key)
         {
-            ((C3DSceneNode)object_0).SetCollapseKey((string)object_1, long_0);
+            node.SetCollapseKey(name, key);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static long GetNodeGuid(object object_0)
+        internal static long GetNodeGuid(C3DSceneNode node)
         {
-            return ((C3DSceneNode)object_0).GetObjectGUID();
+            return node.GetObjectGUID();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static long ComputeGuid(object object_0, GuidFactory.GuidKind guidKind, int int_0, int int_1)
+        internal static long ComputeGuid(GuidFactory factory, GuidFactory.GuidKind guidKind, int id, int index)
         {
-            return ((GuidFactory)object_0).BuildHandle(guidKind, int_0, int_1);
+            return factory.BuildHandle(guidKind, id, index);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object CreateGroupObject(object object_0)
+        internal static C3DBaseObject CreateGroupObject(C3DSceneNode node)
         {
-            return ((C3DSceneNode)object_0).Create3DGroupObject();
+            return node.Create3DGroupObject();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetNodeName(object object_0, object object_1)
+        internal static void SetNodeName(C3DSceneNode node, string name)
         {
-            ((C3DSceneNode)object_0).SetName((string)object_1);
+            node.SetName(name);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetNodeJson(object object_0, object object_1)
+        internal static void SetNodeJson(C3DSceneNode node, string json)
         {
-            ((C3DSceneNode)object_0).SetJsonData((string)object_1);
+            node.SetJsonData(json);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object ConcatValues(object object_0, object object_1)
+        internal static string ConcatValues(object first, object second)
         {
-            return string.Concat(object_0, object_1);
+            return string.Concat(first, second);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool IsGroupItem(object object_0)
+        internal static bool IsGroupItem(SceneNode node)
         {
-            return ((SceneNode)object_0).IsLoaded();
+            return node.IsLoaded();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetItemName(object object_0)
+        internal static string GetItemName(SceneNode node)
         {
-            return ((SceneNode)object_0).GetNodeName();
+            return node.GetNodeName();
         }
     }
 }
