@@ -11,10 +11,10 @@ namespace Melravan.TwinMotion.Revit.Export
     using Autodesk.Revit.ApplicationServices;
     using Autodesk.Revit.DB;
     using Autodesk.Revit.UI;
-    using GF6kpuAXE4a3767J6O;
-    using GxKyaBe7j9OaQwhb20;
-    using ht9BAcCSQCB9jsxIPZ;
-    using v9mLlOXXwWRwpmdWAR;
+    using Application;
+    using ObjectHandles;
+    using DocumentModel;
+    using SceneExport;
 
     internal class PrePassExportContext : IModelExportContext
     {
@@ -24,7 +24,7 @@ namespace Melravan.TwinMotion.Revit.Export
 
         private Document document;
 
-        private n7J32XGfKsO0aiaqFH exportConfiguration;
+        private SceneExporter sceneExporter;
 
         private ExportSettings exportSettings;
 
@@ -64,7 +64,7 @@ namespace Melravan.TwinMotion.Revit.Export
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal PrePassExportContext(Autodesk.Revit.ApplicationServices.Application application, n7J32XGfKsO0aiaqFH configuration, UIDocument activeUiDocument, VpetYrJvHsDEMjSML9 progress, Document hostDocument, ExportSettings settings)
+        internal PrePassExportContext(Autodesk.Revit.ApplicationServices.Application application, SceneExporter sceneExporter, UIDocument activeUiDocument, SceneBuilder scene, Document hostDocument, ExportSettings settings)
         {
             long key = default;
             View3D view;
@@ -76,25 +76,25 @@ namespace Melravan.TwinMotion.Revit.Export
             this.selectedRootId = ElementId.InvalidElementId;
             this.hiddenRootId = ElementId.InvalidElementId;
             this.document = hostDocument;
-            this.exportConfiguration = configuration;
+            this.sceneExporter = sceneExporter;
             this.exportSettings = settings;
             this.uiDocument = activeUiDocument;
             this.documents.Push(hostDocument);
             key = 0L;
             if (hostDocument.SiteLocation != null)
             {
-                key = GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.qcMgObT63V().NK4gvLfwY3(GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.Eck5VT302E8UbPJ0be5.Wo6ZcIgNjbm4MJT3lab, hostDocument.SiteLocation.Id.IntegerValue, this.instanceIndex);
+                key = ObjectHandles.GuidFactory.GetInstance().BuildHandle(ObjectHandles.GuidFactory.GuidKind.revit_root_element, hostDocument.SiteLocation.Id.IntegerValue, this.instanceIndex);
             }
             else
             {
-                view = dFZcVGEDOlr4jCSCSY.QII1aUxWpSeb1scXRy.BWCFiS4xaE(hostDocument);
+                view = RevitMaterialExport.MaterialLibraryHelper.Find3DView(hostDocument);
                 if (view != null)
                 {
-                    key = GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.qcMgObT63V().NK4gvLfwY3(GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.Eck5VT302E8UbPJ0be5.Wo6ZcIgNjbm4MJT3lab, view.Id.IntegerValue, this.instanceIndex);
+                    key = ObjectHandles.GuidFactory.GetInstance().BuildHandle(ObjectHandles.GuidFactory.GuidKind.revit_root_element, view.Id.IntegerValue, this.instanceIndex);
                 }
                 else
                 {
-                    key = GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.qcMgObT63V().NK4gvLfwY3(GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.Eck5VT302E8UbPJ0be5.Wo6ZcIgNjbm4MJT3lab, hostDocument.PathName.GetHashCode(), this.instanceIndex);
+                    key = ObjectHandles.GuidFactory.GetInstance().BuildHandle(ObjectHandles.GuidFactory.GuidKind.revit_root_element, hostDocument.PathName.GetHashCode(), this.instanceIndex);
                 }
             }
 
@@ -125,7 +125,7 @@ namespace Melravan.TwinMotion.Revit.Export
             collector.WhereElementIsNotElementType();
             try
             {
-                if (this.exportSettings.ExportContent == ExportSettings.RVcQxv334oMtfmOEGxT.ExportVisibleInViewOnly)
+                if (this.exportSettings.ExportContent == ExportSettings.ExportContentMode.ExportVisibleInViewOnly)
                 {
                     selection = this.uiDocument.Selection.GetElementIds();
                     this.selections.Push(selection);
@@ -133,7 +133,7 @@ namespace Melravan.TwinMotion.Revit.Export
             }
             catch (Exception ex)
             {
-                oouOwh1M6LuhXI1qry.NdeJ3W8XC1yf1EKfTi.XqIg9fQxtJ("MooPrePassExportContext:Start", ex);
+                Diagnostics2.Logger.LogException("MooPrePassExportContext:Start", ex);
             }
 
             return true;
@@ -148,7 +148,7 @@ namespace Melravan.TwinMotion.Revit.Export
             HashSet<long> removedKeys;
             newNames = new Dictionary<long, string>();
             currentKeys = new HashSet<long>();
-            previousKeys = GF6kpuAXE4a3767J6O.tBq9GgaMaKhZRSAGww.x1UQqaHr1().F7R7g3ucX(this.document);
+            previousKeys = Application.DocumentCache.GetInstance().GetElementIds(this.document);
             foreach (System.Collections.Generic.KeyValuePair<long, string> entry in this.names)
             {
                 if (!previousKeys.Contains(entry.Key))
@@ -170,8 +170,8 @@ namespace Melravan.TwinMotion.Revit.Export
                 removedKeys.Add(key);
             }
 
-            GF6kpuAXE4a3767J6O.tBq9GgaMaKhZRSAGww.x1UQqaHr1().QcqymZHa2(this.documents.Peek(), currentKeys);
-            GF6kpuAXE4a3767J6O.tBq9GgaMaKhZRSAGww.x1UQqaHr1().NepHmpmvx(this.document, removedKeys);
+            Application.DocumentCache.GetInstance().SetElementIds(this.documents.Peek(), currentKeys);
+            Application.DocumentCache.GetInstance().SetPinnedIds(this.document, removedKeys);
             exportedNames = this.names;
         }
 
@@ -214,7 +214,7 @@ namespace Melravan.TwinMotion.Revit.Export
                         continue;
                     }
 
-                    if (this.exportConfiguration.fR5l6wjqMp() == n7J32XGfKsO0aiaqFH.r8FkiH3F87V25YpaR02.LhKgdexDyxa0aDlbp1OeK53b5RrzPC_6QlliA6EzKBGkKiwAEL1)
+                    if (this.sceneExporter.GetSyncState() == SceneExporter.SyncState.Synchronized)
                     {
                         matches = false;
                         foreach (ElementId cameraId in this.cameraIds)
@@ -239,7 +239,7 @@ namespace Melravan.TwinMotion.Revit.Export
 
                     if (matches)
                     {
-                        key = GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.qcMgObT63V().NK4gvLfwY3(GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.Eck5VT302E8UbPJ0be5.MGJ9xuEXQICeA73e3v6, view.Id.IntegerValue, this.instanceIndex);
+                        key = ObjectHandles.GuidFactory.GetInstance().BuildHandle(ObjectHandles.GuidFactory.GuidKind.View, view.Id.IntegerValue, this.instanceIndex);
                         if (!this.names.ContainsKey(key))
                         {
                             this.names.Add(key, view.Name);
@@ -249,7 +249,7 @@ namespace Melravan.TwinMotion.Revit.Export
             }
             catch (Exception ex)
             {
-                oouOwh1M6LuhXI1qry.NdeJ3W8XC1yf1EKfTi.XqIg9fQxtJ("MooPrePassExportContext:OnViewEnd", ex);
+                Diagnostics2.Logger.LogException("MooPrePassExportContext:OnViewEnd", ex);
             }
         }
 
@@ -264,18 +264,18 @@ namespace Melravan.TwinMotion.Revit.Export
                 this.instanceIndex = this.linkIndex;
                 this.elementIds.Push(elementId);
                 element = this.documents.Peek().GetElement(elementId);
-                GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.Eck5VT302E8UbPJ0be5 kind = GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.Eck5VT302E8UbPJ0be5.ULnnTwdnBUl1elqfYrR;
-                key = GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.qcMgObT63V().NK4gvLfwY3(kind, elementId.IntegerValue, this.instanceIndex);
+                ObjectHandles.GuidFactory.GuidKind kind = ObjectHandles.GuidFactory.GuidKind.Element;
+                key = ObjectHandles.GuidFactory.GetInstance().BuildHandle(kind, elementId.IntegerValue, this.instanceIndex);
                 selection = null;
 
-                if (this.exportSettings.ExportContent == ExportSettings.RVcQxv334oMtfmOEGxT.ExportVisibleInViewOnly)
+                if (this.exportSettings.ExportContent == ExportSettings.ExportContentMode.ExportVisibleInViewOnly)
                 {
                     selection = this.selections.Peek();
                 }
 
                 if (element is RevitLinkInstance)
                 {
-                    if (this.exportSettings.J583bBqhcY())
+                    if (this.exportSettings.GetIncludeLinkedFiles())
                     {
                         return RenderNodeAction.Proceed;
                     }
@@ -283,7 +283,7 @@ namespace Melravan.TwinMotion.Revit.Export
                     return RenderNodeAction.Skip;
                 }
 
-                if (this.exportSettings.ExportContent == ExportSettings.RVcQxv334oMtfmOEGxT.ExportVisibleInViewOnly && this.selectedRootId == ElementId.InvalidElementId && !selection.Contains(element.Id) && (element.GroupId == ElementId.InvalidElementId || !selection.Contains(this.documents.Peek().GetElement(element.GroupId).Id)))
+                if (this.exportSettings.ExportContent == ExportSettings.ExportContentMode.ExportVisibleInViewOnly && this.selectedRootId == ElementId.InvalidElementId && !selection.Contains(element.Id) && (element.GroupId == ElementId.InvalidElementId || !selection.Contains(this.documents.Peek().GetElement(element.GroupId).Id)))
                 {
                     if (this.hiddenRootId == ElementId.InvalidElementId)
                     {
@@ -297,7 +297,7 @@ namespace Melravan.TwinMotion.Revit.Export
                         this.selectedRootId = elementId;
                     }
 
-                    if (dFZcVGEDOlr4jCSCSY.QII1aUxWpSeb1scXRy.SmoFVNdGGg(this.documents.Peek(), element, this.document.ActiveView, this.exportSettings))
+                    if (RevitMaterialExport.MaterialLibraryHelper.ShouldExcludeElement(this.documents.Peek(), element, this.document.ActiveView, this.exportSettings))
                     {
                         if (this.hiddenRootId == ElementId.InvalidElementId)
                         {
@@ -320,7 +320,7 @@ namespace Melravan.TwinMotion.Revit.Export
             }
             catch (Exception ex)
             {
-                oouOwh1M6LuhXI1qry.NdeJ3W8XC1yf1EKfTi.XqIg9fQxtJ("MooPrePassExportContext:OnElementBegin", ex);
+                Diagnostics2.Logger.LogException("MooPrePassExportContext:OnElementBegin", ex);
             }
 
             return RenderNodeAction.Proceed;
@@ -366,7 +366,7 @@ namespace Melravan.TwinMotion.Revit.Export
             Document linkDocument;
             ElementId linkTypeId;
             RevitLinkType linkType;
-            if (!this.exportSettings.J583bBqhcY())
+            if (!this.exportSettings.GetIncludeLinkedFiles())
             {
                 return RenderNodeAction.Skip;
             }
@@ -430,7 +430,7 @@ namespace Melravan.TwinMotion.Revit.Export
                         }
                     }
 
-                    key = GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.qcMgObT63V().NK4gvLfwY3(GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.Eck5VT302E8UbPJ0be5.LaJ9x759jjCpwg7K4EN, linkInstanceId.IntegerValue, this.linkIndex);
+                    key = ObjectHandles.GuidFactory.GetInstance().BuildHandle(ObjectHandles.GuidFactory.GuidKind.Link, linkInstanceId.IntegerValue, this.linkIndex);
                     if (!this.names.ContainsKey(key))
                     {
                         this.names.Add(key, linkDocument.PathName);
@@ -447,7 +447,7 @@ namespace Melravan.TwinMotion.Revit.Export
 
                     collector.WhereElementIsNotElementType();
 
-                    if (this.exportSettings.ExportContent == ExportSettings.RVcQxv334oMtfmOEGxT.ExportVisibleInViewOnly)
+                    if (this.exportSettings.ExportContent == ExportSettings.ExportContentMode.ExportVisibleInViewOnly)
                     {
                         if (this.selections.Peek().Contains(linkInstanceId))
                         {
@@ -467,7 +467,7 @@ namespace Melravan.TwinMotion.Revit.Export
                 }
                 catch (System.Exception ex)
                 {
-                    oouOwh1M6LuhXI1qry.NdeJ3W8XC1yf1EKfTi.XqIg9fQxtJ("MooPrePassExportContext:OnLinkBegin", ex);
+                    Diagnostics2.Logger.LogException("MooPrePassExportContext:OnLinkBegin", ex);
                 }
             }
 
@@ -478,7 +478,7 @@ namespace Melravan.TwinMotion.Revit.Export
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnLinkEnd(LinkNode node)
         {
-            if (!this.exportSettings.J583bBqhcY())
+            if (!this.exportSettings.GetIncludeLinkedFiles())
             {
                 return;
             }
@@ -494,7 +494,7 @@ namespace Melravan.TwinMotion.Revit.Export
             {
                 if (node.GetDocument() != null)
                 {
-                    if (this.exportSettings.ExportContent == ExportSettings.RVcQxv334oMtfmOEGxT.ExportVisibleInViewOnly)
+                    if (this.exportSettings.ExportContent == ExportSettings.ExportContentMode.ExportVisibleInViewOnly)
                     {
                         this.selections.Pop();
                     }
@@ -504,7 +504,7 @@ namespace Melravan.TwinMotion.Revit.Export
             }
             catch (System.Exception ex)
             {
-                oouOwh1M6LuhXI1qry.NdeJ3W8XC1yf1EKfTi.XqIg9fQxtJ("MooPrePassExportContext:OnLinkEnd", ex);
+                Diagnostics2.Logger.LogException("MooPrePassExportContext:OnLinkEnd", ex);
             }
         }
 
@@ -512,7 +512,7 @@ namespace Melravan.TwinMotion.Revit.Export
         public void OnLight(LightNode node)
         {
             this.instanceIndex++;
-            long key = GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.qcMgObT63V().NK4gvLfwY3(GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.Eck5VT302E8UbPJ0be5.hJDy9YOIfoymfqnelTr, this.GetCurrentElementId().IntegerValue, this.instanceIndex);
+            long key = ObjectHandles.GuidFactory.GetInstance().BuildHandle(ObjectHandles.GuidFactory.GuidKind.Light, this.GetCurrentElementId().IntegerValue, this.instanceIndex);
             if (!this.names.ContainsKey(key))
             {
                 this.names.Add(key, "Light_" + node.NodeName);
@@ -524,7 +524,7 @@ namespace Melravan.TwinMotion.Revit.Export
         {
             long key;
             this.instanceIndex++;
-            key = GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.qcMgObT63V().NK4gvLfwY3(GxKyaBe7j9OaQwhb20.NmOqQKcN7aUDmwGDNv.Eck5VT302E8UbPJ0be5.Pm1yiR5saEZ4LjLf3jy, this.GetCurrentElementId().IntegerValue, this.instanceIndex);
+            key = ObjectHandles.GuidFactory.GetInstance().BuildHandle(ObjectHandles.GuidFactory.GuidKind.Rpc, this.GetCurrentElementId().IntegerValue, this.instanceIndex);
             if (!this.names.ContainsKey(key))
             {
                 this.names.Add(key, "RPC_" + node.NodeName);

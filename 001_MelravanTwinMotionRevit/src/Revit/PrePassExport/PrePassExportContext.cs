@@ -81,7 +81,7 @@ namespace Revit.PrePassExport
 			}
 			catch (Exception ex)
 			{
-				Diagnostics.ErrorLogger.eGxXn72Co1("MooPrePassExportContext:Start", ex);
+				Diagnostics.ErrorLogger.LogException("MooPrePassExportContext:Start", ex);
 			}
 			return true;
 		}
@@ -140,7 +140,7 @@ namespace Revit.PrePassExport
 							continue;
 						}
 						bool flag2;
-						if (displayMode.H2cHwTdrMM() == DisplayMode.oSBmpjg2wKxagboSPV1.uWHJgslpVrMgJdNk3YUX)
+						if (displayMode.GetSyncState() == DisplayMode.SyncState.Synchronized)
 						{
 							flag2 = false;
 							foreach (ElementId item in hiddenCameraIds)
@@ -163,7 +163,7 @@ namespace Revit.PrePassExport
 						}
 						if (flag2)
 						{
-							long item2 = UniqueIdFactory.L4FX1PmM6q().MOuXFxs44B(UniqueIdFactory.IdSource.uWg5ib4VURAahkpdjqCB, view3D.Id.IntegerValue, nodeIndex);
+							long item2 = UniqueIdFactory.GetInstance().BuildHandle(UniqueIdFactory.IdSource.View, view3D.Id.IntegerValue, nodeIndex);
 							if (!exportedNames.ContainsKey(item2))
 							{
 								exportedNames.Add(item2, (string)GetElementName(view3D));
@@ -181,7 +181,7 @@ namespace Revit.PrePassExport
 			}
 			catch (Exception ex)
 			{
-				Diagnostics.ErrorLogger.eGxXn72Co1("MooPrePassExportContext:OnViewEnd", ex);
+				Diagnostics.ErrorLogger.LogException("MooPrePassExportContext:OnViewEnd", ex);
 			}
 		}
 
@@ -242,7 +242,7 @@ namespace Revit.PrePassExport
 			}
 			catch (Exception ex)
 			{
-				Diagnostics.ErrorLogger.eGxXn72Co1("MooPrePassExportContext:OnElementBegin", ex);
+				Diagnostics.ErrorLogger.LogException("MooPrePassExportContext:OnElementBegin", ex);
 			}
 			return RenderNodeAction.Proceed;
 		}
@@ -332,7 +332,7 @@ namespace Revit.PrePassExport
 							linkIndex = value2;
 						}
 					}
-					long item = CreateUniqueId(UniqueIdFactory.L4FX1PmM6q(), UniqueIdFactory.IdSource.RA0aXQ4NKZKBXg1bwlDm, elementId2.IntegerValue, linkIndex);
+					long item = CreateUniqueId(UniqueIdFactory.GetInstance(), UniqueIdFactory.IdSource.Link, elementId2.IntegerValue, linkIndex);
 					if (!exportedNames.ContainsKey(item))
 					{
 						exportedNames.Add(item, document.PathName);
@@ -366,7 +366,7 @@ namespace Revit.PrePassExport
 				}
 				catch (Exception ex)
 				{
-					Diagnostics.ErrorLogger.eGxXn72Co1("MooPrePassExportContext:OnLinkBegin", ex);
+					Diagnostics.ErrorLogger.LogException("MooPrePassExportContext:OnLinkBegin", ex);
 				}
 			}
 			documentStack.Push(document);
@@ -375,7 +375,7 @@ namespace Revit.PrePassExport
 
 		public void OnLinkEnd(LinkNode node)
 		{
-			if (!settings.wTBgBZpInL())
+			if (!settings.GetIncludeLinkedFiles())
 			{
 				return;
 			}
@@ -394,14 +394,14 @@ namespace Revit.PrePassExport
 			}
 			catch (Exception ex)
 			{
-				Diagnostics.ErrorLogger.eGxXn72Co1("MooPrePassExportContext:OnLinkEnd", ex);
+				Diagnostics.ErrorLogger.LogException("MooPrePassExportContext:OnLinkEnd", ex);
 			}
 		}
 
 		public void OnLight(LightNode node)
 		{
 			nodeIndex++;
-			long item = CreateUniqueId(UniqueIdFactory.L4FX1PmM6q(), UniqueIdFactory.IdSource.eFZvnH4pb9yZxaPAgMiF, GetCurrentElementId().IntegerValue, nodeIndex);
+			long item = CreateUniqueId(UniqueIdFactory.GetInstance(), UniqueIdFactory.IdSource.Light, GetCurrentElementId().IntegerValue, nodeIndex);
 			if (!exportedNames.ContainsKey(item))
 			{
 				exportedNames.Add(item, (string)ConcatStrings("Light_", ((RenderNode)node).NodeName));
@@ -411,7 +411,7 @@ namespace Revit.PrePassExport
 		public void OnRPC(RPCNode node)
 		{
 			nodeIndex++;
-			long item = ((UniqueIdFactory)GetIdFactory()).MOuXFxs44B(UniqueIdFactory.IdSource.O8V2K24uomPh093PVjdD, GetIntegerValue(GetCurrentElementId()), nodeIndex);
+			long item = ((UniqueIdFactory)GetIdFactory()).BuildHandle(UniqueIdFactory.IdSource.Rpc, GetIntegerValue(GetCurrentElementId()), nodeIndex);
 			if (!exportedNames.ContainsKey(item))
 			{
 				exportedNames.Add(item, "RPC_" + (string)GetNodeName(node));
@@ -447,7 +447,7 @@ namespace Revit.PrePassExport
 
 		internal static object GetIdFactory()
 		{
-			return UniqueIdFactory.L4FX1PmM6q();
+			return UniqueIdFactory.GetInstance();
 		}
 
 		internal static object GetElementId(object element)
@@ -462,7 +462,7 @@ namespace Revit.PrePassExport
 
 		internal static long CreateUniqueId(object factory, UniqueIdFactory.IdSource source, int id, int index)
 		{
-			return ((UniqueIdFactory)factory).MOuXFxs44B(source, id, index);
+			return ((UniqueIdFactory)factory).BuildHandle(source, id, index);
 		}
 
 		internal static object GetElementName(object element)
@@ -477,7 +477,7 @@ namespace Revit.PrePassExport
 
 		internal static bool IsLinkExportEnabled(object exportSettings)
 		{
-			return ((ExportSettings)exportSettings).wTBgBZpInL();
+			return ((ExportSettings)exportSettings).GetIncludeLinkedFiles();
 		}
 
 		internal static object GetElementById(object document, object elementId)
