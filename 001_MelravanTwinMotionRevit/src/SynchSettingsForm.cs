@@ -80,9 +80,9 @@ namespace Melravan.TwinMotion.Revit
             languageComboBox.Items.Clear();
         }
 
-        internal static void translateControls(Control a)
+        internal static void translateControls(Control control)
         {
-            foreach (Control c in a.Controls)
+            foreach (Control c in control.Controls)
             {
                 if (c.Tag != null && !string.IsNullOrEmpty(c.Tag.ToString()))
                     c.Text = Localization.Localizer.GetLocalizedString(c.Tag.ToString());
@@ -100,7 +100,7 @@ namespace Melravan.TwinMotion.Revit
             return base.ProcessCmdKey(ref msg, keyData);
 		}
 
-        private void minimalSizeMeter_TextChanged(object a, EventArgs d)
+        private void minimalSizeMeter_TextChanged(object sender, EventArgs e)
         {
             if (!TriggerChanged)
                 return;
@@ -110,7 +110,7 @@ namespace Melravan.TwinMotion.Revit
             updateSizeInch();
         }
 
-        private void minimalSizeInch_TextChanged(object a, EventArgs d)
+        private void minimalSizeInch_TextChanged(object sender, EventArgs e)
         {
             if (!TriggerChanged)
                 return;
@@ -121,13 +121,13 @@ namespace Melravan.TwinMotion.Revit
         }
 
 
-        private void seeMoreButton_Click(object a, EventArgs d)
+        private void seeMoreButton_Click(object sender, EventArgs e)
         {
             DetailedHistoryForm h = new DetailedHistoryForm(Document);
             h.ShowDialog(this);
         }
 
-        private void forceSynchButton_Click(object a, EventArgs d)
+        private void forceSynchButton_Click(object sender, EventArgs e)
         {
             resetHistory();
         }
@@ -515,43 +515,43 @@ namespace Melravan.TwinMotion.Revit
 
         }
 
-        private void languageComboBox_SelectedIndexChanged(object a, EventArgs d)
+        private void languageComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
         }
 
-        private void useTMMaterialCheckBox_CheckedChanged(object a, System.EventArgs d)
-        {
-            if (!useModelSettings)
-                return;
-            resetHistory();
-        }
-
-        private void useTMObjectCheckBox_CheckedChanged(object a, System.EventArgs d)
+        private void useTMMaterialCheckBox_CheckedChanged(object sender, System.EventArgs e)
         {
             if (!useModelSettings)
                 return;
             resetHistory();
         }
 
-        private void exportBimCheckBox_CheckedChanged(object a, System.EventArgs d)
+        private void useTMObjectCheckBox_CheckedChanged(object sender, System.EventArgs e)
         {
             if (!useModelSettings)
                 return;
             resetHistory();
         }
 
-        private void excludeMEPCheckBox_CheckedChanged(object a, System.EventArgs d)
+        private void exportBimCheckBox_CheckedChanged(object sender, System.EventArgs e)
         {
             if (!useModelSettings)
                 return;
             resetHistory();
         }
 
-		private void useFullUVCheckBox_CheckedChanged(object a, System.EventArgs d)
+        private void excludeMEPCheckBox_CheckedChanged(object sender, System.EventArgs e)
+        {
+            if (!useModelSettings)
+                return;
+            resetHistory();
+        }
+
+		private void useFullUVCheckBox_CheckedChanged(object sender, System.EventArgs e)
 		{
 		}
 
-        private void portTextBox_TextChanged(object a, System.EventArgs d)
+        private void portTextBox_TextChanged(object sender, System.EventArgs e)
         {
             if (!useModelSettings)
                 return;
@@ -584,7 +584,7 @@ namespace Melravan.TwinMotion.Revit
                 global::Export.ExportSettingsStore.SaveCurrentSettings();
         }
 
-        private void SynchSettingsForm_FormClosing(object a, System.Windows.Forms.FormClosingEventArgs d)
+        private void SynchSettingsForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
         {
             this.writeSettings(false);
         }
@@ -616,13 +616,13 @@ namespace Melravan.TwinMotion.Revit
             TriggerChanged = true;
         }
 
-        private void resetToFactoryButton_Click(object a, EventArgs d)
+        private void resetToFactoryButton_Click(object sender, EventArgs e)
         {
             global::Export.ExportSettingsStore.ResetCurrentSettings();
             updateUI();
         }
 
-        private void CollapseMode_SelectedIndexChanged(object a, EventArgs d)
+        private void CollapseMode_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (!useModelSettings)
                 return;
@@ -631,7 +631,7 @@ namespace Melravan.TwinMotion.Revit
             exportBimCheckBox.Enabled = CollapseMode.SelectedIndex == 2;
         }
 
-        private void excludeSmallObjectsCheckBox_CheckedChanged(object a, System.EventArgs d)
+        private void excludeSmallObjectsCheckBox_CheckedChanged(object sender, System.EventArgs e)
         {
             minimalSizeMeterTextBox.Enabled = excludeSmallObjectsCheckBox.Checked;
             minimalSizeInchTextBox.Enabled = excludeSmallObjectsCheckBox.Checked;
@@ -640,7 +640,7 @@ namespace Melravan.TwinMotion.Revit
             resetHistory();
         }
 
-        private void saveAsDefaultsButton_Click(object a, EventArgs d)
+        private void saveAsDefaultsButton_Click(object sender, EventArgs e)
         {
             writeSettings(true);
         }

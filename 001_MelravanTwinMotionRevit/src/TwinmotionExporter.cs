@@ -94,19 +94,19 @@ namespace Melravan.TwinMotion.Revit
 				Logger.Log("ErrorReturned", "Invalid path");
 				return ExportResult.NothingDone;
 			}
-			Transaction obj = new Transaction(doc);
-			obj.Start("Export");
+			Transaction transaction = new Transaction(doc);
+			transaction.Start("Export");
 			ExportResult exportResult = ExportResult.NothingDone;
 			try
 			{
 				progressDialog.UpdateProgress(10);
 				string directoryName = Path.GetDirectoryName(destPath);
-				string text = "textures";
+				string texturesFolder = "textures";
 				if (exportData.ExportTextures == ExportSettings.TextureExportMode.SaveTexturesInTempFolderOnly)
 				{
-					text = "tmp";
+					texturesFolder = "tmp";
 				}
-				TexturesPath = directoryName + "\\" + text;
+				TexturesPath = directoryName + "\\" + texturesFolder;
 				try
 				{
 					if (exportData.ExportTextures != 0)
@@ -122,29 +122,28 @@ namespace Melravan.TwinMotion.Revit
 				MaterialLibraryHelper.FillExcludedCategories(doc.ActiveView, exportData.GetExcludeMEP());
 				progressDialog.UpdateProgress(20);
 				DocumentModel.SceneExporter sceneExporter = new DocumentModel.SceneExporter(destPath);
-				Autodesk.Revit.DB.View3D view3D = null;
-				view3D = (doc.ActiveView as Autodesk.Revit.DB.View3D);
-				bool flag = false;
+				Autodesk.Revit.DB.View3D view3D = doc.ActiveView as Autodesk.Revit.DB.View3D;
+				bool exported = false;
 				if (view3D != null)
 				{
-					flag = ExportView3D(sceneExporter, sceneExporter.GetDocument(), doc, view3D, exportData);
+					exported = ExportView3D(sceneExporter, sceneExporter.GetDocument(), doc, view3D, exportData);
 				}
 				else
 				{
 					Logger.Log("ErrorReturned", "No active 3D view found");
 				}
 				progressDialog.UpdateProgress(90);
-				if (flag)
+				if (exported)
 				{
-					flag = false;
-					int num6 = sceneExporter.SaveScene(exportData.ExportTextures == ExportSettings.TextureExportMode.SaveTexturesInTempFolderOnly, exportData.CollapseMode, exportData.GetExportVegetation(), exportData.ExportDetail == ExportSettings.DetailLevel.ExportMinimalData);
-					if (num6 == 1)
+					exported = false;
+					int saveResult = sceneExporter.SaveScene(exportData.ExportTextures == ExportSettings.TextureExportMode.SaveTexturesInTempFolderOnly, exportData.CollapseMode, exportData.GetExportVegetation(), exportData.ExportDetail == ExportSettings.DetailLevel.ExportMinimalData);
+					if (saveResult == 1)
 					{
-						flag = true;
+						exported = true;
 					}
-					if (!flag)
+					if (!exported)
 					{
-						if ((sceneExporter.GetDocument() != null && sceneExporter.GetDocument().ValidateItems()) || num6 == 0)
+						if ((sceneExporter.GetDocument() != null && sceneExporter.GetDocument().ValidateItems()) || saveResult == 0)
 						{
 							exportResult = ExportResult.NothingDone;
 						}
@@ -156,7 +155,7 @@ namespace Melravan.TwinMotion.Revit
 							}
 							else
 							{
-								Logger.Log("ErrorReturned", "Save returned an error code " + num6);
+								Logger.Log("ErrorReturned", "Save returned an error code " + saveResult);
 							}
 							exportResult = ExportResult.ErrorReturned;
 						}
@@ -185,17 +184,17 @@ namespace Melravan.TwinMotion.Revit
 				sceneExporter = null;
 				progressDialog.UpdateProgress(100);
 			}
-			catch (Exception ex2)
+			catch (Exception exception)
 			{
-				Logger.LogException("StartExport", ex2);
+				Logger.LogException("StartExport", exception);
 			}
-			obj.Commit();
+			transaction.Commit();
 			return exportResult;
 		}
 
-		internal bool ExportView3D(DocumentModel.SceneExporter twiFile, SceneExport.SceneBuilder twiScene, Autodesk.Revit.DB.Document document, Autodesk.Revit.DB.View3D view3D, ExportSettings exportData)
+		internal bool ExportView3D(DocumentModel.SceneExporter sceneExporter, SceneExport.SceneBuilder sceneBuilder, Autodesk.Revit.DB.Document document, Autodesk.Revit.DB.View3D view3D, ExportSettings exportData)
 		{
-			RevitModelExport.ModelExportContext exportContext = new RevitModelExport.ModelExportContext(uiApp, twiFile, UIDoc, twiScene, document, exportData);
+			RevitModelExport.ModelExportContext exportContext = new RevitModelExport.ModelExportContext(uiApp, sceneExporter, UIDoc, sceneBuilder, document, exportData);
 			Autodesk.Revit.DB.CustomExporter customExporter = new Autodesk.Revit.DB.CustomExporter(document, exportContext);
 			exportContext.progressCallback += OnExportProgress;
 			try

@@ -24,9 +24,9 @@ namespace Melravan.TwinMotion.Revit
 					Process.Start(text);
 				}
 			}
-			catch (Exception o)
+			catch (Exception ex)
 			{
-				Logger.LogException("NotifyUpdateForm linkLabel", o);
+				Logger.LogException("NotifyUpdateForm linkLabel", ex);
 			}
 			return result;
 		}

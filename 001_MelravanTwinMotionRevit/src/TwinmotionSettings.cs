@@ -23,15 +23,15 @@ namespace Melravan.TwinMotion.Revit
 		public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
 		{
 			Result result = Result.Failed;
-			IWin32Window dropShadow = null;
+			IWin32Window owner = null;
 			_application = commandData.Application.Application;
 			_uiDocument = commandData.Application.ActiveUIDocument;
 			_document = _uiDocument != null ? _uiDocument.Document : null;
 			if (MaterialLibraryHelper.IsThreeDViewActive(commandData.Application, null, false))
 			{
-				dropShadow = Control.FromHandle(Process.GetCurrentProcess().MainWindowHandle);
+				owner = Control.FromHandle(Process.GetCurrentProcess().MainWindowHandle);
 				_synchSettingsForm = new SynchSettingsForm(_document);
-				_synchSettingsForm.ShowDialog(dropShadow);
+				_synchSettingsForm.ShowDialog(owner);
 				result = Result.Succeeded;
 			}
 			else if (_uiDocument != null)

@@ -29,74 +29,74 @@ namespace Application
             {instance = new DocumentCache();}
             return instance;
         }
-        internal void SetElementIds(Document a, HashSet<long> ids)
+        internal void SetElementIds(Document document, HashSet<long> ids)
         {
             if (ids != null)
             {pendingElementIds = ids;
                 return;
-            }elementIds.Remove(a.PathName);
+            }elementIds.Remove(document.PathName);
             if (pendingElementIds != null)
-            {elementIds.Add(a.PathName, pendingElementIds);pendingElementIds = null;
+            {elementIds.Add(document.PathName, pendingElementIds);pendingElementIds = null;
                 return;
-            }elementIds.Add(a.PathName, new HashSet<long>());}
-        internal bool ContainsElementId(Document a, long d)
+            }elementIds.Add(document.PathName, new HashSet<long>());}
+        internal bool ContainsElementId(Document document, long elementId)
         {
-            HashSet<long> f = null;
-            elementIds.TryGetValue(a.PathName, out f);
-            if (f == null)
+            HashSet<long> ids = null;
+            elementIds.TryGetValue(document.PathName, out ids);
+            if (ids == null)
             { return false; }
-            if (f.Contains(d))
+            if (ids.Contains(elementId))
             { return true; }
             return false;
         }
-        internal HashSet<long> GetElementIds(Document a)
-        {HashSet<long> d = null;if (elementIds.TryGetValue(a.PathName, out d))
-            { return d; }
+        internal HashSet<long> GetElementIds(Document document)
+        {HashSet<long> ids = null;if (elementIds.TryGetValue(document.PathName, out ids))
+            { return ids; }
             return new HashSet<long>();}
-        internal void SetPinnedIds(Document a, HashSet<long> ids)
-        {pinnedIds.Remove(a.PathName);pinnedIds.Add(a.PathName, ids);}
-        internal HashSet<long> GetPinnedIds(Document a)
+        internal void SetPinnedIds(Document document, HashSet<long> ids)
+        {pinnedIds.Remove(document.PathName);pinnedIds.Add(document.PathName, ids);}
+        internal HashSet<long> GetPinnedIds(Document document)
         {
-            HashSet<long> d = null;
-            if (pinnedIds.TryGetValue(a.PathName, out d))
-            { return d; }
+            HashSet<long> ids = null;
+            if (pinnedIds.TryGetValue(document.PathName, out ids))
+            { return ids; }
             return new HashSet<long>();
         }
-        internal bool ContainsPinnedId(Document a, long d)
+        internal bool ContainsPinnedId(Document document, long elementId)
         {
-            HashSet<long> f = null;
-            pinnedIds.TryGetValue(a.PathName, out f);
-            if (f == null)
+            HashSet<long> ids = null;
+            pinnedIds.TryGetValue(document.PathName, out ids);
+            if (ids == null)
             { return false; }
-            if (f.Contains(d))
+            if (ids.Contains(elementId))
             { return true; }
             return false;
         }
-        internal bool UpdateBounds(Document a, BoundingBoxXYZ d)
+        internal bool UpdateBounds(Document document, BoundingBoxXYZ boundingBox)
         {
-            BoundingBoxXYZ f = null;
-            BoundingBoxXYZ p;
-            if (bounds.TryGetValue(a.PathName, out f))
+            BoundingBoxXYZ stored = null;
+            BoundingBoxXYZ copy;
+            if (bounds.TryGetValue(document.PathName, out stored))
             {
-                if (d == null)
+                if (boundingBox == null)
                 {
-                    bounds.Remove(a.PathName);
+                    bounds.Remove(document.PathName);
                     return true;
                 }
-                if ((f != null) && f.Max.IsAlmostEqualTo(d.Max) && f.Min.IsAlmostEqualTo(d.Min) && f.Transform.AlmostEqual(d.Transform))
+                if ((stored != null) && stored.Max.IsAlmostEqualTo(boundingBox.Max) && stored.Min.IsAlmostEqualTo(boundingBox.Min) && stored.Transform.AlmostEqual(boundingBox.Transform))
                 { return false; }
             }
-            else if (d == null)
+            else if (boundingBox == null)
             { return false; }
-            p = new BoundingBoxXYZ();
-            p.Max = new XYZ(d.Max.X, d.Max.Y, d.Max.Z);
-            p.Min = new XYZ(d.Min.X, d.Min.Y, d.Min.Z);
-            p.Transform = new Transform(d.Transform);
-            bounds.Remove(a.PathName);
-            bounds.Add(a.PathName, p);
+            copy = new BoundingBoxXYZ();
+            copy.Max = new XYZ(boundingBox.Max.X, boundingBox.Max.Y, boundingBox.Max.Z);
+            copy.Min = new XYZ(boundingBox.Min.X, boundingBox.Min.Y, boundingBox.Min.Z);
+            copy.Transform = new Transform(boundingBox.Transform);
+            bounds.Remove(document.PathName);
+            bounds.Add(document.PathName, copy);
             return true;
         }
-        internal void RemoveDocument(Document a)
-        {elementIds.Remove(a.PathName);bounds.Remove(a.PathName);}
+        internal void RemoveDocument(Document document)
+        {elementIds.Remove(document.PathName);bounds.Remove(document.PathName);}
     }
 }

@@ -50,8 +50,8 @@ namespace ExportBase
             SetExporter(exporter);
             SetGuid(id);
             SetNodeName(name);
-            SetSubstitutionKey2(uniqueId);
-            SetJsonData2(string.Empty);
+            SetSubstitutionKey(uniqueId);
+            SetJsonData(string.Empty);
             SetLocalTransform(DalnoRo.Framework.MathLib.Matrix.Identity);
             SetSourceObjects(new List<MeshExporter>());
             SetChildren(new List<SceneNode>());
@@ -69,9 +69,9 @@ namespace ExportBase
             return guid;
         }
 
-        internal void SetGuid(long a)
+        internal void SetGuid(long value)
         {
-            guid = a;
+            guid = value;
         }
 
         internal string GetNodeName()
@@ -79,9 +79,9 @@ namespace ExportBase
             return nodeName;
         }
 
-        internal void SetNodeName(string str)
+        internal void SetNodeName(string value)
         {
-            nodeName = str;
+            nodeName = value;
         }
 
         private SceneExporter GetExporter()
@@ -99,9 +99,9 @@ namespace ExportBase
             return localTransform;
         }
 
-        internal void SetLocalTransform(DalnoRo.Framework.MathLib.Matrix m)
+        internal void SetLocalTransform(DalnoRo.Framework.MathLib.Matrix value)
         {
-            localTransform = m;
+            localTransform = value;
         }
 
         internal DalnoRo.Framework.MathLib.Matrix GetWorldTransform()
@@ -128,9 +128,9 @@ namespace ExportBase
             return scaled;
         }
 
-        internal void SetScaled(bool a)
+        internal void SetScaled(bool value)
         {
-            scaled = a;
+            scaled = value;
         }
 
         internal bool IsExcluded()
@@ -148,9 +148,9 @@ namespace ExportBase
             return index;
         }
 
-        internal void SetIndex(int a)
+        internal void SetIndex(int value)
         {
-            index = a;
+            index = value;
         }
 
         internal bool IsLoaded()
@@ -158,9 +158,9 @@ namespace ExportBase
             return loaded;
         }
 
-        internal void SetLoaded(bool a)
+        internal void SetLoaded(bool value)
         {
-            loaded = a;
+            loaded = value;
         }
 
         internal SceneNode GetParent()
@@ -187,9 +187,9 @@ namespace ExportBase
             return children;
         }
 
-        private void SetChildren(List<SceneNode> a)
+        private void SetChildren(List<SceneNode> value)
         {
-            children = a;
+            children = value;
         }
 
         internal long GetCustomValue()
@@ -207,9 +207,9 @@ namespace ExportBase
             return sourceId;
         }
 
-        internal void SetSourceId(long a)
+        internal void SetSourceId(long value)
         {
-            sourceId = a;
+            sourceId = value;
         }
 
         internal long GetLayerId()
@@ -217,9 +217,9 @@ namespace ExportBase
             return layerId;
         }
 
-        internal void SetLayerId(long i)
+        internal void SetLayerId(long value)
         {
-            layerId = i;
+            layerId = value;
         }
 
         internal long GetGroupId()
@@ -227,9 +227,9 @@ namespace ExportBase
             return groupId;
         }
 
-        internal void SetGroupId(long i)
+        internal void SetGroupId(long value)
         {
-            groupId = i;
+            groupId = value;
         }
 
         internal Dictionary<string, string[]> GetParameters()
@@ -247,9 +247,9 @@ namespace ExportBase
             return jsonData;
         }
 
-        internal void SetJsonData2(string a)
+        internal void SetJsonData(string value)
         {
-            jsonData = a;
+            jsonData = value;
         }
 
         internal string GetSubstitutionKey()
@@ -257,9 +257,9 @@ namespace ExportBase
             return substitutionKey;
         }
 
-        internal void SetSubstitutionKey2(string a)
+        internal void SetSubstitutionKey(string value)
         {
-            substitutionKey = a;
+            substitutionKey = value;
         }
 
         internal int GetChildCount()

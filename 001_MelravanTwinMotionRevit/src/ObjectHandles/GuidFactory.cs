@@ -19,20 +19,20 @@ namespace ObjectHandles
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal bool IsPrimaryKind(long handle)
     {
-      int kind = (int)(handle >> 27 & 31L);
-      return kind == 4 || kind == 11;
+      GuidFactory.GuidKind kind = (GuidFactory.GuidKind)(handle >> 27 & 31L);
+      return kind == GuidFactory.GuidKind.Mesh || kind == GuidFactory.GuidKind.MeshInstance;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal bool IsGroupKind(long handle)
     {
-      return (int)(handle >> 27 & 31L) == 6;
+      return (GuidFactory.GuidKind)(handle >> 27 & 31L) == GuidFactory.GuidKind.revit_root_element;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal bool IsMeshKind(long handle)
     {
-      return (int)(handle >> 27 & 31L) == 4;
+      return (GuidFactory.GuidKind)(handle >> 27 & 31L) == GuidFactory.GuidKind.Mesh;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -438,7 +438,7 @@ namespace RevitModelExport
       try
       {
         FilteredElementCollector viewCollector = FilterByClass(new FilteredElementCollector(m_mooDocs.Peek()), typeof(View3D));
-        bool flag = false;
+        bool changed = false;
         IEnumerator<Element> enumerator = viewCollector.GetEnumerator();
         try
         {
@@ -452,11 +452,11 @@ namespace RevitModelExport
             {
               if (RemoveTrackedElement(m_mooDocs.Peek(), view.Id.IntegerValue))
               {
-                flag = true;
+                changed = true;
               }
               else
               {
-                flag = false;
+                changed = false;
                 foreach (ElementId modifiedId in m_modifiedElementIds)
                 {
                   Element element = m_mooDocs.Peek().GetElement(modifiedId);
@@ -464,7 +464,7 @@ namespace RevitModelExport
                     continue;
                   if (element.Name == GetElementName(view))
                   {
-                    flag = true;
+                    changed = true;
                     break;
                   }
                 }
@@ -472,10 +472,10 @@ namespace RevitModelExport
             }
             else
             {
-              flag = true;
+              changed = true;
             }
 
-            if (flag)
+            if (changed)
             {
               long inTEXT_ID_TIMELINE_ANIMATION = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.INTEXT_ID_TIMELINE_ANIMATION, GetIntegerId(GetElementId(view)), m_itemCounter);
               SceneNode item = CreateSceneNode(m_info.GetDocument(), inTEXT_ID_TIMELINE_ANIMATION, view.Name, null, string.Empty, SceneNode.ItemKind.Camera);
@@ -627,7 +627,7 @@ namespace RevitModelExport
           mooNode.SetIndex(index);
           mooNode.SetLocalTransform(transform);
           if (GetSyncTMObject(m_s))
-            mooNode.SetSubstitutionKey2(parameter.AsString());
+            mooNode.SetSubstitutionKey(parameter.AsString());
         }
         else
         {
@@ -766,10 +766,10 @@ namespace RevitModelExport
           m_linkModified = m_boundsChanged;
           if (!m_boundsChanged && GetSyncState(m_info) == SceneExporter.SyncState.ONLY_MODIFIED)
           {
-            bool flag = EventManager.IsTrackedElement(m_mooDocs.Peek(), linkId.IntegerValue);
-            if (!flag)
-              flag = IsTrackedElement(m_mooDocs.Peek(), symbolId.IntegerValue);
-            m_linkModified |= flag;
+            bool modified = EventManager.IsTrackedElement(m_mooDocs.Peek(), linkId.IntegerValue);
+            if (!modified)
+              modified = IsTrackedElement(m_mooDocs.Peek(), symbolId.IntegerValue);
+            m_linkModified |= modified;
           }
 
           text = text + "-" + m_linkCounter;
@@ -878,7 +878,7 @@ namespace RevitModelExport
       mooNode.SetLocalTransform(value);
       Asset asset = node.GetAsset();
       if (m_s.GetSyncTMObject())
-        mooNode.SetSubstitutionKey2(MaterialLibraryHelper.DumpAssetProperties(asset, "RPCTypeID"));
+        mooNode.SetSubstitutionKey(MaterialLibraryHelper.DumpAssetProperties(asset, "RPCTypeID"));
     }
 
     public RenderNodeAction OnCurve(CurveNode node)
