@@ -595,11 +595,10 @@ namespace RevitMaterialExport
         }
 
         /// <summary>
-        /// Check if element should be exported.
+        /// Check if element should be left out of the export.
         /// </summary>
-        internal static bool ShouldExportElement(Document document, Element element, View view, ExportSettings settings)
+        internal static bool ShouldExcludeElement(Document document, Element element, View view, ExportSettings settings)
         {
-            var flag = false;
             if (element == null)
             {
                 return true;
@@ -617,19 +616,19 @@ namespace RevitMaterialExport
             }
             if (settings.ExcludeSmallObjects)
             {
-                var n = element.get_BoundingBox(view);
-                if (n == null)
+                var boundingBox = element.get_BoundingBox(view);
+                if (boundingBox == null)
                 {
                     return false;
                 }
-                var boundingBoxXYZ = n.Max - n.Min;
-                if (boundingBoxXYZ.X * boundingBoxXYZ.X + boundingBoxXYZ.Y * boundingBoxXYZ.Y + boundingBoxXYZ.Z * boundingBoxXYZ.Z <
+                var diagonal = boundingBox.Max - boundingBox.Min;
+                if (diagonal.X * diagonal.X + diagonal.Y * diagonal.Y + diagonal.Z * diagonal.Z <
                     settings.GetMinimalSize() * 3.28d * settings.GetMinimalSize() * 3.28d)
                 {
                     return true;
                 }
             }
-            return flag;
+            return false;
         }
 
         /// <summary>
@@ -690,7 +689,7 @@ namespace RevitMaterialExport
         /// <summary>
         /// Get parameters values.
         /// </summary>
-        public static Dictionary<string, string[]> GroupParametersByGroup(Document a,
+        public static Dictionary<string, string[]> GroupParametersByGroup(Document document,
          IList<Parameter> parameters)
         {
             var dictionary = new Dictionary<BuiltInParameterGroup, List<string>>();
@@ -706,7 +705,7 @@ namespace RevitMaterialExport
 
                 if (_parameter.HasValue)
                 {
-                    text = GetParameterValueText(_parameter, a);
+                    text = GetParameterValueText(_parameter, document);
                 }
                 if (text != string.Empty)
                 {
@@ -726,13 +725,13 @@ namespace RevitMaterialExport
         /// <summary>
         /// Get parameter value.
         /// </summary>
-        public static string DescribeParameters(Document a, IList<Parameter> _parameters)
+        public static string DescribeParameters(Document document, IList<Parameter> _parameters)
         {
             var stringBuilder = new StringBuilder();
 
             foreach (var _parameter in _parameters)
             {
-                stringBuilder.AppendLine(DescribeParameter(_parameter, a));
+                stringBuilder.AppendLine(DescribeParameter(_parameter, document));
             }
             return stringBuilder.ToString();
         }

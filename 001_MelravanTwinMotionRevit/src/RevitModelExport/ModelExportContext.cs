@@ -64,7 +64,7 @@ namespace RevitModelExport
         return SkipElement(element is RevitLinkInstance ? RenderNodeAction.Proceed : RenderNodeAction.Skip);
       if (GetExportContent(m_s) == ExportSettings.ExportContentMode.Selection && m_selectedLinkId == ElementId.InvalidElementId && !m_selectedElements.Peek().Contains(elementId))
         return SkipElement(RenderNodeAction.Skip);
-      if (MaterialLibraryHelper.ShouldExportElement(m_mooDocs.Peek(), element, m_mooDocs.Peek().ActiveView, m_s))
+      if (MaterialLibraryHelper.ShouldExcludeElement(m_mooDocs.Peek(), element, m_mooDocs.Peek().ActiveView, m_s))
       {
         if (known && GetSyncState(m_info) == SceneExporter.SyncState.ONLY_MODIFIED)
           MarkElementDeleted(m_doc, elementId.IntegerValue);

@@ -73,8 +73,7 @@ namespace RevitTwinMotionExport
 			filteredElementCollector.WhereElementIsNotElementType();
 			try
 			{
-				bool flag = this.exportSettings.ExportContent == ExportSettings.ExportContentMode.Selection;
-				if (flag)
+				if (this.exportSettings.ExportContent == ExportSettings.ExportContentMode.Selection)
 				{
 					ICollection<ElementId> list = this.uiDocument.Selection.GetElementIds();
 					this.selectionStack.Push(list);
@@ -97,12 +96,11 @@ namespace RevitTwinMotionExport
 				visibleIds.Add(keyValuePair.Key);
 			}
 			HashSet<long> pinnedIds = new HashSet<long>();
-			foreach (long num in knownIds)
+			foreach (long id in knownIds)
 			{
-				bool flag = this.nodeNames.ContainsKey(num);
-				if (!flag)
+				if (!this.nodeNames.ContainsKey(id))
 				{
-					pinnedIds.Add(num);
+					pinnedIds.Add(id);
 				}
 			}
 			DocumentCache.GetInstance().SetElementIds(this.documentStack.Peek(), visibleIds);
@@ -138,7 +136,7 @@ namespace RevitTwinMotionExport
 			try
 			{
 				FilteredElementCollector filteredElementCollector = new FilteredElementCollector(this.documentStack.Peek()).OfClass(typeof(View3D));
-				bool flag = false;
+				bool changed = false;
 				using (IEnumerator<Element> enumerator = filteredElementCollector.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
@@ -148,10 +146,9 @@ namespace RevitTwinMotionExport
 						{
 							continue;
 						}
-						bool flag2 = this.sceneExporter.GetSyncState() == SceneExporter.SyncState.Synchronized;
-						if (flag2)
+						if (this.sceneExporter.GetSyncState() == SceneExporter.SyncState.Synchronized)
 						{
-							flag = false;
+							changed = false;
 							foreach (ElementId cameraId in this.cameraIds)
 							{
 								Element element = this.documentStack.Peek().GetElement(cameraId);
@@ -161,22 +158,21 @@ namespace RevitTwinMotionExport
 								}
 								if (element.Name == view3D.Name)
 								{
-									flag = true;
+									changed = true;
 									break;
 								}
 							}
 						}
 						else
 						{
-							flag = true;
+							changed = true;
 						}
-						if (flag)
+						if (changed)
 						{
-							long num = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.View, view3D.Id.IntegerValue, this.instanceIndex);
-							bool flag3 = !this.nodeNames.ContainsKey(num);
-							if (flag3)
+							long handle = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.View, view3D.Id.IntegerValue, this.instanceIndex);
+							if (!this.nodeNames.ContainsKey(handle))
 							{
-								this.nodeNames.Add(num, view3D.Name);
+								this.nodeNames.Add(handle, view3D.Name);
 							}
 						}
 					}
@@ -196,15 +192,13 @@ namespace RevitTwinMotionExport
 				this.instanceIndex = this.linkIndex;
 				this.elementStack.Push(elementId);
 				Element element = this.documentStack.Peek().GetElement(elementId);
-				long num = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Element, elementId.IntegerValue, this.instanceIndex);
+				long handle = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Element, elementId.IntegerValue, this.instanceIndex);
 				ICollection<ElementId> collection = null;
-				bool flag = this.exportSettings.ExportContent == ExportSettings.ExportContentMode.Selection;
-				if (flag)
+				if (this.exportSettings.ExportContent == ExportSettings.ExportContentMode.Selection)
 				{
 					collection = this.selectionStack.Peek();
 				}
-				bool flag2 = element is RevitLinkInstance;
-				if (flag2)
+				if (element is RevitLinkInstance)
 				{
 					if (this.exportSettings.GetIncludeLinkedFiles())
 					{
@@ -212,15 +206,14 @@ namespace RevitTwinMotionExport
 					}
 					return RenderNodeAction.Skip;
 				}
-				bool flag3 = this.exportSettings.ExportContent == ExportSettings.ExportContentMode.Selection && this.selectionRootId == ElementId.InvalidElementId;
-				if (flag3)
+				if (this.exportSettings.ExportContent == ExportSettings.ExportContentMode.Selection && this.selectionRootId == ElementId.InvalidElementId)
 				{
-					bool flag4 = collection.Contains(element.Id);
-					if (!flag4 && element.GroupId != ElementId.InvalidElementId)
+					bool selected = collection.Contains(element.Id);
+					if (!selected && element.GroupId != ElementId.InvalidElementId)
 					{
-						flag4 = collection.Contains(this.documentStack.Peek().GetElement(element.GroupId).Id);
+						selected = collection.Contains(this.documentStack.Peek().GetElement(element.GroupId).Id);
 					}
-					if (!flag4)
+					if (!selected)
 					{
 						if (this.unselectedRootId == ElementId.InvalidElementId)
 						{
@@ -233,8 +226,7 @@ namespace RevitTwinMotionExport
 				{
 					this.selectionRootId = elementId;
 				}
-				bool flag5 = MaterialLibraryHelper.ShouldExportElement(this.documentStack.Peek(), element, this.document.ActiveView, this.exportSettings);
-				if (flag5)
+				if (MaterialLibraryHelper.ShouldExcludeElement(this.documentStack.Peek(), element, this.document.ActiveView, this.exportSettings))
 				{
 					if (this.unselectedRootId == ElementId.InvalidElementId)
 					{
@@ -242,16 +234,14 @@ namespace RevitTwinMotionExport
 					}
 					return RenderNodeAction.Proceed;
 				}
-				bool flag6 = element.Category != null && element.Category.Id.IntegerValue == -2000500;
-				if (flag6)
+				if (element.Category != null && element.Category.Id.IntegerValue == -2000500)
 				{
 					this.cameraIds.Add(element.Id);
 					return RenderNodeAction.Skip;
 				}
-				bool flag7 = !this.nodeNames.ContainsKey(num);
-				if (flag7)
+				if (!this.nodeNames.ContainsKey(handle))
 				{
-					this.nodeNames.Add(num, element.Name);
+					this.nodeNames.Add(handle, element.Name);
 				}
 			}
 			catch (Exception ex)
@@ -297,8 +287,7 @@ namespace RevitTwinMotionExport
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public RenderNodeAction OnLinkBegin(LinkNode linkNode)
 		{
-			bool flag = this.exportSettings.GetIncludeLinkedFiles();
-			if (!flag)
+			if (!this.exportSettings.GetIncludeLinkedFiles())
 			{
 				return RenderNodeAction.Skip;
 			}
@@ -317,14 +306,12 @@ namespace RevitTwinMotionExport
 					{
 						RevitLinkInstance revitLinkInstance = (RevitLinkInstance)obj;
 						RevitLinkType revitLinkType = this.documentStack.Peek().GetElement(revitLinkInstance.GetTypeId()) as RevitLinkType;
-						bool flag2 = revitLinkType.GetParentId() == ElementId.InvalidElementId && revitLinkType.Id == groupTypeId;
-						if (!flag2)
+						if (!(revitLinkType.GetParentId() == ElementId.InvalidElementId && revitLinkType.Id == groupTypeId))
 						{
 							continue;
 						}
 						revitLinkInstance.GetTransform();
-						bool flag3 = revitLinkInstance.GetTransform().AlmostEqual(linkNode.GetTransform());
-						if (flag3)
+						if (revitLinkInstance.GetTransform().AlmostEqual(linkNode.GetTransform()))
 						{
 							elementId = revitLinkInstance.Id;
 							break;
@@ -340,20 +327,18 @@ namespace RevitTwinMotionExport
 					}
 					else
 					{
-						int num = 0;
-						bool flag4 = !dictionary.TryGetValue(elementId.IntegerValue, out num);
-						if (flag4)
+						int existingIndex = 0;
+						if (!dictionary.TryGetValue(elementId.IntegerValue, out existingIndex))
 						{
 							dictionary.Add(elementId.IntegerValue, this.linkIndex);
 						}
 						else
 						{
-							this.linkIndex = num;
+							this.linkIndex = existingIndex;
 						}
 					}
 					long key = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Link, elementId.IntegerValue, this.linkIndex);
-					bool flag5 = !this.nodeNames.ContainsKey(key);
-					if (flag5)
+					if (!this.nodeNames.ContainsKey(key))
 					{
 						this.nodeNames.Add(key, document.PathName);
 					}
@@ -367,11 +352,9 @@ namespace RevitTwinMotionExport
 						filteredElementCollector2 = new FilteredElementCollector(document);
 					}
 					filteredElementCollector2.WhereElementIsNotElementType();
-					bool flag6 = this.exportSettings.ExportContent == ExportSettings.ExportContentMode.Selection;
-					if (flag6)
+					if (this.exportSettings.ExportContent == ExportSettings.ExportContentMode.Selection)
 					{
-						bool flag7 = this.selectionStack.Peek().Contains(elementId);
-						if (flag7)
+						if (this.selectionStack.Peek().Contains(elementId))
 						{
 							this.selectionRootId = elementId;
 						}
@@ -398,8 +381,7 @@ namespace RevitTwinMotionExport
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void OnLinkEnd(LinkNode node)
 		{
-			bool flag = this.exportSettings.GetIncludeLinkedFiles();
-			if (!flag)
+			if (!this.exportSettings.GetIncludeLinkedFiles())
 			{
 				return;
 			}
@@ -410,8 +392,7 @@ namespace RevitTwinMotionExport
 			this.linkIndex = 0;
 			try
 			{
-				bool flag2 = node.GetDocument() != null && this.exportSettings.ExportContent == ExportSettings.ExportContentMode.Selection;
-				if (flag2)
+				if (node.GetDocument() != null && this.exportSettings.ExportContent == ExportSettings.ExportContentMode.Selection)
 				{
 					this.selectionStack.Pop();
 				}
@@ -427,11 +408,10 @@ namespace RevitTwinMotionExport
 		public void OnLight(LightNode node)
 		{
 			this.instanceIndex++;
-			long num = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Light, this.CurrentElementId.IntegerValue, this.instanceIndex);
-			bool flag = !this.nodeNames.ContainsKey(num);
-			if (flag)
+			long handle = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Light, this.CurrentElementId.IntegerValue, this.instanceIndex);
+			if (!this.nodeNames.ContainsKey(handle))
 			{
-				this.nodeNames.Add(num, "Light_" + node.NodeName);
+				this.nodeNames.Add(handle, "Light_" + node.NodeName);
 			}
 		}
 
@@ -439,11 +419,10 @@ namespace RevitTwinMotionExport
 		public void OnRPC(RPCNode node)
 		{
 			this.instanceIndex++;
-			long num = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Rpc, this.CurrentElementId.IntegerValue, this.instanceIndex);
-			bool flag = !this.nodeNames.ContainsKey(num);
-			if (flag)
+			long handle = GuidFactory.GetInstance().BuildHandle(GuidFactory.GuidKind.Rpc, this.CurrentElementId.IntegerValue, this.instanceIndex);
+			if (!this.nodeNames.ContainsKey(handle))
 			{
-				this.nodeNames.Add(num, "RPC_" + node.NodeName);
+				this.nodeNames.Add(handle, "RPC_" + node.NodeName);
 			}
 		}
 
