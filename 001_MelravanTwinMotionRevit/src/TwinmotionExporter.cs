@@ -180,7 +180,7 @@ namespace Melravan.TwinMotion.Revit
 					}
 					Directory.Delete(TexturesPath, recursive: true);
 				}
-				sceneExporter.CloseImporter();
+				sceneExporter.CloseExchange();
 				sceneExporter = null;
 				progressDialog.UpdateProgress(100);
 			}

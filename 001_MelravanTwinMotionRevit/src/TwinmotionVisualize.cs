@@ -49,7 +49,7 @@ namespace Melravan.TwinMotion.Revit
 			C3DIo.ExchangeError error = sceneExporter.BeginSync(!EventManager.DocumentHasHistory(document), ref status, ref knownIds, ref removedIds, document.PathName.GetHashCode(), settings.CollapseMode, settings.GetSynchPort(), settings.GetBimInfo());
 			if (error != C3DIo.ExchangeError.EXCHANGE_OK)
 			{
-				sceneExporter.CloseImporter();
+				sceneExporter.CloseExchange();
 				// ExchangeError lists the viewer's answers in the order of ExportResult's Viewer* values.
 				return ExportResult.ViewerNotAvailable + (int)error - 1;
 			}
@@ -73,7 +73,7 @@ namespace Melravan.TwinMotion.Revit
 				Logger.LogException("Synchronize", ex);
 			}
 			sceneExporter.EndSync();
-			sceneExporter.CloseImporter();
+			sceneExporter.CloseExchange();
 			return result;
 		}
 	}

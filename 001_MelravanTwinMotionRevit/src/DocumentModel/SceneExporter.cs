@@ -31,7 +31,7 @@ namespace DocumentModel
 
         private string sourcePath;
 
-        private Dictionary<int, MaterialImport.MaterialRecord> handlers;
+        private Dictionary<int, MaterialImport.MaterialRecord> materials;
 
         private Dictionary<int, List<MeshExport.MeshExporter>> nodeItems;
 
@@ -41,7 +41,7 @@ namespace DocumentModel
         private Dictionary<string, string> customData;
         private Dictionary<long, string> materialNames;
 
-        private C3DIo importer;
+        private C3DIo exchange;
         internal static int lastResult;
 
         internal SyncState GetSyncState()
@@ -59,14 +59,14 @@ namespace DocumentModel
             sourcePath = value;
         }
 
-        internal Dictionary<int, MaterialImport.MaterialRecord> GetHandlers()
+        internal Dictionary<int, MaterialImport.MaterialRecord> GetMaterials()
         {
-            return handlers;
+            return materials;
         }
 
-        internal void SetHandlers(Dictionary<int, MaterialImport.MaterialRecord> value)
+        internal void SetMaterials(Dictionary<int, MaterialImport.MaterialRecord> value)
         {
-            handlers = value;
+            materials = value;
         }
 
         internal Dictionary<int, List<MeshExport.MeshExporter>> GetNodeItems()
@@ -110,7 +110,7 @@ namespace DocumentModel
             InitializeInstance(this);
             this.document = new SceneExport.SceneBuilder(this, "1", "Revit_scene");
             SetNodeItems(new Dictionary<int, List<MeshExport.MeshExporter>>());
-            SetHandlers(new Dictionary<int, MaterialImport.MaterialRecord>());
+            SetMaterials(new Dictionary<int, MaterialImport.MaterialRecord>());
             SetCustomData(new Dictionary<string, string>());
             materialNames = new Dictionary<long, string>();
             SetSourcePath(filePath);
@@ -120,7 +120,7 @@ namespace DocumentModel
                 Directory.SetCurrentDirectory(new FileInfo(filePath).Directory.FullName);
             }
 
-            importer = new C3DIo(filePath, default(C3DIo.FileParserFlags));
+            exchange = new C3DIo(filePath, default(C3DIo.FileParserFlags));
         }
 
         internal void AddCustomData(string key, string value)
@@ -185,7 +185,7 @@ namespace DocumentModel
 
                     GetDocument().GetScene().ShowHiddenNodes(true);
 
-                    result = importer.Save(GetDocument().GetScene(), options);
+                    result = exchange.Save(GetDocument().GetScene(), options);
                 }
             }
             catch (Exception exception) { Diagnostics2.Logger.LogException("Save", exception); }
@@ -198,7 +198,7 @@ namespace DocumentModel
         internal C3DIo.ExchangeError BeginSync(bool reset, ref int status, ref long[] firstIds, ref long[] secondIds, long sessionId,
             Melravan.TwinMotion.Revit.ExportSettings.CollapseOption collapseOption, int options, bool extended)
         {
-            var error = importer.BeginSynch(sessionId, reset, ref firstIds, ref secondIds, (int) collapseOption, 2019, ref status, options, extended);
+            var error = exchange.BeginSynch(sessionId, reset, ref firstIds, ref secondIds, (int) collapseOption, 2019, ref status, options, extended);
             if (status == 3)
             {
                 syncState = SyncState.FullResync;
@@ -214,7 +214,7 @@ namespace DocumentModel
 
         internal C3DIo.ExchangeError EndSync()
         {
-            return importer.EndSynch();
+            return exchange.EndSynch();
         }
 
         internal int RunSync(bool forceExport, bool incremental, bool force, long[] ids)
@@ -227,7 +227,7 @@ namespace DocumentModel
             try
             {
                 InstanceGeometries();
-                result = importer.Synch(GetDocument().GetScene(), incremental, force, ids);
+                result = exchange.Synch(GetDocument().GetScene(), incremental, force, ids);
             }
             catch (Exception exception)
             {
@@ -248,7 +248,7 @@ namespace DocumentModel
             {
                 var node = pair.Value;
                 var shifted = GetDocument().GetScene().ShiftLocalTMToParent(node);
-                node = (C3DSceneNode) GetDocument().GetScene().CollapseNode(node, shifted, CollapseFilterId);
+                node = GetDocument().GetScene().CollapseNode(node, shifted, CollapseFilterId);
                 if (node == null || !shifted)
                 {
                     continue;
@@ -280,17 +280,17 @@ namespace DocumentModel
             }
         }
 
-        internal void CloseImporter()
+        internal void CloseExchange()
         {
-            importer.Dispose();
-            importer = null;
+            exchange.Dispose();
+            exchange = null;
         }
 
         private int ExportToScene(bool collapseNodes, bool forceExport)
         {
-            foreach (var handler in GetHandlers().Values)
+            foreach (var material in GetMaterials().Values)
             {
-                handler.ApplyMaterial(this, GetDocument().GetScene());
+                material.ApplyMaterial(this, GetDocument().GetScene());
             }
 
             var sceneBuilder = GetDocument();

@@ -325,7 +325,7 @@ namespace ExportBase
                 node = scene.CreateChildNode(rootNode);
                 node.MarkAsSelected(true);
                 node.SetName(GetNodeName());
-                node.SetCollapseKey((string) rootNode.GetCollapseKeyName(), rootNode.GetCollapseKeyGuid());
+                node.SetCollapseKey(rootNode.GetCollapseKeyName(), rootNode.GetCollapseKeyGuid());
                 count++;
                 C3DBaseObject lodObj = CreateBaseObject(node);
                 count++;
@@ -370,7 +370,7 @@ namespace ExportBase
                 variantNode.MarkAsSelected(true);
                 variantNode.SetNodeLocalTM(0, GetWorldTransform());
                 variantNode.SetCollapseKey(node.GetCollapseKeyName(), node.GetCollapseKeyGuid());
-                C3DGeomObject variantGeom = (C3DGeomObject) variant.GeomObject;
+                C3DGeomObject variantGeom = variant.GeomObject;
 
                 if (variantGeom == null)
                 {
@@ -384,7 +384,7 @@ namespace ExportBase
 
                     variantNode.SetName(variant.Name + "_" + (variant.Id & 65535L));
                     variantNode.SetObjectGUID(node.GetObjectGUID(), variant.Id, false);
-                    ((C3DBaseObject) variantGeom).SetIntCustomData(SceneExporter.CollapseFilterId,
+                    variantGeom.SetIntCustomData(SceneExporter.CollapseFilterId,
                         (int)(GetCustomValue() & 0xFFFFFFFFL));
                     variantNode.SetInstanceGUID(variant.Id);
                 }
@@ -397,7 +397,7 @@ namespace ExportBase
                     variantNode.SetName(variant.Name + "_" + (instanceGuid & 65535L));
                     variantNode.SetObjectGUID(node.GetObjectGUID(), instanceGuid, false);
                     variantNode.SetInstanceGUID(variant.Id);
-                    ((C3DBaseObject) instance).SetIntCustomData(SceneExporter.CollapseFilterId,
+                    instance.SetIntCustomData(SceneExporter.CollapseFilterId,
                         (int)(GetCustomValue() & 0xFFFFFFFFL));
                 }
 

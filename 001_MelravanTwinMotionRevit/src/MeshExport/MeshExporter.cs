@@ -130,7 +130,7 @@ namespace MeshExport
             var faceMaterialId = 0;
 
             MaterialRecord material = null;
-            exporter.GetHandlers().TryGetValue(MaterialId, out material);
+            exporter.GetMaterials().TryGetValue(MaterialId, out material);
             if (material != null)
             {
                 faceMaterialId = material.GetMaterial().GetMaterialID();

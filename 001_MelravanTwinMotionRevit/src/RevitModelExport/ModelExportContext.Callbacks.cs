@@ -287,7 +287,7 @@ namespace RevitModelExport
       {
         m_currentMaterialId = node.MaterialId;
         int key = GetIntegerId(m_currentMaterialId);
-        if (m_info.GetHandlers().TryGetValue(key, out m_currentMaterial))
+        if (m_info.GetMaterials().TryGetValue(key, out m_currentMaterial))
           return;
 
         Material material = m_mooDocs.Peek().GetElement(m_currentMaterialId) as Material;
@@ -353,7 +353,7 @@ namespace RevitModelExport
           }
           m_currentMaterial.SetDiffuseColor(clsAlbedo);
         }
-        m_info.GetHandlers()[key] = m_currentMaterial;
+        m_info.GetMaterials()[key] = m_currentMaterial;
       }
       catch (Exception ex)
       {
