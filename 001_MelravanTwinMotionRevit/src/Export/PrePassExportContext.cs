@@ -148,7 +148,7 @@ namespace Melravan.TwinMotion.Revit.Export
             HashSet<long> removedKeys;
             newNames = new Dictionary<long, string>();
             currentKeys = new HashSet<long>();
-            previousKeys = Application.DocumentCache.GetInstance().GetElementIds(this.document);
+            previousKeys = DocumentCache.GetInstance().GetElementIds(this.document);
             foreach (System.Collections.Generic.KeyValuePair<long, string> entry in this.names)
             {
                 if (!previousKeys.Contains(entry.Key))
@@ -170,8 +170,8 @@ namespace Melravan.TwinMotion.Revit.Export
                 removedKeys.Add(key);
             }
 
-            Application.DocumentCache.GetInstance().SetElementIds(this.documents.Peek(), currentKeys);
-            Application.DocumentCache.GetInstance().SetPinnedIds(this.document, removedKeys);
+            DocumentCache.GetInstance().SetElementIds(this.documents.Peek(), currentKeys);
+            DocumentCache.GetInstance().SetPinnedIds(this.document, removedKeys);
             exportedNames = this.names;
         }
 
