@@ -107,7 +107,7 @@ public class ExportTests
     }
 
     [Fact]
-    public void WithoutA3DViewExportCancelsAndAnEmptyViewExportsNothing()
+    public void WithoutA3DViewExportCancelsAnEmptyViewExportsNothingAndAFailedExportIsAnError()
     {
         AddInHost host = new AddInHost();
         Document document = host.Application.OpenDocumentFile(AddInHost.Model("element id=1 name=Wall category=-2000011 categoryname=Walls", "box min=0,0,0 max=10,1,3"));
@@ -120,8 +120,11 @@ public class ExportTests
         ExportSettingsDialog dialog = new ExportSettingsDialog(new UIDocument(document));
         IntPtr handle = dialog.Handle;
         string path = Path.Combine(Path.GetDirectoryName(document.PathName), "empty.fbx");
-        Assert.Equal(ExportResult.NothingDone, new TwinmotionExporter(dialog, new UIDocument(document)).StartExport(path, Settings(ExportSettings.CollapseOption.Instances, true, true, 0.2f)));
+        ExportSettings settings = Settings(ExportSettings.CollapseOption.Instances, true, true, 0.2f);
+        Assert.Equal(ExportResult.NothingDone, new TwinmotionExporter(dialog, new UIDocument(document)).StartExport(path, settings));
         Assert.False(File.Exists(path));
+        settings.ExportTextures = ExportSettings.TextureExportMode.None;
+        Assert.Equal(ExportResult.ErrorReturned, new TwinmotionExporter(dialog, new UIDocument(document)).StartExport(Path.Combine(Path.GetDirectoryName(document.PathName), "missing", "empty.fbx"), settings));
         document.Close(false);
     }
 }

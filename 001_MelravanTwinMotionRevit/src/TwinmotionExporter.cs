@@ -97,6 +97,7 @@ namespace Melravan.TwinMotion.Revit
 			Transaction transaction = new Transaction(doc);
 			transaction.Start("Export");
 			ExportResult exportResult = ExportResult.NothingDone;
+			DocumentModel.SceneExporter sceneExporter = null;
 			try
 			{
 				progressDialog.UpdateProgress(10);
@@ -121,7 +122,7 @@ namespace Melravan.TwinMotion.Revit
 				}
 				MaterialLibraryHelper.FillExcludedCategories(doc.ActiveView, exportData.GetExcludeMEP());
 				progressDialog.UpdateProgress(20);
-				DocumentModel.SceneExporter sceneExporter = new DocumentModel.SceneExporter(destPath);
+				sceneExporter = new DocumentModel.SceneExporter(destPath);
 				Autodesk.Revit.DB.View3D view3D = doc.ActiveView as Autodesk.Revit.DB.View3D;
 				bool exported = false;
 				if (view3D != null)
@@ -187,6 +188,11 @@ namespace Melravan.TwinMotion.Revit
 			catch (Exception exception)
 			{
 				Logger.LogException("StartExport", exception);
+				exportResult = ExportResult.ErrorReturned;
+				if (sceneExporter != null)
+				{
+					sceneExporter.CloseExchange();
+				}
 			}
 			transaction.Commit();
 			return exportResult;
@@ -209,6 +215,10 @@ namespace Melravan.TwinMotion.Revit
 			catch (Exception ex)
 			{
 				Logger.LogException("ExportView3D", ex);
+			}
+			finally
+			{
+				customExporter.Dispose();
 			}
 			exportContext.progressCallback -= OnExportProgress;
 			return false;

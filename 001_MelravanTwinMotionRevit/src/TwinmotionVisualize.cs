@@ -58,8 +58,10 @@ namespace Melravan.TwinMotion.Revit
 			{
 				EventManager.LoadTrackedElements(document);
 				MaterialLibraryHelper.FillExcludedCategories(view, settings.GetExcludeMEP());
-				new CustomExporter(document, new RevitTwinMotionExport.PrePassExportContext(uiDocument, document, sceneExporter, settings)).Export(view);
-				new CustomExporter(document, new RevitModelExport.ModelExportContext(application, sceneExporter, uiDocument, sceneExporter.GetDocument(), document, settings)).Export(view);
+				using (CustomExporter prePass = new CustomExporter(document, new RevitTwinMotionExport.PrePassExportContext(uiDocument, document, sceneExporter, settings)))
+					prePass.Export(view);
+				using (CustomExporter export = new CustomExporter(document, new RevitModelExport.ModelExportContext(application, sceneExporter, uiDocument, sceneExporter.GetDocument(), document, settings)))
+					export.Export(view);
 				long[] deletedIds = EventManager.GetDeletedElements(document).Select(id => GuidFactory.GetInstance().BuildMeshHandle(id)).ToArray();
 				bool incremental = sceneExporter.GetSyncState() == DocumentModel.SceneExporter.SyncState.ONLY_MODIFIED;
 				if (sceneExporter.RunSync(false, incremental, false, deletedIds) == 1)
