@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -15,7 +16,7 @@ public class VisualizeTests
     static string[] Names(string[] lines) { return lines.Where(l => l.StartsWith("node ")).Select(l => l.Split(' ')[2]).ToArray(); }
 
     [Fact]
-    public void VisualizeSendsTheWholeViewThenWhatChangedOnTheSettingsPort()
+    public void VisualizeSendsTheWholeViewThenWhatChangedOnTheSettingsPortAndGivesTheCultureBack()
     {
         string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Environment.SetEnvironmentVariable("TWINMOTION_STANDIN_DIR", folder);
@@ -28,7 +29,12 @@ public class VisualizeTests
             settings.ExcludeSmallObjects = false;
             settings.SetBimInfo(true);
             Document document = host.Application.OpenDocumentFile(AddInHost.Sample("house.txt"));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
             Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionVisualize"));
+            string separator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+            CultureInfo.CurrentCulture = culture;
+            Assert.Equal(",", separator);
             host.Application.ApplyModelFile(document, AddInHost.Sample("house-changed.txt"));
             settings.SetBimInfo(false);
             Assert.Equal(Result.Succeeded, host.Run("Melravan.TwinMotion.Revit.TwinmotionVisualize"));

@@ -39,6 +39,8 @@ namespace RevitModelExport
 
     private bool m_isCanceled;
 
+    private CultureInfo m_previousCulture;
+
     private ElementId m_selectedLinkId;
 
     private ElementId m_skippedElementId;
@@ -153,6 +155,7 @@ namespace RevitModelExport
     /// </summary>
     public bool Start()
     {
+      m_previousCulture = GetCurrentThread().CurrentCulture;
       CultureInfo cultureInfo = (CultureInfo)CloneCulture(GetCurrentThread().CurrentCulture);
       cultureInfo.NumberFormat.NumberDecimalSeparator = ".";
       GetCurrentThread().CurrentCulture = cultureInfo;
@@ -187,6 +190,7 @@ namespace RevitModelExport
     /// </summary>
     public void Finish()
     {
+      GetCurrentThread().CurrentCulture = m_previousCulture;
       if (twinmotionExporter == null)
         GetDocumentCache().SetElementIds(m_mooDocs.Peek(), null);
       GetLogFolder();

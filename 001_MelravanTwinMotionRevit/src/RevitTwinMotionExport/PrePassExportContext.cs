@@ -58,6 +58,7 @@ namespace RevitTwinMotionExport
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool Start()
 		{
+			this.previousCulture = Thread.CurrentThread.CurrentCulture;
 			CultureInfo cultureInfo = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
 			cultureInfo.NumberFormat.NumberDecimalSeparator = ".";
 			Thread.CurrentThread.CurrentCulture = cultureInfo;
@@ -89,6 +90,7 @@ namespace RevitTwinMotionExport
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Finish()
 		{
+			Thread.CurrentThread.CurrentCulture = this.previousCulture;
 			HashSet<long> visibleIds = new HashSet<long>();
 			HashSet<long> knownIds = DocumentCache.GetInstance().GetElementIds(this.document);
 			foreach (KeyValuePair<long, string> keyValuePair in this.nodeNames)
@@ -460,6 +462,8 @@ namespace RevitTwinMotionExport
 		}
 
 		private int instanceIndex;
+
+		private CultureInfo previousCulture;
 
 		private UIDocument uiDocument;
 
