@@ -29,7 +29,7 @@ public class StartupTests
     }
 
     [Fact]
-    public void EveryKeyTheCodeAsksForHasAnEnglishValueAndAMissingKeyIsLoggedAndShownAsItself()
+    public void EveryKeyTheCodeAsksForHasAnEnglishValueAMissingKeyIsShownAsItselfAndAValueKeepsItsEqualsSigns()
     {
         new AddInHost();
         string source = Path.Combine(AddInHost.Folder, "..", "..", "..", "..", "001_MelravanTwinMotionRevit", "src");
@@ -45,6 +45,13 @@ public class StartupTests
         string shown = null;
         Assert.Contains("[Missing GetLocString:NO_SUCH_KEY]", Logged(() => shown = Localizer.GetLocalizedString("NO_SUCH_KEY")));
         Assert.Equal("NO_SUCH_KEY", shown);
+
+        File.WriteAllText(Path.Combine(AddInHost.Folder, "locDE.txt"), "DLG_RESULTS_TITLE=Export = Twinmotion#Direct Link\n");
+        Assert.True(Localizer.SwitchLanguage("DE"));
+        shown = Localizer.GetLocalizedString("DLG_RESULTS_TITLE");
+        File.Delete(Path.Combine(AddInHost.Folder, "locDE.txt"));
+        Localizer.SwitchLanguage("EN");
+        Assert.Equal("Export = Twinmotion\r\nDirect Link", shown);
     }
 
     [Fact]

@@ -76,7 +76,7 @@ namespace Localization
               value = string.Empty;
               for (int i = 1; i < parts.Length; i++)
               {
-                value += parts[i];
+                value += (i > 1 ? "=" : string.Empty) + parts[i];
               }
               value = value.Replace("#", "\r\n");
               if (!dictionary.ContainsKey(parts[0].ToUpper()))
