@@ -5,6 +5,7 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Export;
 using Melravan.TwinMotion.Revit;
+using Microsoft.Win32;
 using Xunit;
 
 [Collection("Revit")]
@@ -126,5 +127,34 @@ public class ExportTests
         settings.ExportTextures = ExportSettings.TextureExportMode.None;
         Assert.Equal(ExportResult.ErrorReturned, new TwinmotionExporter(dialog, new UIDocument(document)).StartExport(Path.Combine(Path.GetDirectoryName(document.PathName), "missing", "empty.fbx"), settings));
         document.Close(false);
+    }
+
+    [Fact]
+    public void ATextureIsFoundInTheTextureLibraryWithoutAnAssetLibrary()
+    {
+        // The library folder is joined with '\', which Mono keeps as part of a name.
+        string library = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        File.Copy(AddInHost.Sample("brick.png"), library + "\\stone.png");
+        string key = @"SOFTWARE\Wow6432Node\Autodesk\ADSKTextureLibrary\" + Path.GetFileName(library);
+        RegistryKey machine = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
+        machine.CreateSubKey(key).SetValue("LibraryPaths", Path.Combine(library, "library.xml"));
+        try
+        {
+            AddInHost host = new AddInHost();
+            Document document = host.Application.OpenDocumentFile(AddInHost.Model("material id=10 name=Stone color=128,128,128 transparency=0 texture=stone.png",
+                "view id=1 name={3D} eye=10,10,10 forward=-1,-1,-1 up=0,0,1 active", "element id=1 name=Wall category=-2000011 categoryname=Walls", "box min=0,0,0 max=10,1,3 material=10"));
+            ExportSettingsDialog dialog = new ExportSettingsDialog(new UIDocument(document));
+            IntPtr handle = dialog.Handle;
+            string path = Path.Combine(Path.GetDirectoryName(document.PathName), "stone.fbx");
+            Assert.Equal(ExportResult.AllDone, new TwinmotionExporter(dialog, new UIDocument(document)).StartExport(path, Settings(ExportSettings.CollapseOption.Instances, true, true, 0.2f)));
+            Assert.EndsWith("\\\\stone.png\"", Field(File.ReadAllLines(path).Single(l => l.StartsWith("material ") && l.Contains("name=\"Stone\"")), "map"));
+            document.Close(false);
+            dialog.Dispose();
+        }
+        finally
+        {
+            machine.DeleteSubKeyTree(key);
+            File.Delete(library + "\\stone.png");
+        }
     }
 }

@@ -35,12 +35,8 @@ namespace RevitMaterialExport
             libraryPaths = new List<string>();
             libraryPaths.Add(libraryPath);
             registryKey = registryKey.OpenSubKey(@"SOFTWARE\Wow6432Node\Autodesk\ADSKAssetLibrary");
-            if (registryKey == null)
-            {
-                return;
-            }
-            subKeyNames = registryKey.GetSubKeyNames();
-            for (int i = 0; i < registryKey.SubKeyCount; i++)
+            subKeyNames = registryKey != null ? registryKey.GetSubKeyNames() : new string[0];
+            for (int i = 0; i < subKeyNames.Length; i++)
             {
                 var registryKey2 = registryKey.OpenSubKey(subKeyNames[i]);
                 var registryValue = (string)registryKey2.GetValue("LibraryPaths");
@@ -54,7 +50,10 @@ namespace RevitMaterialExport
                 }
                 registryKey2.Close();
             }
-            registryKey.Close();
+            if (registryKey != null)
+            {
+                registryKey.Close();
+            }
             registryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
             registryKey = registryKey.OpenSubKey(@"SOFTWARE\Wow6432Node\Autodesk\ADSKTextureLibrary");
             if (registryKey != null)
@@ -154,7 +153,7 @@ namespace RevitMaterialExport
         
         private static bool IsTextureAsset(Asset asset)
         {
-            var i = 0;
+            var i = -1;
             while (true)
             {
                 i++;
@@ -287,8 +286,8 @@ namespace RevitMaterialExport
                             {
                                 var tempIList = tempProp.GetValueAsDoubles();
                                 var fillColor = new Color4((float)tempIList[3], (float)tempIList[0], (float)tempIList[1], (float)tempIList[2]);
-                                if (fillColor.Red != 1 && fillColor.Green != 1 && fillColor.Blue != 1 && fillColor.Red != 0
-                                    && fillColor.Green != 0 && fillColor.Blue != 0)
+                                if ((fillColor.Red != 1 || fillColor.Green != 1 || fillColor.Blue != 1) && (fillColor.Red != 0
+                                    || fillColor.Green != 0 || fillColor.Blue != 0))
                                 {
                                     color.Red = fillColor.Red;
                                     color.Green = fillColor.Green;
