@@ -89,6 +89,7 @@ namespace Melravan.TwinMotion.Revit
                 NotifyUpdateForm form = new NotifyUpdateForm();
                 form.ApplyUpdateInfo("DLG_NOTIFY_VERSION_LABEL", "", "https://updates.example/plugins");
                 form.ShowDialog();
+                form.Dispose();
             }
 			return Result.Succeeded;
 		}

@@ -125,6 +125,7 @@ namespace Melravan.TwinMotion.Revit
         {
             DetailedHistoryForm h = new DetailedHistoryForm(Document);
             h.ShowDialog(this);
+            h.Dispose();
         }
 
         private void forceSynchButton_Click(object sender, EventArgs e)

@@ -32,6 +32,7 @@ namespace Melravan.TwinMotion.Revit
 				owner = Control.FromHandle(Process.GetCurrentProcess().MainWindowHandle);
 				_synchSettingsForm = new SynchSettingsForm(_document);
 				_synchSettingsForm.ShowDialog(owner);
+				_synchSettingsForm.Dispose();
 				result = Result.Succeeded;
 			}
 			else if (_uiDocument != null)

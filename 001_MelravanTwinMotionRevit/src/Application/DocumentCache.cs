@@ -97,6 +97,6 @@ namespace Application
             return true;
         }
         internal void RemoveDocument(Document document)
-        {elementIds.Remove(document.PathName);bounds.Remove(document.PathName);}
+        {elementIds.Remove(document.PathName);pinnedIds.Remove(document.PathName);bounds.Remove(document.PathName);}
     }
 }

@@ -685,7 +685,10 @@ namespace RevitModelExport
     public void OnInstanceEnd(InstanceNode node)
     {
       if (m_skippedElementId != GetInvalidElementId())
+      {
+        m_totalShapes.Pop();
         return;
+      }
 
       Dictionary<int, MeshExporter> dictionary = m_totalShapes.Peek();
       if (dictionary.Count > 0 && CurrentNode != null)
